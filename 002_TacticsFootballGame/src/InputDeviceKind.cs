@@ -1,0 +1,11 @@
+namespace TacticsFootball.Game
+{
+    /// <summary>
+    /// Which input device the player is using.
+    /// </summary>
+    public enum InputDeviceKind
+    {
+        Pointer,
+        Gamepad
+    }
+}
