@@ -44,9 +44,9 @@ namespace TacticsFootball.Core
         {
             return new PlayerState(
                 id, team, new GridCoord(x, y), isGoalkeeper: true,
-                defenseSkill: 0.50, passSkill: 0.50, ballControl: 0.50, speed: 0.50,
-                dribble: 0.50, shootSkill: 0.70, changeTilePreference: PlayerRole.Midfielder,
-                potential: rng.Next(190, 201));
+                defenseSkill: 0.50, passSkill: 0.50, ballControl: 0.50,
+                shootSkill: 0.70, role: PlayerRole.Midfielder,
+                heightCm: rng.Next(190, 201));
         }
 
         private static PlayerState Outfield(int id, Team team, int x, int y, PlayerRole role, Random rng)
@@ -54,8 +54,8 @@ namespace TacticsFootball.Core
             int min = role == PlayerRole.Defender ? 180 : 170;
             int max = role == PlayerRole.Defender ? 200 : 190;
             return new PlayerState(id, team, new GridCoord(x, y), isGoalkeeper: false,
-                defenseSkill: 0.50, passSkill: 0.50, ballControl: 0.50, speed: 0.50, dribble: 0.50, shootSkill: 0.50,
-                changeTilePreference: role, potential: rng.Next(min, max + 1));
+                defenseSkill: 0.50, passSkill: 0.50, ballControl: 0.50, shootSkill: 0.50,
+                role: role, heightCm: rng.Next(min, max + 1));
         }
     }
 }

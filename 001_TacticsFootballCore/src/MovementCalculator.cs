@@ -49,7 +49,7 @@ namespace TacticsFootball.Core
                         // The pitch is split at Width / 2: team A keepers stay in columns below it
                         // and other keepers in columns at or above it. With a width of 9 the split
                         // is 4, so team A gets columns 0 to 3.
-                        bool ownSide = player.Team == Team.A
+                        bool ownSide = player.Team == Team.TeamA
                             ? next.X < config.Width / 2
                             : next.X >= config.Width / 2;
                         if (!ownSide)

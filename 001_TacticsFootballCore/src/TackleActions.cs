@@ -10,5 +10,5 @@ namespace TacticsFootball.Core
 
     /// <summary>The tackled cell's relation to the selected unit's facing: front, side,
     /// diagonal, or behind.</summary>
-    public enum TackleApproach { Front, Side, Diagonal, Behind }
+    public enum TackleApproach { Front, Side, Diagonal, Behind, None }
 }

@@ -942,7 +942,7 @@ namespace TacticsFootball.Game
                            + after * after * target;
             // A bar hit adds a small extra lift of at most 0.06, peaking halfway through the
             // rebound.
-            if (goalKind == ShotGoalKind.Bar) position.y += Mathf.Sin(after * Mathf.PI) * 0.06f;
+            if (goalKind == ShotGoalKind.Crossbar) position.y += Mathf.Sin(after * Mathf.PI) * 0.06f;
             return position;
         }
 

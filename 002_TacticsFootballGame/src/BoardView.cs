@@ -1564,8 +1564,8 @@ namespace TacticsFootball.Game
             // Four corner hooks made of ground decals, tinted in the acting team's colour.
             _boardCursor = new GameObject("BoardCursor");
             _boardCursor.transform.SetParent(transform, false);
-            _boardCursorMaterial = CreateCursorMaterial(Team.Left);
-            _boardCursorTeam = Team.Left;
+            _boardCursorMaterial = CreateCursorMaterial(Team.TeamA);
+            _boardCursorTeam = Team.TeamA;
             Material cursorGlyph = _boardCursorMaterial;
             for (int i = 0; i < 4; i++)
             {
@@ -1582,7 +1582,7 @@ namespace TacticsFootball.Game
 
         private Material CreateCursorMaterial(Team team)
         {
-            Color color = team == Team.Left ? _leftGoalBandColor : _rightGoalBandColor;
+            Color color = team == Team.TeamA ? _leftGoalBandColor : _rightGoalBandColor;
             color.a = 0.94f;
             return MaterialFactory.EmissiveTransparent(color, 2.2f);
         }
@@ -1668,7 +1668,7 @@ namespace TacticsFootball.Game
         {
             if (_movementTrail == null || from == to) { HideMovementTrail(); return; }
 
-            Color teamColor = team == Team.Left ? _leftGoalBandColor : _rightGoalBandColor;
+            Color teamColor = team == Team.TeamA ? _leftGoalBandColor : _rightGoalBandColor;
             ApplyMaterialColor(_movementTrailLineMaterial, new Color(teamColor.r, teamColor.g, teamColor.b, 0.20f), 1.15f);
 
             Vector3 start = GridToWorld(from, 0.032f);
@@ -1795,9 +1795,9 @@ namespace TacticsFootball.Game
             Vector3 angled = Quaternion.AngleAxis(
                 carrierLostBall ? 0f : Random.Range(-7f, 7f), Vector3.up) * forward;
             Vector3 side = Vector3.Cross(Vector3.up, angled).normalized;
-            float scale = approach == TackleApproach.StandingSlide ? 1.0f :
-                          approach == TackleApproach.MovingSlide ? 1.1f :
-                          approach == TackleApproach.Rear ? 1.2f : 1.0f;
+            float scale = approach == TackleApproach.Front ? 1.0f :
+                          approach == TackleApproach.Side ? 1.1f :
+                          approach == TackleApproach.Behind ? 1.2f : 1.0f;
             float visibleWidth = scale;
             float visibleLength = Random.Range(0.58f, 0.72f);
             GameObject scar = CreateGroundDecal(_tackleScarRoot,
@@ -1808,7 +1808,7 @@ namespace TacticsFootball.Game
             scar.transform.localScale = new Vector3(visibleWidth, visibleLength, 1f);
 
             // A successful tackle from behind adds an extra splash further along the contact line.
-            if (carrierLostBall && approach == TackleApproach.Rear &&
+            if (carrierLostBall && approach == TackleApproach.Behind &&
                 _rearTackleKetchupMaterials.Count > 0)
             {
                 Material extra = ChooseDifferentMaterial(_rearTackleKetchupMaterials,
@@ -1896,11 +1896,11 @@ namespace TacticsFootball.Game
                 bool hasChance = tackleSetupChances != null &&
                     tackleSetupChances.TryGetValue(coord, out chanceValue);
                 var kind = opponentPreview
-                    ? MovementHighlightKind.OpponentPath
+                    ? MovementHighlightKind.Opponent
                     : looseBall.HasValue && coord == looseBall.Value
-                        ? MovementHighlightKind.BallPath
+                        ? MovementHighlightKind.LooseBall
                         : hasChance
-                            ? MovementHighlightKind.Tackle : MovementHighlightKind.Movement;
+                            ? MovementHighlightKind.Tackle : MovementHighlightKind.Move;
                 float relative = 0.5f;
                 // With one chance value, or all values equal, the spread is zero, so every tile
                 // keeps the neutral 0.5 instead of InverseLerp dividing by zero.

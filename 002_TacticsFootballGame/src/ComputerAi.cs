@@ -7,7 +7,7 @@ namespace TacticsFootball.Game
 {
     public static class ComputerAi
     {
-        public static PlayerState ChoosePlayer(MatchState state, Team team, AiDifficulty difficulty = AiDifficulty.Club)
+        public static PlayerState ChoosePlayer(MatchState state, Team team, AiDifficulty difficulty = AiDifficulty.Normal)
         {
             if (state == null)
             {
@@ -87,8 +87,8 @@ namespace TacticsFootball.Game
 
             int chosenIndex = AiChoice.Pick(
                 shortlist,
-                AiChoice.TeamQuality(state, team, AiDecision.PlayerPick),
-                AiChoice.Seed(state.Rng.Seed, AiDecision.PlayerPick, (int)team, state.RoundNumber, ballCell,
+                AiChoice.TeamQuality(state, team, AiDecision.Activation),
+                AiChoice.Seed(state.Rng.Seed, AiDecision.Activation, (int)team, state.RoundNumber, ballCell,
                     state.CountActivated()),
                 difficulty);
             return candidates[chosenIndex];
@@ -184,8 +184,8 @@ namespace TacticsFootball.Game
                 ? 0
                 : AiChoice.Pick(
                     shortlist,
-                    AiChoice.Quality(player, AiDecision.MoveGoal),
-                    AiChoice.Seed(state.Rng.Seed, AiDecision.MoveGoal, player.Id, state.RoundNumber, player.Coord, 0),
+                    AiChoice.Quality(player, AiDecision.Move),
+                    AiChoice.Seed(state.Rng.Seed, AiDecision.Move, player.Id, state.RoundNumber, player.Coord, 0),
                     difficulty);
             target = scored[chosenIndex].Key;
             return true;
@@ -204,7 +204,7 @@ namespace TacticsFootball.Game
             }
 
             // Forwards ignore defence unless their own team is outnumbered behind the ball.
-            if (player.Role == PlayerRole.Forwards && !IsDefenceOutnumbered(state, player))
+            if (player.Role == PlayerRole.Forward && !IsDefenceOutnumbered(state, player))
             {
                 return 0.0;
             }
@@ -309,7 +309,7 @@ namespace TacticsFootball.Game
             switch (player.Role)
             {
                 case PlayerRole.Goalkeeper: return OwnAreaEdgeAdvance(state.Config) + 2.0;
-                case PlayerRole.Midfield: return state.Config.Width / 2.0;
+                case PlayerRole.Midfielder: return state.Config.Width / 2.0;
             }
 
             double line = TeamLineAdvance(state, player) + 4.0;
@@ -347,7 +347,7 @@ namespace TacticsFootball.Game
 
         private static bool IsInOwnHalf(MatchState state, Team team, GridCoord coord)
         {
-            return team == Team.Home
+            return team == Team.TeamA
                 ? coord.X < state.Config.Width / 2
                 : coord.X >= state.Config.Width / 2;
         }
@@ -384,19 +384,19 @@ namespace TacticsFootball.Game
 
         private static double AdvanceToX(BoardConfig config, Team team, double advance)
         {
-            return team == Team.Home ? advance : config.Width - 1 - advance;
+            return team == Team.TeamA ? advance : config.Width - 1 - advance;
         }
 
         private static int AdvanceFromOwnGoal(MatchState state, Team team, GridCoord coord)
         {
-            return team == Team.Home ? coord.X : state.Config.Width - 1 - coord.X;
+            return team == Team.TeamA ? coord.X : state.Config.Width - 1 - coord.X;
         }
 
         private static double KeepOffGoalLine(BoardConfig config, Team team, double x)
         {
             // Attackers are kept at least 2 cells off the goal line they attack.
             double enemyPenaltyLine = config.Width - 1 - 2.0;
-            return team == Team.Home
+            return team == Team.TeamA
                 ? Math.Min(x, enemyPenaltyLine)
                 : Math.Max(x, 2.0);
         }
@@ -458,12 +458,12 @@ namespace TacticsFootball.Game
         {
             BoardConfig config = state.Config;
             double midY = config.Height / 2.0;
-            double attackDirection = player.Team == Team.Home ? 1.0 : -1.0;
-            double goalX = player.Team == Team.Home ? 0 : config.Width - 1;
+            double attackDirection = player.Team == Team.TeamA ? 1.0 : -1.0;
+            double goalX = player.Team == Team.TeamA ? 0 : config.Width - 1;
 
             if (state.SelectedHasBall)
             {
-                x = player.Team == Team.Home ? config.Width - 1 : 0;
+                x = player.Team == Team.TeamA ? config.Width - 1 : 0;
                 // Adding 0.5 takes the cell centre. Players in the upper half aim at the top edge
                 // and the rest at the bottom. Width 0 or less keeps the aim on the middle row.
                 double targetY = player.Coord.Y + 0.5 >= midY ? config.Height - 1 : 0;
@@ -518,7 +518,7 @@ namespace TacticsFootball.Game
                     case PlayerRole.Goalkeeper:
                         proximity = Clamp(1.0 - advance, 0.15, 1.0);
                         break;
-                    case PlayerRole.Midfield:
+                    case PlayerRole.Midfielder:
                         proximity = Clamp(1.0 - Math.Abs(advance - 0.5), 0.15, 1.0);
                         break;
                     default:
@@ -526,7 +526,7 @@ namespace TacticsFootball.Game
                         break;
                 }
                 // A deep forward goes after the deepest opponent when its own half is outnumbered.
-                if (player.Role == PlayerRole.Forwards &&
+                if (player.Role == PlayerRole.Forward &&
                     proximity < 0.5 &&
                     IsOwnHalfOverloaded(state, player) &&
                     TryFindMostAdvancedOpponent(state, player, out GridCoord pressureTarget))
@@ -545,13 +545,13 @@ namespace TacticsFootball.Game
             {
                 switch (player.Role)
                 {
-                    case PlayerRole.Forwards:
+                    case PlayerRole.Forward:
                         x = carrierCoord.X + attackDirection * 4.0;
                         x = KeepOffGoalLine(config, player.Team, x);
                         y = carrierCoord.Y + (defenseY - carrierCoord.Y) *
                             (0.35 + 0.35 * Math.Max(0.0, style.Width));
                         break;
-                    case PlayerRole.Midfield:
+                    case PlayerRole.Midfielder:
                         x = carrierCoord.X + attackDirection;
                         y = defenseY;
                         break;
@@ -577,14 +577,14 @@ namespace TacticsFootball.Game
                         x = carrierCoord.X + (goalX - carrierCoord.X) * retreat;
                         y = carrierCoord.Y + (midY - carrierCoord.Y) * retreat * 0.5;
                         break;
-                    case PlayerRole.Midfield:
+                    case PlayerRole.Midfielder:
                         // Midfielders meet the carrier head on unless aggression is negative. Then
                         // they drop back by up to 35%.
                         double contain = style.Aggression >= 0.0 ? 0.0 : -style.Aggression * 0.35;
                         x = carrierCoord.X + (goalX - carrierCoord.X) * contain;
                         y = carrierCoord.Y + (midY - carrierCoord.Y) * contain;
                         break;
-                    case PlayerRole.Forwards:
+                    case PlayerRole.Forward:
                         bool overloaded = IsDefenceOutnumbered(state, player);
                         // Forwards drop only 1.5 ahead of the line and follow the ball's row when
                         // their team is outnumbered. Otherwise they stay 4 ahead in a wide lane.
@@ -670,8 +670,8 @@ namespace TacticsFootball.Game
 
             PassOption chosen = usable[AiChoice.Pick(
                 shortlist,
-                AiChoice.Quality(passer, AiDecision.PassReceiver),
-                AiChoice.Seed(state.Rng.Seed, AiDecision.PassReceiver, passer.Id, state.RoundNumber, passer.Coord, 0),
+                AiChoice.Quality(passer, AiDecision.Pass),
+                AiChoice.Seed(state.Rng.Seed, AiDecision.Pass, passer.Id, state.RoundNumber, passer.Coord, 0),
                 difficulty)];
             receiverId = chosen.ReceiverId;
             chance = chosen.Chance;
@@ -892,8 +892,8 @@ namespace TacticsFootball.Game
 
             KeyValuePair<GridCoord, ShotForecast> chosen = scored[AiChoice.Pick(
                 shortlist,
-                AiChoice.Quality(shooter, AiDecision.Shoot),
-                AiChoice.Seed(state.Rng.Seed, AiDecision.Shoot, shooter.Id, state.RoundNumber, shooter.Coord, lob ? 1 : 0),
+                AiChoice.Quality(shooter, AiDecision.Shot),
+                AiChoice.Seed(state.Rng.Seed, AiDecision.Shot, shooter.Id, state.RoundNumber, shooter.Coord, lob ? 1 : 0),
                 difficulty)];
             target = chosen.Key;
             forecast = chosen.Value;
@@ -932,19 +932,19 @@ namespace TacticsFootball.Game
 
         private static bool IsMoreForward(Team team, PlayerState candidate, PlayerState current)
         {
-            return team == Team.Home
+            return team == Team.TeamA
                 ? candidate.Coord.X > current.Coord.X
                 : candidate.Coord.X < current.Coord.X;
         }
 
         private static int DistanceToGoalLine(MatchState state, Team team, GridCoord coord)
         {
-            return team == Team.Home ? state.Config.Width - 1 - coord.X : coord.X;
+            return team == Team.TeamA ? state.Config.Width - 1 - coord.X : coord.X;
         }
 
         private static double ForwardProgress(MatchState state, Team team, GridCoord from, GridCoord to)
         {
-            int signed = team == Team.Home ? to.X - from.X : from.X - to.X;
+            int signed = team == Team.TeamA ? to.X - from.X : from.X - to.X;
             // Example: a forward gain of half the board width gives 1.0, and no gain gives 0.5.
             return Clamp01(0.5 + signed / (double)state.Config.Width);
         }

@@ -76,6 +76,17 @@ namespace TacticsFootball.Game
             return true;
         }
 
+        /// <summary>
+        /// Drops a ray straight down onto the query surface from above its bounds, so the hit is
+        /// the highest floor under the point. Only the stand collider is tested, because it sits on
+        /// the Ignore Raycast layer.
+        /// </summary>
+        private bool TrySupport(Vector3 point, out RaycastHit hit)
+        {
+            var origin = new Vector3(point.x, _bounds.max.y + 1f, point.z);
+            return _stand.Raycast(new Ray(origin, Vector3.down), out hit, _bounds.size.y + 2f);
+        }
+
         public void Dispose()
         {
             _root.SetActive(false);

@@ -641,8 +641,8 @@ namespace TacticsFootball.Game
 
         private bool Supports(Team team)
         {
-            return (_affiliation == CrowdAffiliation.Host && team == Team.Home) ||
-                   (_affiliation == CrowdAffiliation.Guest && team == Team.Away);
+            return (_affiliation == CrowdAffiliation.Home && team == Team.TeamA) ||
+                   (_affiliation == CrowdAffiliation.Guest && team == Team.TeamB);
         }
 
         private uint ReactionState(int reactionSeed)

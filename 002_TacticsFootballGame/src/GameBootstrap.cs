@@ -133,8 +133,8 @@ namespace TacticsFootball.Game
             }
 
             MatchState state = MatchFactory.CreateDefaultMatch(CreateConfig(), seed, winningScore);
-            NationalTeams.ApplyDefinition(state, Team.Home, playerTeam);
-            NationalTeams.ApplyDefinition(state, Team.Guest, computerTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, playerTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, computerTeam);
             BuildMatch(state, playerTeam, computerTeam, null);
         }
 
@@ -145,8 +145,8 @@ namespace TacticsFootball.Game
             MatchState state = MatchFactory.CreateDefaultMatch(CreateConfig(), null, 3);
             NationalTeam hostNation = GoalReplaySession.HostTeam;
             NationalTeam guestNation = GoalReplaySession.GuestTeam;
-            NationalTeams.ApplyDefinition(state, Team.Home, hostNation);
-            NationalTeams.ApplyDefinition(state, Team.Guest, guestNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, hostNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, guestNation);
             GoalClipPlayer replay = new GoalClipPlayer(state, GoalReplaySession.Clips);
             BuildMatch(state, hostNation, guestNation, null, replay);
         }
@@ -160,8 +160,8 @@ namespace TacticsFootball.Game
 
             NationalTeam hostNation = MatchSelection.PlayerTeam;
             NationalTeam guestNation = MatchSelection.ComputerTeam;
-            NationalTeams.ApplyDefinition(state, Team.Home, hostNation);
-            NationalTeams.ApplyDefinition(state, Team.Guest, guestNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, hostNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, guestNation);
 
             // The snapshot is captured before BuildMatch starts its coroutine, so the guest
             // receives the state as it was at creation and not after any local frames have run.
@@ -399,7 +399,7 @@ namespace TacticsFootball.Game
             TeamKit computerKit = kits.Guest;
             // Local and replay matches have no link, so the local side is the home team in those
             // cases.
-            bool localIsGuest = link != null && link.LocalTeam == Team.Guest;
+            bool localIsGuest = link != null && link.LocalTeam == Team.TeamB;
             NationalTeam localNation = localIsGuest ? nationB : nationA;
             cameraController.SetLocalTeamSide(localIsGuest);
             if (replay == null)
@@ -676,7 +676,7 @@ namespace TacticsFootball.Game
                 collider.radius = 0.48f;
 
                 PlayerView view = playerObject.AddComponent<PlayerView>();
-                view.Init(player, player.Team == Team.Home ? playerKit : computerKit);
+                view.Init(player, player.Team == Team.TeamA ? playerKit : computerKit);
                 view.SetWorldPosition(board.GridToWorld(player.Coord, 0f));
                 views.Add(view);
                 // One player is created per frame, which spreads the work across frames while the

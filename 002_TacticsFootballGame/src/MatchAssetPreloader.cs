@@ -421,7 +421,7 @@ namespace TacticsFootball.Game
             }
             foreach (var view in playersRoot.GetComponentsInChildren<PlayerView>(true))
             {
-                bool replaced = view.Team == Team.Home ? rebuildHome : rebuildAway;
+                bool replaced = view.Team == Team.TeamA ? rebuildHome : rebuildAway;
                 if (replaced) Object.Destroy(view.gameObject);
             }
             // Destroy is deferred to the end of the frame. This wait keeps destroyed views out of
@@ -432,8 +432,8 @@ namespace TacticsFootball.Game
             // The config and the arguments 1 and 3 must match RebuildPreparedPlayers, so that the
             // surviving PlayerIds line up with the new state.
             var state = MatchFactory.CreateDefaultMatch(config, 1, 3);
-            NationalTeams.ApplyDefinition(state, Team.Home, home.NationalTeam);
-            NationalTeams.ApplyDefinition(state, Team.Away, away.NationalTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, home.NationalTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, away.NationalTeam);
             var existing = new Dictionary<int, PlayerView>();
             foreach (var view in playersRoot.GetComponentsInChildren<PlayerView>(true))
                 existing[view.PlayerId] = view;
@@ -442,7 +442,7 @@ namespace TacticsFootball.Game
                 if (existing.ContainsKey(player.Id)) continue;
                 var view = CreatePreparedPlayer(
                     playersRoot, board, player,
-                    player.Team == Team.Home ? home : away);
+                    player.Team == Team.TeamA ? home : away);
                 existing[player.Id] = view;
                 yield return null;
             }
@@ -460,8 +460,8 @@ namespace TacticsFootball.Game
             if (_preparedMatchKey != matchKey) yield break;
             if (_preparedWorld != world) yield break;
             var state = MatchFactory.CreateDefaultMatch(config, 1, 3);
-            NationalTeams.ApplyDefinition(state, Team.Home, home.NationalTeam);
-            NationalTeams.ApplyDefinition(state, Team.Away, away.NationalTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, home.NationalTeam);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, away.NationalTeam);
             var playersRoot = new GameObject("Players").transform;
             playersRoot.SetParent(world.transform, false);
             _preparedPlayers = new List<PlayerView>();
@@ -469,7 +469,7 @@ namespace TacticsFootball.Game
             {
                 var view = CreatePreparedPlayer(
                     playersRoot, board, player,
-                    player.Team == Team.Home ? home : away);
+                    player.Team == Team.TeamA ? home : away);
                 _preparedPlayers.Add(view);
                 // One player is built per frame to avoid a hitch.
                 yield return null;

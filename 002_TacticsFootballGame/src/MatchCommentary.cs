@@ -53,7 +53,7 @@ namespace TacticsFootball.Game
         /// </summary>
         private static int Progress(Team team, GridCoord coord)
         {
-            return team == Team.Home ? coord.X : (_width - 1 - coord.X);
+            return team == Team.TeamA ? coord.X : (_width - 1 - coord.X);
         }
 
         private static bool InOwnThird(Team team, GridCoord coord)
@@ -85,7 +85,7 @@ namespace TacticsFootball.Game
             if (row < (_height - boxHeight) * 0.5 || row > (_height + boxHeight) * 0.5)
                 return false;
 
-            return team == Team.Home
+            return team == Team.TeamA
                 ? (coord.X + 0.5) >= (_width - depth)
                 : (coord.X + 0.5) <= depth;
         }
@@ -317,7 +317,7 @@ namespace TacticsFootball.Game
             // True when Y grows for Home or falls for Away, that is when the move goes toward the
             // keeper's left. When there is no sideways move the result is false, and the closing
             // branch picks the "right" wording.
-            bool lateral = ((to.Y - from.Y) * (player.Team == Team.Home ? 1 : -1)) > 0;
+            bool lateral = ((to.Y - from.Y) * (player.Team == Team.TeamA ? 1 : -1)) > 0;
             bool wasInBox = InOwnBox(player.Team, from);
             bool isInBox = InOwnBox(player.Team, to);
             // Progress 0 is the goal-line column, so this means he stepped back onto the line from
@@ -676,9 +676,9 @@ namespace TacticsFootball.Game
             // receiverMiscontrol only changes which of those lines is used.
             string result = outcome switch
             {
-                PassOutcome.Complete => Pick(" — dokładnie w tempo!", " — podanie jak od linijki, można grać dalej!", " — piłka dociera pod właściwy adres, poczta działa bez zarzutu!", " — miękko, celnie i bez zbędnej korespondencji!", " — kolega przyjmuje bez protestu. Tak się umawiali na treningu!", " — celnie! Ktoś tu odrobił lekcje z geometrii.", " — piłka melduje się u odbiorcy punktualnie jak rzadko który pociąg!", " — zagranie jak z instrukcji obsługi, kolega przyjmuje w komforcie!", " — precyzyjnie w nogę! Współpraca kwitnie, akcja żyje dalej!", " — tempo, kierunek, siła: wszystko się zgadza!", " — znakomicie! Jednym podaniem otwiera kolejną fazę akcji!"),
+                PassOutcome.Completed => Pick(" — dokładnie w tempo!", " — podanie jak od linijki, można grać dalej!", " — piłka dociera pod właściwy adres, poczta działa bez zarzutu!", " — miękko, celnie i bez zbędnej korespondencji!", " — kolega przyjmuje bez protestu. Tak się umawiali na treningu!", " — celnie! Ktoś tu odrobił lekcje z geometrii.", " — piłka melduje się u odbiorcy punktualnie jak rzadko który pociąg!", " — zagranie jak z instrukcji obsługi, kolega przyjmuje w komforcie!", " — precyzyjnie w nogę! Współpraca kwitnie, akcja żyje dalej!", " — tempo, kierunek, siła: wszystko się zgadza!", " — znakomicie! Jednym podaniem otwiera kolejną fazę akcji!"),
                 PassOutcome.Intercepted => Pick(" — " + interceptorName + " czyta zamiar i przechwytuje!", " — " + interceptorName + " przeczytał to podanie jeszcze przed autorem!", " — adresat był znany, ale przesyłkę odebrał " + interceptorName + "!", " — " + interceptorName + " rozpoznaje intencję i bezbłędnie przecina podanie!", " — przechwycone! " + interceptorName + " zapisał się na tę piłkę wcześniej.", " — " + interceptorName + " wchodzi w linię podania jak kontroler do autobusu bez biletu!", " — wyczytane od początku do końca! " + interceptorName + " przejmuje piłkę bez trudu.", " — " + interceptorName + " notuje podręcznikowy przechwyt — piłka zmienia barwy!"),
-                PassOutcome.Loose => Pick(" — " + interceptorName + " trąca piłkę, która pozostaje niczyja!", " — rykoszet po nodze " + interceptorName + " i futbolówka szuka nowego właściciela!", " — " + interceptorName + " odbija piłkę, a plan taktyczny przechodzi w improwizację!", " — " + interceptorName + " dokłada nogę i robi z tego loterię!", " — " + interceptorName + " muska piłkę — jest wolna, chętnych zaraz będzie dziesięciu.", " — " + interceptorName + " dotknął tyle, żeby zepsuć, za mało, żeby mieć!"),
+                PassOutcome.Deflected => Pick(" — " + interceptorName + " trąca piłkę, która pozostaje niczyja!", " — rykoszet po nodze " + interceptorName + " i futbolówka szuka nowego właściciela!", " — " + interceptorName + " odbija piłkę, a plan taktyczny przechodzi w improwizację!", " — " + interceptorName + " dokłada nogę i robi z tego loterię!", " — " + interceptorName + " muska piłkę — jest wolna, chętnych zaraz będzie dziesięciu.", " — " + interceptorName + " dotknął tyle, żeby zepsuć, za mało, żeby mieć!"),
                 _ => receiverMiscontrol
                     ? Pick(" — piłka trafia w " + Name(receiver) + ", odbija mu się od głowy i ląduje tuż obok!", " — " + Name(receiver) + " miał problemy z przyjęciem: futbolówka odskakuje od jego łepetyny kilka metrów dalej.", " — adres był dobry, tylko odbiorca nie doczytał instrukcji! Piłka odbija się od " + Name(receiver) + " i ucieka w bok.", " — " + Name(receiver) + " nie zamortyzował tej piłki. Odbiła mu się od głowy i poszła w swoją stronę.", " — przyjęcie jak od bandy! " + Name(receiver) + " odbija piłkę głową w przypadkowe miejsce.", " — " + Name(receiver) + " był na miejscu, ale przyjęcie kompletnie mu nie wyszło i piłka odskakuje w bok.", " — trafione idealnie w " + Accusative(receiver) + ", ale on kompletnie nie opanował tej piłki!")
                     : Pick(" — niedokładnie, piłka nie znajduje adresata.", " — aj, futbolu kochany! Pomysł reprezentacyjny, wykonanie okręgowe.", " — podanie z gatunku: adres znany, przesyłka zaginęła.", " — jak wszyscy widzą, adresata akurat nie było widać.", " — piłka poszła swoją drogą. Zawodnicy inną.", " — nie tak nerwowo! Futbolówka jest już daleko od kolegów.", " — podanie do przestrzeni. Przestrzeń przyjęła bez pretensji.", " — zamysł godny mistrza, adres godny poprawki.", " — piłka wybrała wolność. Trudno jej się dziwić przy tej taktyce.")
@@ -688,8 +688,8 @@ namespace TacticsFootball.Game
             // Only a complete dangerous pass earns the PassKey moment. Every incomplete pass
             // counts as PassLost. A safe complete pass gets no moment and so no flavour.
             bool dangerPass = InOpponentBox(team, to) || forward >= 2 || distance > 4;
-            CommentaryMoment? passMoment = (CommentaryMoment?)((outcome != PassOutcome.Complete) ? CommentaryMoment.PassLost : (dangerPass ? CommentaryMoment.PassKey : (CommentaryMoment?)null));
-            bool successful = outcome == PassOutcome.Complete;
+            CommentaryMoment? passMoment = (CommentaryMoment?)((outcome != PassOutcome.Completed) ? CommentaryMoment.PassLost : (dangerPass ? CommentaryMoment.PassKey : (CommentaryMoment?)null));
+            bool successful = outcome == PassOutcome.Completed;
             // On a miscontrol the flavour is about the receiver's bad touch rather than the
             // passer.
             return Assemble(action + result,
@@ -734,11 +734,11 @@ namespace TacticsFootball.Game
                 saveResult = goalkeeperDives
                     ? attempt.Outcome switch
                     {
-                        ShotOutcome.Saved => Pick(
+                        ShotOutcome.Caught => Pick(
                             " — bramkarz rzuca się i chwyta piłkę w locie!",
                             " — pełne wyciągnięcie bramkarza, pewny chwyt i koniec zagrożenia!",
                             " — golkiper leci do piłki i zamyka ją w rękawicach!"),
-                        ShotOutcome.SavedByHead => Pick(
+                        ShotOutcome.Deflected => Pick(
                             " — piłka trafia bramkarza prosto w głowę i odbija się w pole!",
                             " — golkiper broni... twarzą! Futbolówka wraca do gry!",
                             " — strzał zatrzymany głową bramkarza. To też się liczy!"),
@@ -746,7 +746,7 @@ namespace TacticsFootball.Game
                             " — GOOOL! Bramkarz rzuca się rozpaczliwie, ale piłka jest poza jego zasięgiem!",
                             " — GOOOL! Golkiper leci w stronę strzału, lecz nie ma szans go dosięgnąć!",
                             " — PIŁKA W SIATCE! Parada tylko podkreśla, jak dobrze było to uderzone!"),
-                        ShotOutcome.Miss => Pick(
+                        ShotOutcome.OffTarget => Pick(
                             " — bramkarz rzuca się za piłką, ale ta i tak mija bramkę.",
                             " — golkiper wyciąga się w locie; strzał przechodzi obok słupka.",
                             " — efektowna próba bramkarza, niecelne uderzenie i wynik bez zmian."),
@@ -769,21 +769,21 @@ namespace TacticsFootball.Game
                             " — PIŁKA W SIATCE! Akcja nabierała tempa i znalazła najlepsze możliwe zakończenie!",
                             " — JEST! Bramkarz bez szans, obrońcy bez odpowiedzi, strzelec ma pełne prawo do radości!",
                             " — GOOOL! Szybko, zdecydowanie i prosto do historii tego meczu!"),
-                        ShotOutcome.Saved => Pick(
+                        ShotOutcome.Caught => Pick(
                             " — bramkarz pewnie chwyta futbolówkę.",
                             " — prosto w ręce bramkarza. Uprzejmie, niemal z dedykacją.",
                             " — bramkarz łapie i nawet nie musi poprawiać fryzury.",
                             " — strzał ambitny, bramkarz spokojny, kibice odrobinę mniej.",
                             " — złapane! Bramkarz przytula piłkę jak wygraną w loterii.",
                             " — bramkarz dziękuje za podanie. Bo strzałem trudno to nazwać."),
-                        ShotOutcome.SavedByHead => Pick(
+                        ShotOutcome.Deflected => Pick(
                             " — prosto w głowę bramkarza! Piłka odbita, godność chwilowo również.",
                             " — golkiper broni twarzą i futbolówka wraca w pole!",
                             " — piłka trafia bramkarza w czubek głowy i odbija się od bramki!",
                             " — głowa bramkarza na posterunku! Strzał zatrzymany w najmniej subtelny sposób.",
                             " — bramkarz nawet nie zdążył podnieść rąk. Na szczęście miał głowę.",
                             " — huk w głowę golkipera i piłka znów jest w grze!"),
-                        ShotOutcome.Miss => Pick(
+                        ShotOutcome.OffTarget => Pick(
                             " — zabrakło precyzji, piłka mija bramkę.",
                             " — aj, futbolu kochany! Bramka była duża, ale nie dość duża.",
                             " — wysoko nad bramką. Gołębie na dachu właśnie zmieniły sektor.",
@@ -796,7 +796,7 @@ namespace TacticsFootball.Game
                             " — jeszcze leci... i niech leci. Bramce nic nie grozi.",
                             " — minimalnie obok! O centymetry od radości, o kilometry od gola.",
                             " — piłka muska słupek z zewnątrz. Bramkarz udaje, że panował nad sytuacją."),
-                        ShotOutcome.Blocked => Pick(
+                        ShotOutcome.BlockedDefender => Pick(
                             " — rywal ofiarnie blokuje uderzenie.",
                             " — blok w ostatniej chwili! Piłka nie przechodzi.",
                             " — broniący nadstawia wszystko, co regulamin pozwala nadstawić!",
@@ -812,9 +812,9 @@ namespace TacticsFootball.Game
             }
 
             string result = saveResult;
-            // A goal off the post or bar replaces the normal result. GoalKind None keeps the plain
+            // A goal off the post or bar replaces the normal result. GoalKind Direct keeps the plain
             // goal line.
-            if (attempt.GoalScored && attempt.GoalKind != ShotGoalKind.None)
+            if (attempt.GoalScored && attempt.GoalKind != ShotGoalKind.Direct)
             {
                 result = attempt.GoalKind == ShotGoalKind.Crossbar
                     ? Pick(
@@ -831,9 +831,9 @@ namespace TacticsFootball.Game
 
             // Woodwork and far-over-the-bar misses replace the miss line chosen above. The
             // woodwork check comes first.
-            if (attempt.Outcome == ShotOutcome.Miss && attempt.Miss.HitsWoodwork)
+            if (attempt.Outcome == ShotOutcome.OffTarget && attempt.Miss.HitsWoodwork)
             {
-                result = attempt.Miss.Kind == ShotMissKind.HighPast
+                result = attempt.Miss.Kind == ShotMissKind.Crossbar
                     ? Pick(
                         " — POPRZECZKA! Huk na cały stadion i piłka wraca na murawę!",
                         " — w poprzeczkę! Jeszcze drga, a strzelec łapie się za głowę.",
@@ -844,7 +844,7 @@ namespace TacticsFootball.Game
                         " — trafił w słupek! Bramkarz oddycha, kibice łapią się za głowy.",
                         " — SŁUPEK! Milimetry zdecydowały, że to nie jest gol.");
             }
-            else if (attempt.Outcome == ShotOutcome.Miss && attempt.Miss.Kind == ShotMissKind.FarOverBar)
+            else if (attempt.Outcome == ShotOutcome.OffTarget && attempt.Miss.Kind == ShotMissKind.High)
             {
                 result = Pick(
                     " — Panu Bogu w okno! Piłka wysoko ponad poprzeczką.",
@@ -857,7 +857,7 @@ namespace TacticsFootball.Game
             CommentaryMoment? shotMoment = attempt.Outcome switch
             {
                 ShotOutcome.Goal => CommentaryMoment.Goal,
-                ShotOutcome.Miss => CommentaryMoment.ShotMissed,
+                ShotOutcome.OffTarget => CommentaryMoment.ShotMissed,
                 _ => CommentaryMoment.ShotStopped
             };
             return Assemble(action + result,
@@ -961,7 +961,7 @@ namespace TacticsFootball.Game
             // carrier. Example: Home carrier at X=5, defender at X=4.
             int relativeX = defender.Coord.X - carrier.Coord.X;
             int relativeY = defender.Coord.Y - carrier.Coord.Y;
-            int sign = carrier.Team == Team.Home ? 1 : -1;
+            int sign = carrier.Team == Team.TeamA ? 1 : -1;
             string action;
 
             // Only adjacent cells get directional wording: behind, side or diagonal. Any other
@@ -987,7 +987,7 @@ namespace TacticsFootball.Game
             {
                 TackleOutcome.CleanWin => Pick(" — znakomity odbiór, piłka wygrana czysto!", " — zabiera piłkę zgodnie z przepisami i prawami fizyki!", " — chirurgiczna precyzja, rywal bez futbolówki!", " — czysto jak po analizie VAR, można ruszać z kontrą!", " — odbiór podręcznikowy! Strona 12, rysunek 3, wykonanie wzorowe!", " — piłka zmienia właściciela bez paragonu i bez faulu!", " — perfekcyjny timing! Rywal nawet nie zdążył się zdziwić.", " — wyszedł z tego pojedynku z piłką i z brawami trybun!"),
                 TackleOutcome.BallLoose => Pick(" — wybija piłkę spod nóg, futbolówka jest niczyja!", " — piłka uwolniona, teraz każdy jest jej najlepszym przyjacielem!", " — kontakt skuteczny, posiadanie chwilowo bezpańskie!", " — futbolówka wyskakuje z pojedynku jak korek z butelki!", " — piłka wybita! Ogłaszamy krótki przetarg na nowego posiadacza!"),
-                TackleOutcome.Deflected => Pick(" — rywal osłania piłkę i utrzymuje posiadanie.", " — " + RoleNoun(carrier) + " stoi twardo, a odbierający zabrał głównie powietrze.", " — wślizg efektowny, piłka zupełnie niewzruszona.", " — rywal nawet się nie zachwiał. To zabolało bardziej niż upadek.", " — próba była, odbioru nie odnotowano.", " — " + RoleNoun(carrier) + " zasłonił piłkę ciałem. Ciało ma do tego świetne warunki."),
+                TackleOutcome.AttackerKeeps => Pick(" — rywal osłania piłkę i utrzymuje posiadanie.", " — " + RoleNoun(carrier) + " stoi twardo, a odbierający zabrał głównie powietrze.", " — wślizg efektowny, piłka zupełnie niewzruszona.", " — rywal nawet się nie zachwiał. To zabolało bardziej niż upadek.", " — próba była, odbioru nie odnotowano.", " — " + RoleNoun(carrier) + " zasłonił piłkę ciałem. Ciało ma do tego świetne warunki."),
                 _ => Pick(
                     " — spóźniony! Rywal mija go i gra dalej.",
                     " — wślizg po czasie, piłkarz już w następnej scenie.",
@@ -1395,7 +1395,7 @@ namespace TacticsFootball.Game
             if (line.IndexOf("{num}", StringComparison.Ordinal) < 0)
                 return line;
 
-            string side = player.Team == Team.Home ? "A" : "B";
+            string side = player.Team == Team.TeamA ? "A" : "B";
             return line.Replace("{num}", $"<num={side}>{player.ShirtNumber}</num>");
         }
 
@@ -1415,7 +1415,7 @@ namespace TacticsFootball.Game
             if (UnityEngine.Random.value > FlavourChance(moment))
                 return string.Empty;
 
-            string line = PickFresh(NationLines(team == Team.Home ? _nationA : _nationB, moment));
+            string line = PickFresh(NationLines(team == Team.TeamA ? _nationA : _nationB, moment));
             if (line == null)
                 return string.Empty;
 
@@ -1483,7 +1483,7 @@ namespace TacticsFootball.Game
         {
             // Configured nations take priority. Lookup by name is used only when the side has no
             // configured nation.
-            NationalTeam? configured = player.Team == Team.Home ? _nationA : _nationB;
+            NationalTeam? configured = player.Team == Team.TeamA ? _nationA : _nationB;
             if (configured.HasValue)
                 return configured;
 
@@ -2533,10 +2533,10 @@ namespace TacticsFootball.Game
             {
                 return outcome switch
                 {
-                    ShotOutcome.Saved => Pick(
+                    ShotOutcome.Caught => Pick(
                         " — Donnarumma wyciąga rękę na pełną długość i pewnie chwyta futbolówkę!",
                         " — te dłonie zamykają piłkę jak sejf. Donnarumma bez cienia problemu!"),
-                    ShotOutcome.SavedByHead => Pick(
+                    ShotOutcome.Deflected => Pick(
                         " — dodatkowy metr zasięgu Donnarummy robi różnicę! Piłka wybita!",
                         " — Donnarumma rozkłada te swoje ramiona i sięga tam, gdzie nikt inny by nie doleciał!",
                         " — przy takim zasięgu bramka robi się nagle mniejsza. Donnarumma odbija!"),
@@ -2916,13 +2916,13 @@ namespace TacticsFootball.Game
             return style.Dominant switch
             {
                 TeamStyleTrait.Possession => PossessionStyleLines(moment),
-                TeamStyleTrait.DirectAttack => DirectStyleLines(moment),
+                TeamStyleTrait.Direct => DirectStyleLines(moment),
                 TeamStyleTrait.Cautious => CautiousStyleLines(moment),
                 TeamStyleTrait.Adventurous => AdventurousStyleLines(moment),
                 TeamStyleTrait.Passive => PassiveStyleLines(moment),
                 TeamStyleTrait.Pressing => PressingStyleLines(moment),
-                TeamStyleTrait.ThroughCentre => NarrowStyleLines(moment),
-                TeamStyleTrait.OffWings => WideStyleLines(moment),
+                TeamStyleTrait.Narrow => NarrowStyleLines(moment),
+                TeamStyleTrait.Wide => WideStyleLines(moment),
                 _ => BalancedStyleLines(moment)
             };
         }
@@ -3178,13 +3178,13 @@ namespace TacticsFootball.Game
             return trait switch
             {
                 TeamStyleTrait.Possession => "cierpliwe rozgrywanie",
-                TeamStyleTrait.DirectAttack => "piłka najkrótszą drogą do bramki",
+                TeamStyleTrait.Direct => "piłka najkrótszą drogą do bramki",
                 TeamStyleTrait.Cautious => "asekuracja i zero ryzyka",
                 TeamStyleTrait.Adventurous => "gra va banque",
                 TeamStyleTrait.Passive => "głęboki blok i czekanie na błąd",
                 TeamStyleTrait.Pressing => "pressing od pierwszej minuty",
-                TeamStyleTrait.ThroughCentre => "ciasna gra środkiem",
-                TeamStyleTrait.OffWings => "futbol rozciągnięty na skrzydła",
+                TeamStyleTrait.Narrow => "ciasna gra środkiem",
+                TeamStyleTrait.Wide => "futbol rozciągnięty na skrzydła",
                 _ => "spokojna równowaga"
             };
         }

@@ -111,7 +111,7 @@ namespace TacticsFootball.Game
 
         // Połączenie sieciowe (null = gra lokalna).
         private IMatchLink _net;
-        private Team _localTeam = Team.A;
+        private Team _localTeam = Team.TeamA;
         /// <summary>
         /// Set after a local command is sent to the peer. Input stays blocked until a reply
         /// arrives, the command is rejected, or the state is replaced.
@@ -137,7 +137,7 @@ namespace TacticsFootball.Game
         private bool _inspectionOverlayActive;
 
         private TeamStyle _computerStyle = TeamStyle.Neutral;
-        private AiDifficulty _computerDifficulty = AiDifficulty.Regular;
+        private AiDifficulty _computerDifficulty = AiDifficulty.Normal;
 
         /// <summary>
         /// Always true in local play. Online, true only while the active team is this client's
@@ -199,12 +199,12 @@ namespace TacticsFootball.Game
             SyncAllPositions();
             SyncBall();
             FocusAttentionAfterAction();
-            MatchCommentary.Configure(_state.Config, _hud.Nation(Team.A), _hud.Nation(Team.B));
-            _computerStyle = NationalTeams.Style(_hud.Nation(Team.B));
+            MatchCommentary.Configure(_state.Config, _hud.Nation(Team.TeamA), _hud.Nation(Team.TeamB));
+            _computerStyle = NationalTeams.Style(_hud.Nation(Team.TeamB));
             _computerDifficulty = DifficultyPreferences.Level;
             // No match log is written while stored goal clips are played back.
             if (_goalReplay == null)
-                _log = MatchLogWriter.Create(_state, _hud.TeamName(Team.A), _hud.TeamName(Team.B),
+                _log = MatchLogWriter.Create(_state, _hud.TeamName(Team.TeamA), _hud.TeamName(Team.TeamB),
                     _net == null ? "jeden gracz (Ty = A, komputer = B)" : _net.TranscriptLabel);
             gameObject.AddComponent<MatchGamepadInput>().Init(this, _board, _hud, _cameraController);
             EnterIdle();
@@ -214,7 +214,7 @@ namespace TacticsFootball.Game
                 StartCoroutine(RunGoalReplays());
             }
             else
-                ShowMatchEvent(MatchCommentary.KickOff(_hud.TeamName(Team.A), Team.A), Team.A);
+                ShowMatchEvent(MatchCommentary.KickOff(_hud.TeamName(Team.TeamA), Team.TeamA), Team.TeamA);
         }
 
         // Odtwarzanie zapisanych powtórek goli, klip po klipie.
@@ -276,8 +276,8 @@ namespace TacticsFootball.Game
         {
             // The clip's start score does not include the goal being replayed, so one is added to
             // the scoring side. Example: start 1:0, Team B scores, so 1:1 is shown.
-            int scoreA = clip.Start.ScoreA + (clip.ScoringTeam == Team.A ? 1 : 0);
-            int scoreB = clip.Start.ScoreB + (clip.ScoringTeam == Team.B ? 1 : 0);
+            int scoreA = clip.Start.ScoreA + (clip.ScoringTeam == Team.TeamA ? 1 : 0);
+            int scoreB = clip.Start.ScoreB + (clip.ScoringTeam == Team.TeamB ? 1 : 0);
             _hud.SetReplayScore(scoreA, scoreB);
             var scorer = _hud.TeamName(clip.ScoringTeam);
             // The assist part is left out entirely when the clip has no assistant.
@@ -519,8 +519,8 @@ namespace TacticsFootball.Game
         {
             switch (_hud.CameraView)
             {
-                case CameraView.TopDown: return upwards ? CameraView.TopDown : CameraView.Broadcast;
-                case CameraView.ThirdPerson: return upwards ? CameraView.Broadcast : CameraView.ThirdPerson;
+                case CameraView.TopDown: return upwards ? CameraView.TopDown : CameraView.Isometric;
+                case CameraView.ThirdPerson: return upwards ? CameraView.Isometric : CameraView.ThirdPerson;
                 default: return upwards ? CameraView.TopDown : CameraView.ThirdPerson;
             }
         }
@@ -562,7 +562,7 @@ namespace TacticsFootball.Game
                 // On a draw the local team is declared winner. Otherwise the side with more goals
                 // wins.
                 var winner = _state.ScoreA == _state.ScoreB ? _localTeam :
-                    _state.ScoreA > _state.ScoreB ? Team.A : Team.B;
+                    _state.ScoreA > _state.ScoreB ? Team.TeamA : Team.TeamB;
                 _state.DebugFinishMatch(winner);
                 // Any wait for the peer is dropped, since the match is now over.
                 _awaitingNet = false;
@@ -752,7 +752,7 @@ namespace TacticsFootball.Game
             if (player == null) return;
             // In local play the human always controls Team A.
             bool isLocalPlayer = _net == null
-                ? player.Team == Team.A
+                ? player.Team == Team.TeamA
                 : player.Team == _localTeam;
             if (!isLocalPlayer)
             {
@@ -924,7 +924,7 @@ namespace TacticsFootball.Game
         {
             if (player == null || !player.IsGoalkeeper || from.Y == to.Y)
                 return false;
-            int lineX = player.Team == Team.A ? 0 : _state.Config.Width - 1;
+            int lineX = player.Team == Team.TeamA ? 0 : _state.Config.Width - 1;
             if (from.X != lineX || to.X != lineX) return false;
             double half = _state.Config.GoalWidthCells / 2.0;
             double lower = _state.Config.Height / 2.0 - half;
@@ -1223,7 +1223,7 @@ namespace TacticsFootball.Game
         /// </summary>
         private bool IsHeadBounceMiss(
             bool goalkeeperPunt, PassAttempt attempt, GridCoord intended, GridCoord destination) =>
-            goalkeeperPunt && attempt.Outcome == PassOutcome.Miss &&
+            goalkeeperPunt && attempt.Outcome == PassOutcome.Failed &&
             !_state.BallOwnerId.HasValue &&
             intended.ChebyshevDistanceTo(destination) <= 2;
 
@@ -1249,7 +1249,7 @@ namespace TacticsFootball.Game
         private void OnPassAnimationComplete(PassOutcome outcome, int passerId, Team passingTeam,
             bool headBounce = false)
         {
-            bool successful = outcome == PassOutcome.Success;
+            bool successful = outcome == PassOutcome.Completed;
             _inputLocked = false;
             _cameraController.ClearAim();
             FlushMatchEvent();
@@ -1357,8 +1357,8 @@ namespace TacticsFootball.Game
             if (!lob) GetShotCurve(shooter, target, out curveDirection, out curveAmount);
             _board.ShowShotLine(shooter.Coord, worldTarget, curveDirection, curveAmount, lob);
             if (_views.TryGetValue(shooter.Id, out var shooterView))
-                shooterView.TurnToFaceWorldPoint(worldTarget, ShotFacingTurnDuration);
-            var goalTeam = shooter.Team == Team.A ? Team.B : Team.A;
+                shooterView.TurnToFaceWorldPoint(worldTarget, ShotFacingTurnDuration, null);
+            var goalTeam = shooter.Team == Team.TeamA ? Team.TeamB : Team.TeamA;
             var keeper = _state.Goalkeeper(goalTeam);
             // Colour is relative to the best cell on screen. Example: best 0.4 and this cell 0.2
             // gives 0.5. When the best is about zero, 0.5 is used to avoid dividing by zero.
@@ -1434,7 +1434,7 @@ namespace TacticsFootball.Game
             // The keeper dives only when there is no standing catch and the shot was not blocked.
             // The keeper found here replaces the one from the catch check for the commentary.
             bool keeperDives = catchKind == GoalkeeperCatchKind.None &&
-                attempt.Outcome != ShotOutcome.Blocked &&
+                attempt.Outcome != ShotOutcome.Deflected &&
                 GoalkeeperWillDiveForShot(shooter, target, attempt, out keeper, out _);
             QueueMatchEvent(lob
                 ? MatchCommentary.Lob(shooter, context.ActorFrom, target, attempt, keeper, keeperDives,
@@ -1482,7 +1482,7 @@ namespace TacticsFootball.Game
                     PlayGoalkeeperStandingCatch(catchingKeeper, visualShotTarget,
                         catchKind == GoalkeeperCatchKind.High,
                         goalkeeperReactionDelay);
-                else goalkeeperDives = attempt.Outcome != ShotOutcome.Blocked &&
+                else goalkeeperDives = attempt.Outcome != ShotOutcome.Deflected &&
                     PlayGoalkeeperDiveForShot(
                         shooter, target, visualShotTarget, attempt,
                         goalkeeperReactionDelay);
@@ -1513,8 +1513,8 @@ namespace TacticsFootball.Game
         {
             if (!GoalkeeperWillDiveForShot(shooter, target, attempt, out var keeper, out var keeperView))
                 return false;
-            bool goalIsSaved = attempt.Outcome == ShotOutcome.Saved ||
-                attempt.Outcome == ShotOutcome.Blocked;
+            bool goalIsSaved = attempt.Outcome == ShotOutcome.Caught ||
+                attempt.Outcome == ShotOutcome.Deflected;
             var diveLanding = ChooseGoalkeeperDiveLanding(keeper, keeperView, target, attempt);
             keeperView.PlayGoalkeeperDive(worldTarget, goalIsSaved, delay, diveLanding);
             return true;
@@ -1603,7 +1603,7 @@ namespace TacticsFootball.Game
             keeper = null;
             keeperView = null;
             if (shooter == null) return false;
-            keeper = _state.Goalkeeper(shooter.Team == Team.A ? Team.B : Team.A);
+            keeper = _state.Goalkeeper(shooter.Team == Team.TeamA ? Team.TeamB : Team.TeamA);
             if (keeper == null || !_views.TryGetValue(keeper.Id, out keeperView)) return false;
             if (!_board.TryWorldToGrid(keeperView.transform.position, out var keeperCell) ||
                 !_state.IsInOwnPenaltyArea(keeper.Team, keeperCell))
@@ -1623,7 +1623,7 @@ namespace TacticsFootball.Game
         {
             keeper = null;
             keeperView = null;
-            if (shooter == null || attempt.Outcome != ShotOutcome.Saved) return GoalkeeperCatchKind.None;
+            if (shooter == null || attempt.Outcome != ShotOutcome.Caught) return GoalkeeperCatchKind.None;
             keeper = _state.Goalkeeper(shooter.Team.Opponent());
             if (keeper == null || !_views.TryGetValue(keeper.Id, out keeperView) ||
                 !_board.TryWorldToGrid(keeperView.transform.position, out var keeperCell) ||
@@ -1650,22 +1650,22 @@ namespace TacticsFootball.Game
             {
                 if (_board.TryWorldToGrid(keeperView.transform.position, out var currentKeeperCell))
                     keeperCell = currentKeeperCell;
-                if (attempt.Outcome == ShotOutcome.Saved)
+                if (attempt.Outcome == ShotOutcome.Caught)
                     contactPosition = keeperView.GoalkeeperSaveContactPosition;
-                else if (attempt.Outcome == ShotOutcome.Blocked)
+                else if (attempt.Outcome == ShotOutcome.Deflected)
                     contactPosition = keeperView.HeadContactPosition;
             }
             string branchName;
             if (catchKind == GoalkeeperCatchKind.Body) branchName = "chwyt-stojący";
             else if (catchKind == GoalkeeperCatchKind.High) branchName = "chwyt-wysoki";
-            else if (attempt.Outcome == ShotOutcome.Blocked) branchName = "odbicie-głową-bramkarza";
-            else if (goalkeeperDives && (attempt.Outcome == ShotOutcome.Saved ||
-                                         attempt.Outcome == ShotOutcome.Blocked))
+            else if (attempt.Outcome == ShotOutcome.Deflected) branchName = "odbicie-głową-bramkarza";
+            else if (goalkeeperDives && (attempt.Outcome == ShotOutcome.Caught ||
+                                         attempt.Outcome == ShotOutcome.Deflected))
                 branchName = "rękawice-w-paradzie";
             else if (goalkeeperDives) branchName = "nieudana-parada";
             else if (attempt.Miss.HitsWoodwork)
                 branchName = $"obramowanie-{attempt.Miss.Kind}";
-            else if (attempt.Outcome == ShotOutcome.Miss) branchName = "pudło-szerokie";
+            else if (attempt.Outcome == ShotOutcome.OffTarget) branchName = "pudło-szerokie";
             else if (attempt.GoalKind != ShotGoalKind.Direct)
                 branchName = $"gol-od-{attempt.GoalKind}";
             else branchName = "prosty-tor";
@@ -1682,8 +1682,8 @@ namespace TacticsFootball.Game
         public static bool ShouldGoalkeeperDive(
             bool eliteGoalkeeper, ShotOutcome outcome, int targetDistance) =>
             eliteGoalkeeper
-                ? outcome == ShotOutcome.Saved || outcome == ShotOutcome.Blocked
-                    || outcome == ShotOutcome.Goal || outcome == ShotOutcome.Miss
+                ? outcome == ShotOutcome.Caught || outcome == ShotOutcome.Deflected
+                    || outcome == ShotOutcome.Goal || outcome == ShotOutcome.OffTarget
                 : outcome == ShotOutcome.Goal && targetDistance > 1;
 
 
@@ -1719,9 +1719,9 @@ namespace TacticsFootball.Game
             }
             if (shooter != null) ReactCrowdToShot(attempt.Outcome, shooter.Team, shooterId);
             if (_views.TryGetValue(shooterId, out var shooterView)) shooterView.PlayHeadShake();
-            _hud.SetHint(attempt.Outcome == ShotOutcome.Saved ? "Bramkarz łapie piłkę." :
-                attempt.Outcome == ShotOutcome.Blocked ? "Piłka odbija się od głowy bramkarza." :
-                attempt.Outcome == ShotOutcome.Miss
+            _hud.SetHint(attempt.Outcome == ShotOutcome.Caught ? "Bramkarz łapie piłkę." :
+                attempt.Outcome == ShotOutcome.Deflected ? "Piłka odbija się od głowy bramkarza." :
+                attempt.Outcome == ShotOutcome.OffTarget
                     ? (attempt.Miss.Kind == ShotMissKind.Post ? "Słupek! Piłka wraca do gry."
                     : attempt.Miss.Kind == ShotMissKind.Crossbar ? "Poprzeczka! Piłka wraca do gry."
                     : attempt.Miss.Kind == ShotMissKind.High ? "Strzał wysoko ponad bramką."
@@ -1736,11 +1736,11 @@ namespace TacticsFootball.Game
             foreach (var kvp in _views)
             {
                 var role = kvp.Value.Team == scoringTeam
-                    ? GoalReactionRole.Celebrating
-                    : GoalReactionRole.Devastated;
+                    ? GoalReactionRole.Scoring
+                    : GoalReactionRole.Conceding;
                 // Each player gets a different seed from the shared one. The multiplier differs
                 // between celebrating and devastated roles.
-                int seed = reactionSeed + kvp.Value.PlayerId * (role == GoalReactionRole.Celebrating ? 11 : 17);
+                int seed = reactionSeed + kvp.Value.PlayerId * (role == GoalReactionRole.Scoring ? 11 : 17);
                 kvp.Value.PlayGoalReaction(role, seed);
             }
             _crowd?.PlayGoalReaction(scoringTeam, reactionSeed);
@@ -1758,14 +1758,14 @@ namespace TacticsFootball.Game
             int seed = CrowdReactionSeed(passerId, 101 + (int)outcome);
             switch (outcome)
             {
-                case PassOutcome.Success:
+                case PassOutcome.Completed:
                     _crowd?.PlayGoodPlayReaction(passingTeam, seed);
                     break;
                 case PassOutcome.Intercepted:
-                case PassOutcome.Tackled:
+                case PassOutcome.Deflected:
                     _crowd?.PlayDuelReaction(passingTeam.Opponent(), passingTeam, seed);
                     break;
-                case PassOutcome.Miss:
+                case PassOutcome.Failed:
                     _crowd?.PlayBadPlayReaction(passingTeam, seed);
                     break;
             }
@@ -1774,9 +1774,9 @@ namespace TacticsFootball.Game
         private void ReactCrowdToTackle(TackleOutcome outcome,
             PlayerState tackler, PlayerState carrier)
         {
-            if (tackler == null || carrier == null || outcome == TackleOutcome.Missed) return;
-            bool tacklerWon = outcome == TackleOutcome.Win ||
-                outcome == TackleOutcome.BouncingBallClaimed;
+            if (tackler == null || carrier == null || outcome == TackleOutcome.Rejected) return;
+            bool tacklerWon = outcome == TackleOutcome.CleanWin ||
+                outcome == TackleOutcome.BallLoose;
             Team primary = tacklerWon ? tackler.Team : carrier.Team;
             Team secondary = tacklerWon ? carrier.Team : tackler.Team;
             _crowd?.PlayDuelReaction(primary, secondary,
@@ -1787,9 +1787,9 @@ namespace TacticsFootball.Game
             int shooterId)
         {
             int seed = CrowdReactionSeed(shooterId, 307 + (int)outcome);
-            if (outcome == ShotOutcome.Miss)
+            if (outcome == ShotOutcome.OffTarget)
                 _crowd?.PlayBadPlayReaction(shootingTeam, seed);
-            else if (outcome != ShotOutcome.Goal && outcome != ShotOutcome.SavedWithGloves)
+            else if (outcome != ShotOutcome.Goal && outcome != ShotOutcome.Deflected)
                 _crowd?.PlayDuelReaction(shootingTeam.Opponent(), shootingTeam, seed);
         }
 
@@ -1887,8 +1887,8 @@ namespace TacticsFootball.Game
             var woodworkImpact = GoalWoodworkImpact(target, attempt.GoalKind,
                 !isLob && _state.IsUpperCornerForwardShot(shooter, target));
             PlayerView savingKeeper = null, deflectingKeeper = null;
-            bool saved = attempt.Outcome == ShotOutcome.Saved;
-            if (attempt.Outcome == ShotOutcome.Blocked)
+            bool saved = attempt.Outcome == ShotOutcome.Caught;
+            if (attempt.Outcome == ShotOutcome.Deflected)
             {
                 var blockingKeeper = _state.Goalkeeper(shooter.Team.Opponent());
                 if (blockingKeeper != null)
@@ -1901,7 +1901,7 @@ namespace TacticsFootball.Game
                          shooter, target, attempt, out _, out var keeperView))
                 savingKeeper = keeperView;
             var miss = attempt.Miss;
-            if (attempt.Outcome == ShotOutcome.Miss && miss.Kind != ShotMissKind.Wide)
+            if (attempt.Outcome == ShotOutcome.OffTarget && miss.Kind != ShotMissKind.Wide)
             {
                 // Rests on the loose-ball cell if there is one, otherwise on the target.
                 var resting = attempt.LooseBallCoord ?? target;
@@ -2483,7 +2483,7 @@ namespace TacticsFootball.Game
         {
             if (goalKind == ShotGoalKind.Crossbar)
                 return _board.CrossbarWorld(target);
-            if (goalKind == ShotGoalKind.GoalPost)
+            if (goalKind == ShotGoalKind.Post)
             {
                 // Targets in the lower half of the rows hit the -1 post, the rest the +1 post.
                 // Upper-corner shots hit the post just under the crossbar.
@@ -2556,10 +2556,10 @@ namespace TacticsFootball.Game
             _inputLocked = true;
             ClearActionAttention();
             PlayerView tacklerView = null, carrierView = null;
-            bool tacklerWon = attempt.Outcome == TackleOutcome.Win ||
-                attempt.Outcome == TackleOutcome.BouncingBallClaimed;
+            bool tacklerWon = attempt.Outcome == TackleOutcome.CleanWin ||
+                attempt.Outcome == TackleOutcome.BallLoose;
             ReactCrowdToTackle(attempt.Outcome, tackler, victim);
-            bool slidingContact = tacklerWon && attempt.Approach == TackleApproach.Sliding;
+            bool slidingContact = tacklerWon && attempt.Approach == TackleApproach.Side;
             if (_views.TryGetValue(tackler.Id, out tacklerView))
             {
                 tacklerView.FaceWorldPoint(_board.GridToWorld(victim.Coord));
@@ -2578,9 +2578,9 @@ namespace TacticsFootball.Game
             // The hint is shown only after both tackle animations have ended.
             StartCoroutine(FinishTacklePresentation(tacklerView, carrierView, attempt.Outcome switch
             {
-                TackleOutcome.Win => "Czysty odbiór — piłka przejęta.",
-                TackleOutcome.BouncingBallClaimed => "Piłka wybita — jest luźna.",
-                TackleOutcome.ControlRetained => "Przeciwnik utrzymał piłkę.",
+                TackleOutcome.CleanWin => "Czysty odbiór — piłka przejęta.",
+                TackleOutcome.BallLoose => "Piłka wybita — jest luźna.",
+                TackleOutcome.AttackerKeeps => "Przeciwnik utrzymał piłkę.",
                 _ => "Nieudany odbiór — obrońca minięty."
             }));
         }
@@ -2602,13 +2602,13 @@ namespace TacticsFootball.Game
         private void PlayTackleEmotes(
             TackleOutcome outcome, int tacklerId, int carrierId)
         {
-            if (outcome == TackleOutcome.Win ||
-                outcome == TackleOutcome.BouncingBallClaimed)
+            if (outcome == TackleOutcome.CleanWin ||
+                outcome == TackleOutcome.BallLoose)
             {
                 if (_views.TryGetValue(carrierId, out var victimView))
                     victimView.PlayHeadShake();
             }
-            else if (outcome == TackleOutcome.Beaten &&
+            else if (outcome == TackleOutcome.DefenderBeaten &&
                      _views.TryGetValue(tacklerId, out var tacklerView))
                 tacklerView.PlayHeadShake();
         }
@@ -2661,7 +2661,7 @@ namespace TacticsFootball.Game
             var targets = _state.GetLegalPassTargets();
             var keys = new List<(double Angle, double Distance, int Id)>(targets.Count);
             // Team A attacks towards growing X and Team B towards shrinking X.
-            int forwardSign = passer.Team == Team.A ? 1 : -1;
+            int forwardSign = passer.Team == Team.TeamA ? 1 : -1;
             foreach (var target in targets)
             {
                 double forward = (target.Coord.X - passer.Coord.X) * forwardSign;
@@ -2987,19 +2987,19 @@ namespace TacticsFootball.Game
             _hud.SetHint(rejection switch
             {
                 CommandRejection.MatchOver => "Mecz jest zakończony.",
-                CommandRejection.NotYourTeamTurn => "Ruch przeciwnika — poczekaj na swoją turę.",
+                CommandRejection.NotYourTurn => "Ruch przeciwnika — poczekaj na swoją turę.",
                 CommandRejection.NotYourPlayer => "To nie jest zawodnik twojej drużyny.",
-                CommandRejection.UnknownPlayer => "Nie ma takiego zawodnika.",
+                CommandRejection.NoSuchPlayer => "Nie ma takiego zawodnika.",
                 CommandRejection.PlayerAlreadyActivated => "Ten zawodnik już wykonał swoją turę w tej rundzie.",
-                CommandRejection.AnotherPlayerMustEndTurn => "Najpierw zakończ turę obecnego zawodnika.",
-                CommandRejection.SelectPlayerFirst => "Najpierw zaznacz zawodnika.",
-                CommandRejection.MoveAlreadyMade => "W tej turze możesz wykonać tylko jeden ruch.",
-                CommandRejection.InsufficientActionPoints => "Brak punktów akcji.",
-                CommandRejection.MoveBlocked => "Nielegalne pole. Wybierz podświetlone pole.",
-                CommandRejection.PassRejected => "Podanie odrzucone.",
-                CommandRejection.TackleNotLegal => "Odbiór nie jest już możliwy.",
-                CommandRejection.ShotNotLegal => "Strzał nie jest teraz możliwy.",
-                CommandRejection.NoMoveToUndo => "Nie ma ruchu, który można teraz cofnąć.",
+                CommandRejection.ActivationCommitted => "Najpierw zakończ turę obecnego zawodnika.",
+                CommandRejection.NoSelection => "Najpierw zaznacz zawodnika.",
+                CommandRejection.MoveAlreadyUsed => "W tej turze możesz wykonać tylko jeden ruch.",
+                CommandRejection.NotEnoughActionPoints => "Brak punktów akcji.",
+                CommandRejection.IllegalMove => "Nielegalne pole. Wybierz podświetlone pole.",
+                CommandRejection.IllegalPass => "Podanie odrzucone.",
+                CommandRejection.IllegalTackle => "Odbiór nie jest już możliwy.",
+                CommandRejection.IllegalShot => "Strzał nie jest teraz możliwy.",
+                CommandRejection.CannotUndoMove => "Nie ma ruchu, który można teraz cofnąć.",
                 _ => "Akcja odrzucona."
             });
         }
@@ -3115,12 +3115,12 @@ namespace TacticsFootball.Game
             }
 
             // Gdy został tylko jeden zawodnik do aktywacji, zostaje wybrany automatycznie.
-            if (_state.ActiveTeam == Team.A && TryAutoSelectOnlyAvailablePlayer())
+            if (_state.ActiveTeam == Team.TeamA && TryAutoSelectOnlyAvailablePlayer())
                 return;
 
             _hud.SetHint(NextActivationHint());
             // The flag stops a second computer turn from starting while one is already running.
-            if (_state.ActiveTeam == Team.B && !_computerTurnRunning)
+            if (_state.ActiveTeam == Team.TeamB && !_computerTurnRunning)
                 StartCoroutine(ComputerTurnRoutine());
         }
 
@@ -3183,9 +3183,9 @@ namespace TacticsFootball.Game
             yield return new WaitForSeconds(0.45f);
 
             var player = ChooseComputerPlayer();
-            if (player == null || !ApplyRecordedLocalCommand(MatchCommand.Select(Team.B, player.Id)).Accepted)
+            if (player == null || !ApplyRecordedLocalCommand(MatchCommand.Select(Team.TeamB, player.Id)).Accepted)
             {
-                ShowMatchEvent($"{_hud.TeamName(Team.B)} zwalnia grę — nie znajduje drogi do przodu.", Team.B);
+                ShowMatchEvent($"{_hud.TeamName(Team.TeamB)} zwalnia grę — nie znajduje drogi do przodu.", Team.TeamB);
                 _log?.Note($"AI nie wybrało zawodnika — oddaje aktywację bez ruchu " +
                     $"(przed: tura {_state.ActiveTeam}, runda {_state.RoundNumber})");
                 // If the computer cannot select anyone, the activation is ended straight on the
@@ -3213,9 +3213,9 @@ namespace TacticsFootball.Game
                 var moveStart = _views[movingId].transform.position;
                 bool wasUnderPressure = _state.IsUnderPressure(player);
                 bool ownedBefore = _state.PlayerHasBall(movingId);
-                var moveResult = ApplyRecordedLocalCommand(MatchCommand.Move(Team.B, target));
+                var moveResult = ApplyRecordedLocalCommand(MatchCommand.Move(Team.TeamB, target));
                 // Animations play only if the move really moved the player.
-                if (moveResult.Accepted && moveResult.MoveResult == MoveResult.Moved)
+                if (moveResult.Accepted && moveResult.MoveResult == MoveResult.Success)
                 {
                     _lastMovedPlayerId = movingId;
                     _lastMoveStart = moveStart;
@@ -3242,7 +3242,7 @@ namespace TacticsFootball.Game
                     if (gainedBall && player.IsGoalkeeper &&
                         _state.IsInOwnPenaltyArea(player.Team, target))
                     {
-                        _views[movingId].PlayGoalkeeperGroundCatch(SyncBall);
+                        _views[movingId].PlayGoalkeeperGroundCatch(SyncBall, null);
                         yield return new WaitUntil(() => !_views[movingId].IsAnimating);
                     }
                     else if (ShouldGoalkeeperPlaceBall(
@@ -3252,7 +3252,7 @@ namespace TacticsFootball.Game
                         float ballTracking = MoveAnimDuration - 0.12f;
                         _ball.AnimateGoalkeeperGroundPassSetup(keeperView,
                             ballTracking, null);
-                        keeperView.PlayGoalkeeperPlaceBall(SyncBall);
+                        keeperView.PlayGoalkeeperPlaceBall(SyncBall, null);
                         yield return new WaitUntil(() =>
                             !keeperView.IsAnimating && !_ball.IsAnimating);
                     }
@@ -3269,7 +3269,7 @@ namespace TacticsFootball.Game
                 _board.HideMovementTrail();
                 // The tackle outcome comes straight from the applied command, and the step after
                 // it waits on the tackle animations.
-                var tackleAttempt = ApplyRecordedLocalCommand(MatchCommand.Tackle(Team.B)).TackleAttempt;
+                var tackleAttempt = ApplyRecordedLocalCommand(MatchCommand.Tackle(Team.TeamB)).TackleAttempt;
                 _statistics.RecordTackle(player, tackleAttempt);
                 _audio.PlayTackle(_views[player.Id].transform.position);
                 ClearActionAttention();
@@ -3277,10 +3277,10 @@ namespace TacticsFootball.Game
                 QueueMatchEvent(MatchCommentary.Tackle(player, tackledPlayer, tackleAttempt), player.Team);
                 PlayerView tacklerView = _views[player.Id];
                 PlayerView carrierView = null;
-                bool tacklerWon = tackleAttempt.Outcome == TackleOutcome.Win ||
-                    tackleAttempt.Outcome == TackleOutcome.BouncingBallClaimed;
+                bool tacklerWon = tackleAttempt.Outcome == TackleOutcome.CleanWin ||
+                    tackleAttempt.Outcome == TackleOutcome.BallLoose;
                 ReactCrowdToTackle(tackleAttempt.Outcome, player, tackledPlayer);
-                bool slidingContact = tacklerWon && tackleAttempt.Approach == TackleApproach.Sliding;
+                bool slidingContact = tacklerWon && tackleAttempt.Approach == TackleApproach.Side;
                 if (tackledPlayer != null)
                 {
                     tacklerView.FaceWorldPoint(_board.GridToWorld(tackledPlayer.Coord));
@@ -3310,8 +3310,8 @@ namespace TacticsFootball.Game
                     int shooterId = _state.SelectedPlayer.Id;
                     var strikeFrom = player.Coord;
                     var attempt = ApplyRecordedLocalCommand(lobShot
-                        ? MatchCommand.Lob(Team.B, shotTarget)
-                        : MatchCommand.Shoot(Team.B, shotTarget)).ShotAttempt;
+                        ? MatchCommand.Lob(Team.TeamB, shotTarget)
+                        : MatchCommand.Shoot(Team.TeamB, shotTarget)).ShotAttempt;
                     double strikeDistance = _state.DistanceMeters(strikeFrom, shotTarget);
                     double strikeSpeedKmh = BallMetrics.ShotSpeedKmh(
                         player.ShootSkill, strikeDistance, lobShot,
@@ -3325,7 +3325,7 @@ namespace TacticsFootball.Game
                     var catchKind = GoalkeeperCatchForShot(player, shotTarget, attempt,
                         lobShot || cornerFinish, out var keeper, out var catchingKeeper);
                     bool keeperDives = catchKind == GoalkeeperCatchKind.None &&
-                        attempt.Outcome != ShotOutcome.Blocked &&
+                        attempt.Outcome != ShotOutcome.Deflected &&
                         GoalkeeperWillDiveForShot(player, shotTarget, attempt, out keeper, out _);
                     QueueMatchEvent(lobShot
                         ? MatchCommentary.Lob(player, strikeFrom, shotTarget, attempt, keeper, keeperDives,
@@ -3365,7 +3365,7 @@ namespace TacticsFootball.Game
                             PlayGoalkeeperStandingCatch(catchingKeeper, visualShotTarget,
                                 catchKind == GoalkeeperCatchKind.High,
                                 goalkeeperReactionDelay);
-                        else goalkeeperDives = attempt.Outcome != ShotOutcome.Blocked &&
+                        else goalkeeperDives = attempt.Outcome != ShotOutcome.Deflected &&
                             PlayGoalkeeperDiveForShot(
                                 player, shotTarget, visualShotTarget,
                                 attempt, goalkeeperReactionDelay);
@@ -3430,7 +3430,7 @@ namespace TacticsFootball.Game
                     var receiver = _state.GetPlayer(receiverId);
                     var receiverCoord = receiver.Coord;
                     var attempt = ApplyRecordedLocalCommand(MatchCommand.Pass(
-                        Team.B, receiverId)).PassAttempt;
+                        Team.TeamB, receiverId)).PassAttempt;
                     _statistics.RecordPass(player, receiver, _state.PassDistance(passFrom, receiverCoord), attempt,
                         _state.DistanceMeters(passFrom, receiverCoord));
                     var destination = _state.BallOwnerId.HasValue ? _state.BallOwner.Coord : _state.LooseBallCoord.Value;
@@ -3494,7 +3494,7 @@ namespace TacticsFootball.Game
                     SyncBall();
                     FocusAttentionAfterAction();
                     ReactCrowdToPass(attempt.Outcome, player.Team, passerId);
-                    if (attempt.Outcome != PassOutcome.Success && !passHeadBounce &&
+                    if (attempt.Outcome != PassOutcome.Completed && !passHeadBounce &&
                         _views.TryGetValue(passerId, out var passerHeadView))
                         passerHeadView.PlayHeadShake();
                 }
@@ -3508,7 +3508,7 @@ namespace TacticsFootball.Game
                 bool markingOpponent = IsMarkingOpponent(ended);
                 bool ownedBall = _state.PlayerHasBall(ended.Id);
                 var possession = PossessionFor(ended);
-                ApplyRecordedLocalCommand(MatchCommand.EndActivation(Team.B));
+                ApplyRecordedLocalCommand(MatchCommand.EndActivation(Team.TeamB));
                 ShowMatchEvent(MatchCommentary.EndTurn(ended, markingOpponent, ownedBall, possession),
                     ended.Team);
             }
@@ -3519,7 +3519,7 @@ namespace TacticsFootball.Game
         }
 
         private PlayerState ChooseComputerPlayer() =>
-            ComputerAi.ChoosePlayer(_state, Team.B, _computerDifficulty);
+            ComputerAi.ChoosePlayer(_state, Team.TeamB, _computerDifficulty);
 
         private bool TryChooseComputerMove(out GridCoord target) =>
             ComputerAi.TryChooseMove(_state, _computerStyle, _computerDifficulty, out target);
@@ -3754,7 +3754,7 @@ namespace TacticsFootball.Game
             int halfwayX = _state.Config.Width / 2;
             // Example: Width 12 gives halfway 6. Team A's half is columns 0–5 and Team B's is
             // 6–11.
-            return goalkeeper.Team == Team.A ? owner.Coord.X < halfwayX : owner.Coord.X >= halfwayX;
+            return goalkeeper.Team == Team.TeamA ? owner.Coord.X < halfwayX : owner.Coord.X >= halfwayX;
         }
 
         private void UpdateTeamFocus()

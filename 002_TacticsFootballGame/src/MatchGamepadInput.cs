@@ -503,12 +503,12 @@ namespace TacticsFootball.Game
         {
             // Blue attacks toward +x and the other team toward -x, so 'attack' always points
             // toward the opponent's goal for the local team.
-            int sign = _controller.LocalTeam == Team.Blue ? 1 : -1;
+            int sign = _controller.LocalTeam == Team.TeamA ? 1 : -1;
             Vector2Int attack = new Vector2Int(sign, 0);
             Vector2Int look = new Vector2Int(0, sign);
             Vector2Int right = -look;
 
-            if (_cameraController.CurrentView == BoardViewMode.Angled)
+            if (_cameraController.CurrentView == CameraView.Isometric)
             {
                 (Vector2Int screenRight, Vector2Int screenUp) = _cameraController.BoardInputQuarterTurns switch
                 {

@@ -103,8 +103,8 @@ namespace TacticsFootball.Game
                  $"AP/aktywację: {config.ActionPointsPerActivation}   " +
                  $"do wygranej: {state.WinningScore}   seed: {state.Rng.Seed}");
             Line("");
-            Line("skład A:  " + Squad(state, Team.A));
-            Line("skład B:  " + Squad(state, Team.B));
+            Line("skład A:  " + Squad(state, Team.TeamA));
+            Line("skład B:  " + Squad(state, Team.TeamB));
             Line("");
             Line($">>> RUNDA {state.RoundNumber} — zaczyna {Side(state.ActiveTeam)} <<<");
             Line("    " + Positions(state));
@@ -134,8 +134,8 @@ namespace TacticsFootball.Game
                 PlayerState? actor = context.ActorId >= 0 ? state.GetPlayer(context.ActorId) : null;
                 string line = $"{Seq()}  r{state.RoundNumber}  {Side(command.IssuerTeam)}  " +
                               $"{Actor(actor),-22} {Action(state, command, result, context),-46}" +
-                              $" || tura→{Side(state.ActiveTeam)}  left {Remaining(state, Team.A)}" +
-                              $"/{Remaining(state, Team.B)}  ap{state.ActionPointsRemaining}" +
+                              $" || tura→{Side(state.ActiveTeam)}  left {Remaining(state, Team.TeamA)}" +
+                              $"/{Remaining(state, Team.TeamB)}  ap{state.ActionPointsRemaining}" +
                               $"  {Ball(state)}  rng={state.Rng.State:x8}";
                 Line(line);
 
@@ -157,9 +157,9 @@ namespace TacticsFootball.Game
             {
                 case MatchCommandType.SelectPlayer:
                     return "WYBÓR   " + Cell(context.ActorFrom);
-                case MatchCommandType.CancelSelection:
+                case MatchCommandType.Deselect:
                     return "COFA WYBÓR";
-                case MatchCommandType.MovePlayer:
+                case MatchCommandType.Move:
                     PlayerState mover = state.GetPlayer(context.ActorId);
                     return "RUCH    " + Cell(context.ActorFrom) + "→" + Cell(command.TargetCoord) +
                            (mover != null && state.PlayerHasBall(mover.Id) ? "  (z piłką)" : "");
@@ -182,7 +182,7 @@ namespace TacticsFootball.Game
                     ShotAttempt shot = result.ShotAttempt;
                     string kind = command.Type == MatchCommandType.Lob ? "LOB   " : "STRZAŁ";
                     string sv = shot.LooseBallCoord.HasValue ? " → luźna " + Cell(shot.LooseBallCoord.Value) : string.Empty;
-                    string info = shot.Outcome == ShotOutcome.Miss
+                    string info = shot.Outcome == ShotOutcome.OffTarget
                         ? $" miss={shot.Miss.Kind}" + (shot.Miss.Kind == ShotMissKind.None
                             ? string.Empty
                             : $" side={shot.Miss.Side:+0;-0;0}" +
@@ -192,7 +192,7 @@ namespace TacticsFootball.Game
                            $" ({Pct(shot.Forecast.Goal)}) = {shot.Outcome}{info}{sv}";
                 case MatchCommandType.EndActivation:
                     return "KONIEC AKTYWACJI";
-                case MatchCommandType.CancelPendingMove:
+                case MatchCommandType.UndoMove:
                     return "COFNIĘCIE RUCHU → " + Cell(context.ActorFrom);
                 default:
                     return command.Type.ToString();
@@ -264,7 +264,7 @@ namespace TacticsFootball.Game
             }
 
             // If both scores changed in one command, only team A is named as scorer.
-            Team scorer = state.ScoreA != _lastScoreA ? Team.A : Team.B;
+            Team scorer = state.ScoreA != _lastScoreA ? Team.TeamA : Team.TeamB;
             _lastScoreA = state.ScoreA;
             _lastScoreB = state.ScoreB;
             Line($"      *** GOL dla {Side(scorer)} — {state.ScoreA}:{state.ScoreB}; " +
@@ -370,7 +370,7 @@ namespace TacticsFootball.Game
 
         static string Side(Team team)
         {
-            return team == Team.A ? "A" : "B";
+            return team == Team.TeamA ? "A" : "B";
         }
 
         static string Pct(double value)

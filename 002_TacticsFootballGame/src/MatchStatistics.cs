@@ -104,7 +104,7 @@ namespace TacticsFootball.Game
         {
             // Refused passes never left the player, so they count neither as attempts nor as
             // failures.
-            if (attempt.Outcome == PassOutcome.RefusedOutOfRange) return;
+            if (attempt.Outcome == PassOutcome.Rejected) return;
             TeamMatchStatistics teamStats = For(passer.Team);
             // The split uses the distance argument, while the longest-pass record uses
             // distanceMeters, which defaults to 0 and is then ignored by Offer.
@@ -119,23 +119,23 @@ namespace TacticsFootball.Game
             {
                 teamStats.FailedPasses++;
                 if (attempt.Outcome == PassOutcome.Intercepted)
-                    For(passer.Team == Team.A ? Team.B : Team.A).Interceptions++;
+                    For(passer.Team == Team.TeamA ? Team.TeamB : Team.TeamA).Interceptions++;
                 _assistCandidate = null;
             }
         }
 
         public void RecordTackle(PlayerState tackler, TackleAttempt attempt)
         {
-            if (tackler is null || attempt.Outcome == TackleOutcome.RefusedNoPossession) return;
+            if (tackler is null || attempt.Outcome == TackleOutcome.Rejected) return;
             TeamMatchStatistics teamStats = For(tackler.Team);
             teamStats.TacklesAttempted++;
             // A mid-flight interception also counts as a won tackle.
-            if (attempt.Outcome == TackleOutcome.Won || attempt.Outcome == TackleOutcome.InterceptedMidFlight) teamStats.TacklesWon++;
+            if (attempt.Outcome == TackleOutcome.CleanWin || attempt.Outcome == TackleOutcome.BallLoose) teamStats.TacklesWon++;
         }
 
         public void RecordShot(PlayerState shooter, ShotAttempt attempt, double distanceMeters = 0, double speedKmh = 0)
         {
-            if (attempt.Outcome == ShotOutcome.RefusedNoPossession) return;
+            if (attempt.Outcome == ShotOutcome.Rejected) return;
             TeamMatchStatistics teamStats = For(shooter.Team);
             if (attempt.Outcome == ShotOutcome.OffTarget) teamStats.ShotsOffTarget++;
             else
@@ -175,9 +175,9 @@ namespace TacticsFootball.Game
         }
 
         /// <summary>
-        /// Any value other than Team.A maps to team B.
+        /// Any value other than Team.TeamA maps to team B.
         /// </summary>
-        public TeamMatchStatistics For(Team team) => team == Team.A ? _teamA : _teamB;
+        public TeamMatchStatistics For(Team team) => team == Team.TeamA ? _teamA : _teamB;
 
         private readonly struct AssistCandidate
         {

@@ -135,7 +135,7 @@ namespace TacticsFootball.Game
                 }
                 if (_goalkeeperDefending)
                 {
-                    return Team == Team.Home
+                    return Team == Team.TeamA
                         ? GoalkeeperIdleAnimation.DefendingIdle
                         : GoalkeeperIdleAnimation.DefendingIdle2;
                 }
@@ -476,7 +476,7 @@ namespace TacticsFootball.Game
                 PlayerSkinTone.Fair => new Color(1f, 0.82f, 0.67f),
                 PlayerSkinTone.Light => new Color(0.92f, 0.69f, 0.53f),
                 PlayerSkinTone.Medium => new Color(0.78f, 0.53f, 0.36f),
-                PlayerSkinTone.Tan => new Color(0.64f, 0.4f, 0.27f),
+                PlayerSkinTone.Brown => new Color(0.64f, 0.4f, 0.27f),
                 PlayerSkinTone.Deep => new Color(0.43f, 0.25f, 0.17f),
                 _ => new Color(0.25f, 0.14f, 0.1f)
             };
@@ -886,7 +886,7 @@ namespace TacticsFootball.Game
             return luminance > 0.62f ? new Color(0.025f, 0.045f, 0.09f) : new Color(0.98f, 0.98f, 0.94f);
         }
 
-        private void FaceAttackDirection() => transform.rotation = Team == Team.Home
+        private void FaceAttackDirection() => transform.rotation = Team == Team.TeamA
             ? Quaternion.LookRotation(Vector3.right)
             : Quaternion.LookRotation(Vector3.left);
 
@@ -1214,7 +1214,7 @@ namespace TacticsFootball.Game
                 // the procedural ready pose.
                 if (UpdateGoalkeeperDefendingIdle())
                 {
-                    ActiveGoalkeeperIdleAnimation = Team == Team.Home
+                    ActiveGoalkeeperIdleAnimation = Team == Team.TeamA
                         ? GoalkeeperIdleAnimation.DefendingIdle
                         : GoalkeeperIdleAnimation.DefendingIdle2;
                     return;
@@ -1286,11 +1286,11 @@ namespace TacticsFootball.Game
             {
                 return false;
             }
-            AnimationClip idle = Team == Team.Home
+            AnimationClip idle = Team == Team.TeamA
                 ? _goalkeeperAnimations.DefendingIdle
                 : _goalkeeperAnimations.DefendingIdle2;
             // If the preferred team's clip is missing, the other team's clip is used.
-            idle ??= Team == Team.Home
+            idle ??= Team == Team.TeamA
                 ? _goalkeeperAnimations.DefendingIdle2
                 : _goalkeeperAnimations.DefendingIdle;
             if (!SampleLoopingGoalkeeperClip(idle))
@@ -1843,12 +1843,12 @@ namespace TacticsFootball.Game
                 return;
             }
             AnimationClip clip = _goalkeeperAnimations != null
-                ? Team == Team.Home
+                ? Team == Team.TeamA
                     ? _goalkeeperAnimations.PlacingBall
                     : _goalkeeperAnimations.PlacingBall2
                 : null;
             clip ??= _goalkeeperAnimations != null
-                ? Team == Team.Home
+                ? Team == Team.TeamA
                     ? _goalkeeperAnimations.PlacingBall2
                     : _goalkeeperAnimations.PlacingBall
                 : null;
@@ -1966,13 +1966,13 @@ namespace TacticsFootball.Game
 
         public void PlayTackle(
             TackleOutcome outcome,
-            TackleApproach approach = TackleApproach.Standing)
+            TackleApproach approach = TackleApproach.Front)
         {
             if (IsTackling || IsKicking)
             {
                 return;
             }
-            if (approach == TackleApproach.Standing)
+            if (approach == TackleApproach.Front)
             {
                 StartCoroutine(TackleRoutine(outcome));
             }
@@ -1998,7 +1998,7 @@ namespace TacticsFootball.Game
         public void PlayGoalReaction(GoalReactionRole role, int variant)
         {
             ReleaseGoalReaction();
-            if (role == GoalReactionRole.GoalScorer)
+            if (role == GoalReactionRole.Scoring)
             {
                 PlayCelebrate(variant);
             }
@@ -3231,7 +3231,7 @@ namespace TacticsFootball.Game
         {
             IsTackling = true;
             bool leftFooted = _preferredFoot == PreferredFoot.Left;
-            bool overcommitted = outcome == TackleOutcome.HeavyFoul;
+            bool overcommitted = outcome == TackleOutcome.DefenderBeaten;
             const float duration = 0.46f;
             float elapsed = 0f;
             while (elapsed < duration)
@@ -3289,12 +3289,12 @@ namespace TacticsFootball.Game
             float side = leftFooted ? -1f : 1f;
             float reach = approach switch
             {
-                TackleApproach.Forward => 0.86f,
-                TackleApproach.Sliding => 1f,
-                TackleApproach.KeepAway => 1.14f,
+                TackleApproach.Diagonal => 0.86f,
+                TackleApproach.Side => 1f,
+                TackleApproach.Behind => 1.14f,
                 _ => 0.9f
             };
-            float overcommit = outcome == TackleOutcome.HeavyFoul ? 1f : 0f;
+            float overcommit = outcome == TackleOutcome.DefenderBeaten ? 1f : 0f;
             const float duration = 0.78f;
             float elapsed = 0f;
             while (elapsed < duration)
@@ -3339,9 +3339,9 @@ namespace TacticsFootball.Game
             }
             AnimationClip clip = approach switch
             {
-                TackleApproach.Forward => _goalkeeperAnimations.SoccerTackle,
-                TackleApproach.Sliding => _goalkeeperAnimations.SoccerTackle2,
-                TackleApproach.KeepAway => _goalkeeperAnimations.SoccerTackle3,
+                TackleApproach.Diagonal => _goalkeeperAnimations.SoccerTackle,
+                TackleApproach.Side => _goalkeeperAnimations.SoccerTackle2,
+                TackleApproach.Behind => _goalkeeperAnimations.SoccerTackle3,
                 _ => null
             };
             // A missing approach clip falls back to the first slide clip available.

@@ -383,7 +383,7 @@ namespace TacticsFootball.Game
                 // The woodwork sound fires once, at 78% of the flight, for any shot with a
                 // GoalKind.
                 if (!woodworkSoundPlayed
-                    && shot.GoalKind != ShotGoalKind.None
+                    && shot.GoalKind != ShotGoalKind.Direct
                     && t >= 0.78f)
                 {
                     woodworkSoundPlayed = true;
@@ -461,7 +461,7 @@ namespace TacticsFootball.Game
         {
             // Non-lob shots with a GoalKind take the path through the woodwork impact. Lobs always
             // use the lob arc, whatever their GoalKind.
-            if (!shot.IsLob && shot.GoalKind != ShotGoalKind.None)
+            if (!shot.IsLob && shot.GoalKind != ShotGoalKind.Direct)
             {
                 return BallView.EvaluateGoalWoodworkPosition(shot.BallStart, shot.WoodworkImpact,
                     shot.BallEnd, t, shot.CurveDirection, shot.CurveAmount, shot.GoalKind);
@@ -547,11 +547,11 @@ namespace TacticsFootball.Game
             foreach (var player in views.Values)
             {
                 var role = player.Team == shooter.Team
-                    ? GoalReactionRole.Celebration
-                    : GoalReactionRole.Concede;
+                    ? GoalReactionRole.Scoring
+                    : GoalReactionRole.Conceding;
                 // Different multipliers per role give each player a distinct seed. The same shot
                 // therefore produces the same reactions in both passes.
-                int salt = role == GoalReactionRole.Celebration ? 11 : 17;
+                int salt = role == GoalReactionRole.Scoring ? 11 : 17;
                 int seed = shot.ReactionSeed + player.PlayerId * salt;
                 player.PlayGoalReaction(role, seed);
             }

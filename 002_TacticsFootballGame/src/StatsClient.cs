@@ -31,7 +31,7 @@ namespace TacticsFootball.Game
                 guestScore = state.ScoreB,
                 durationSeconds = Mathf.Max(0, Mathf.RoundToInt(statistics.DurationSeconds)),
                 rounds = state.RoundNumber,
-                hostPossession = Mathf.Clamp(statistics.PossessionPercent(Team.A), 0, 100),
+                hostPossession = Mathf.Clamp(statistics.PossessionPercent(Team.TeamA), 0, 100),
                 host = MatchReportTeam.From(statistics.TeamA),
                 guest = MatchReportTeam.From(statistics.TeamB),
                 goals = BuildGoalList(statistics)
@@ -45,7 +45,7 @@ namespace TacticsFootball.Game
             {
                 goals.Add(new MatchReportGoal
                 {
-                    team = goal.Team == Team.A ? 0 : 1,
+                    team = goal.Team == Team.TeamA ? 0 : 1,
                     scorer = goal.Scorer ?? string.Empty,
                     assistant = goal.Assistant ?? string.Empty,
                     minute = Mathf.Max(1, Mathf.RoundToInt(goal.TimeSeconds / 60f))

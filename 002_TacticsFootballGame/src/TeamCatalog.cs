@@ -111,9 +111,9 @@ namespace TacticsFootball.Game
         public PlayerAbilityProfile ForRole(PlayerRole role)
         {
             switch(role){
-                case PlayerRole.GoalKeeper: return Goalkeeper;
+                case PlayerRole.Goalkeeper: return Goalkeeper;
                 case PlayerRole.Defender: return Defender;
-                case PlayerRole.MidFielder: return Midfielder;
+                case PlayerRole.Midfielder: return Midfielder;
                 // Any role other than the first three, including values outside the enum, maps to
                 // Forward.
                 default: return Forward;
@@ -122,9 +122,9 @@ namespace TacticsFootball.Game
         public PlayerIdentity IdentityForRole(PlayerRole role)
         {
             switch(role){
-                case PlayerRole.GoalKeeper: return GoalkeeperIdentity;
+                case PlayerRole.Goalkeeper: return GoalkeeperIdentity;
                 case PlayerRole.Defender: return DefenderIdentity;
-                case PlayerRole.MidFielder: return MidfielderIdentity;
+                case PlayerRole.Midfielder: return MidfielderIdentity;
                 // Same fallback as ForRole, so a StarRole outside the known values yields the
                 // forward's identity.
                 default: return ForwardIdentity;
@@ -158,7 +158,7 @@ namespace TacticsFootball.Game
         public readonly int ShirtNumber;
         public readonly PreferredFoot PreferredFoot;
 
-        public PlayerIdentity(string surname,int heightCm,PlayerSkinTone skinTone,int shirtNumber,PreferredFoot preferredFoot=PreferredFoot.Either)
+        public PlayerIdentity(string surname,int heightCm,PlayerSkinTone skinTone,int shirtNumber,PreferredFoot preferredFoot=PreferredFoot.Right)
         { Surname=surname; HeightCm=heightCm; SkinTone=skinTone; ShirtNumber=shirtNumber; PreferredFoot=preferredFoot; }
     }
 }

@@ -17,15 +17,15 @@ namespace TacticsFootball.Game.Relay
         /// </summary>
         private static readonly HashSet<MatchCommandType> Ported = new HashSet<MatchCommandType>
         {
-            MatchCommandType.TackleApproach,
-            MatchCommandType.PassFocusPreview,
-            MatchCommandType.MovePlayer,
-            MatchCommandType.SwitchControlledPlayer,
-            MatchCommandType.SetPassFocus,
+            MatchCommandType.EndActivation,
+            MatchCommandType.Deselect,
+            MatchCommandType.Move,
+            MatchCommandType.SelectPlayer,
+            MatchCommandType.UndoMove,
             MatchCommandType.Pass,
             MatchCommandType.Tackle,
             MatchCommandType.Shoot,
-            MatchCommandType.CutBack
+            MatchCommandType.Lob
         };
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace TacticsFootball.Game.Relay
             MatchCommandType.Pass,
             MatchCommandType.Tackle,
             MatchCommandType.Shoot,
-            MatchCommandType.CutBack
+            MatchCommandType.Lob
         };
 
         private readonly RelaySession _session;
@@ -515,7 +515,7 @@ namespace TacticsFootball.Game.Relay
         {
             switch ((MatchCommandType)e.commandType)
             {
-                case MatchCommandType.MovePlayer:
+                case MatchCommandType.Move:
                     return CommandResult.OkMove((MoveResult)e.moveResult);
                 case MatchCommandType.Pass:
                 {
@@ -537,7 +537,7 @@ namespace TacticsFootball.Game.Relay
                         e.tackleHasLoose ? new GridCoord(e.tackleLooseX, e.tackleLooseY) : (GridCoord?)null,
                         (TackleApproach)e.tackleApproach));
                 case MatchCommandType.Shoot:
-                case MatchCommandType.CutBack:
+                case MatchCommandType.Lob:
                     return CommandResult.OkShot(new ShotAttempt(
                         (ShotOutcome)e.shotOutcome,
                         (ShotRejection)e.shotRejection,
@@ -564,7 +564,7 @@ namespace TacticsFootball.Game.Relay
             foreach (var pair in _setups)
             {
                 // Any peer that is not Home is taken as the joiner.
-                if (_session.TeamOf(pair.Key) == Team.Home)
+                if (_session.TeamOf(pair.Key) == Team.TeamA)
                 {
                     creator = pair.Value;
                 }
@@ -586,8 +586,8 @@ namespace TacticsFootball.Game.Relay
             // instead of reseeding.
             var seed = Environment.TickCount;
             var state = MatchFactory.CreateDefaultMatch(_config, seed, goalLimit);
-            NationalTeams.ApplyDefinition(state, Team.Home, homeNation);
-            NationalTeams.ApplyDefinition(state, Team.Away, awayNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamA, homeNation);
+            NationalTeams.ApplyDefinition(state, Team.TeamB, awayNation);
             var setup = MatchSnapshot.Capture(state, (int)homeNation, (int)awayNation, creator.nickname ?? "", joiner.nickname ?? "");
             _setupText = setup.Serialize();
             var envelope = new RelayStateEnvelope

@@ -29,7 +29,7 @@ namespace TacticsFootball.Game.Relay
         /// <summary>
         /// The creator always plays Home and the joiner Away.
         /// </summary>
-        public Team LocalTeam => IsCreator ? Team.Home : Team.Away;
+        public Team LocalTeam => IsCreator ? Team.TeamA : Team.TeamB;
         /// <summary>
         /// False until credentials exist, so an empty authority id never matches an empty peer id.
         /// </summary>
@@ -385,7 +385,7 @@ namespace TacticsFootball.Game.Relay
             // Known peers use their creator flag; unknown ids fall back to comparing with the
             // local peer.
             foreach (var peer in _peers)
-                if (peer.peerId == peerId) return peer.isCreator ? Team.Home : Team.Away;
+                if (peer.peerId == peerId) return peer.isCreator ? Team.TeamA : Team.TeamB;
             return peerId == PeerId ? LocalTeam : LocalTeam.Opponent();
         }
 
