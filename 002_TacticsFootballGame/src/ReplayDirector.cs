@@ -234,7 +234,7 @@ namespace TacticsFootball.Game
                     // The target is placed at y = 0 on the ground plane rather than at the shot
                     // position's own height.
                     shooter.AnimateTo(new Vector3(shotPosition.x, 0f, shotPosition.z),
-                        MoveLeadInDuration);
+                        MoveLeadInDuration, null);
                     float moveElapsed = 0f;
                     // The lead-in moves the ball by its own SmoothStep each frame, while AnimateTo
                     // drives the shooter. Both run over MoveLeadInDuration.

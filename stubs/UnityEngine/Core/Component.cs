@@ -1,0 +1,130 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Something attached to a GameObject; forwards lookups to its GameObject.</summary>
+    public class Component : Object
+    {
+        internal GameObject m_GameObject;
+        internal MessageSet m_Messages;
+        internal bool m_Awoken;
+        internal bool m_Started;
+        internal bool m_EnabledCalled;
+        internal bool m_BeingDestroyed;
+        internal readonly Action[] m_PhaseCalls = new Action[3];
+
+        public GameObject gameObject
+        {
+            get { return m_GameObject; }
+        }
+
+        public Transform transform
+        {
+            get { return m_GameObject != null ? m_GameObject.transform : null; }
+        }
+
+        public string tag
+        {
+            get { return m_GameObject.tag; }
+            set { m_GameObject.tag = value; }
+        }
+
+        public override string name
+        {
+            get { return m_GameObject != null ? m_GameObject.name : base.name; }
+            set
+            {
+                if (m_GameObject != null)
+                {
+                    m_GameObject.name = value;
+                }
+                else
+                {
+                    base.name = value;
+                }
+            }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_GameObject.CompareTag(tag);
+        }
+
+        public T GetComponent<T>()
+        {
+            return m_GameObject.GetComponent<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return m_GameObject.GetComponent(type);
+        }
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            return m_GameObject.TryGetComponent(out component);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return m_GameObject.GetComponents<T>();
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            m_GameObject.GetComponents(results);
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return m_GameObject.GetComponentInChildren<T>(false);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return m_GameObject.GetComponentsInChildren<T>(false);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            m_GameObject.GetComponentsInChildren(false, results);
+        }
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            m_GameObject.GetComponentsInChildren(includeInactive, results);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return m_GameObject.GetComponentInParent<T>(false);
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentInParent<T>(includeInactive);
+        }
+
+        public T[] GetComponentsInParent<T>()
+        {
+            return m_GameObject.GetComponentsInParent<T>(false);
+        }
+
+        public T[] GetComponentsInParent<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInParent<T>(includeInactive);
+        }
+    }
+}

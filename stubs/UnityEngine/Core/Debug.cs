@@ -1,0 +1,75 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Log to the console: messages to stdout, warnings and errors to stderr.</summary>
+    public static class Debug
+    {
+        public static void Log(object message)
+        {
+            Console.Out.WriteLine(Format(message));
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Log(message);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            Log(string.Format(format, args));
+        }
+
+        public static void LogWarning(object message)
+        {
+            Console.Error.WriteLine("Warning: " + Format(message));
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            LogWarning(message);
+        }
+
+        public static void LogError(object message)
+        {
+            Console.Error.WriteLine("Error: " + Format(message));
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            LogError(message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Console.Error.WriteLine("Exception: " + exception);
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                LogError("Assertion failed");
+            }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+            {
+                LogError("Assertion failed: " + Format(message));
+            }
+        }
+
+        private static string Format(object message)
+        {
+            return message == null ? "Null" : message.ToString();
+        }
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+using System.Text;
+
+namespace UnityEngine
+{
+    /// <summary>A text or binary file asset.</summary>
+    public class TextAsset : Object
+    {
+        private readonly byte[] m_Bytes;
+
+        public TextAsset() : this(string.Empty)
+        {
+        }
+
+        public TextAsset(string text)
+        {
+            m_Bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+        }
+
+        internal TextAsset(byte[] bytes)
+        {
+            m_Bytes = bytes;
+        }
+
+        public string text
+        {
+            get { return Encoding.UTF8.GetString(m_Bytes); }
+        }
+
+        public byte[] bytes
+        {
+            get { return (byte[])m_Bytes.Clone(); }
+        }
+
+        public override string ToString()
+        {
+            return text;
+        }
+    }
+}

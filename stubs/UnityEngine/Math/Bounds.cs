@@ -1,0 +1,82 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    /// <summary>Axis-aligned box given by its center and half size (extents).</summary>
+    [Serializable]
+    public struct Bounds : IEquatable<Bounds>
+    {
+        private Vector3 m_Center;
+        private Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            m_Center = center;
+            m_Extents = size * 0.5f;
+        }
+
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+        public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+        public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
+        public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            m_Extents = (max - min) * 0.5f;
+            m_Center = min + m_Extents;
+        }
+
+        /// <summary>Grows the box to hold point.</summary>
+        public void Encapsulate(Vector3 point)
+        {
+            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        }
+
+        /// <summary>Grows the box to hold other.</summary>
+        public void Encapsulate(Bounds other)
+        {
+            Encapsulate(other.m_Center - other.m_Extents);
+            Encapsulate(other.m_Center + other.m_Extents);
+        }
+
+        /// <summary>Grows the size by amount along every axis.</summary>
+        public void Expand(float amount)
+        {
+            amount *= 0.5f;
+            m_Extents += new Vector3(amount, amount, amount);
+        }
+
+        public void Expand(Vector3 amount)
+        {
+            m_Extents += amount * 0.5f;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min;
+            Vector3 hi = max;
+            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+        }
+
+        public bool Intersects(Bounds other)
+        {
+            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
+            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
+        }
+
+        public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents; }
+        public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
+
+        public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
+        public override bool Equals(object other) { return other is Bounds b && Equals(b); }
+        public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
+        }
+    }
+}

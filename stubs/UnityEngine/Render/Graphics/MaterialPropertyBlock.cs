@@ -1,0 +1,54 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine
+{
+    /// <summary>Per-renderer property overrides, kept by property id.</summary>
+    public sealed class MaterialPropertyBlock
+    {
+        internal readonly MaterialProperties m_Properties = new MaterialProperties();
+
+        public void Clear()
+        {
+            m_Properties.Clear();
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            SetColor(Shader.PropertyToID(name), value);
+        }
+
+        public void SetColor(int nameID, Color value)
+        {
+            m_Properties.Colors[nameID] = value;
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            SetFloat(Shader.PropertyToID(name), value);
+        }
+
+        public void SetFloat(int nameID, float value)
+        {
+            m_Properties.Floats[nameID] = value;
+        }
+
+        public void SetVector(string name, Vector4 value)
+        {
+            SetVector(Shader.PropertyToID(name), value);
+        }
+
+        public void SetVector(int nameID, Vector4 value)
+        {
+            m_Properties.Vectors[nameID] = value;
+        }
+
+        public void SetTexture(string name, Texture value)
+        {
+            SetTexture(Shader.PropertyToID(name), value);
+        }
+
+        public void SetTexture(int nameID, Texture value)
+        {
+            m_Properties.Textures[nameID] = value;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine
+{
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+}

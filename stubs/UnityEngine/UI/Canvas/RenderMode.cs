@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine.EventSystems
+{
+    public interface IMoveHandler : IEventSystemHandler
+    {
+        void OnMove(AxisEventData eventData);
+    }
+}

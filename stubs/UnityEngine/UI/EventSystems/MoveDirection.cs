@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine.EventSystems
+{
+    public enum MoveDirection
+    {
+        Left,
+        Up,
+        Right,
+        Down,
+        None
+    }
+}

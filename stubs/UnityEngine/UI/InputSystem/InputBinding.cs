@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
+namespace UnityEngine.InputSystem
+{
+    /// <summary>
+    /// One binding of an action: a control path, or a composite (such as "2DVector") whose parts
+    /// follow it. Groups name the control schemes the binding belongs to, separated by ';'.
+    /// </summary>
+    public struct InputBinding
+    {
+        public string name { get; set; }
+
+        public string path { get; set; }
+
+        public string groups { get; set; }
+
+        public bool isComposite { get; set; }
+
+        public bool isPartOfComposite { get; set; }
+    }
+}
