@@ -193,6 +193,11 @@ namespace TacticsFootball.Game
             Retire(near);
             ReleaseMeshes();
             GameObject model = Resources.Load<GameObject>(ModelResourcePath);
+            // A model without geometry cannot carry the stand parts, so the stands are generated.
+            if (model != null && model.GetComponentInChildren<Renderer>(true) == null)
+            {
+                model = null;
+            }
             // The far stand rises towards +Z behind the far touchline; the near stand is the same
             // stand turned round behind the near touchline.
             far = BuildStand(FarStandName, model, board, cell,

@@ -1,0 +1,308 @@
+using System;
+using TacticsFootball.Core;
+using TacticsFootball.Game.Relay;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TacticsFootball.Game
+{
+    /// <summary>
+    /// The GRA SIECIOWA screen of the main menu. The left column plays through the relay server:
+    /// it lists the open rooms, creates a room with the player's nickname, default room name, team
+    /// and goal limit, and joins a listed room or one named by its code. Once a session is open the
+    /// match scene loads, where GameBootstrap picks the session up from RelaySession.Active. The
+    /// right column is kept for direct play by address.
+    /// </summary>
+    public sealed class MultiplayerMenu : MonoBehaviour
+    {
+        /// <summary>Listed rooms shown at once; the server lists only rooms still waiting for a player.</summary>
+        private const int RowCount = 5;
+        /// <summary>The same range the relay kick-off clamps the creator's limit to.</summary>
+        private const int MinimumGoalLimit = 1;
+        private const int MaximumGoalLimit = 9;
+        /// <summary>Join codes are six letters and digits; the server ignores case.</summary>
+        private const int JoinCodeLength = 6;
+
+        private static readonly Vector2 Centre = new Vector2(0.5f, 0.5f);
+        private static readonly Color ErrorColor = new Color(1f, 0.45f, 0.35f);
+        private static readonly Color LabelColor = new Color(0.76f, 0.8f, 0.9f);
+
+        private readonly Button[] _rows = new Button[RowCount];
+        private RelayRoomDto[] _rooms = Array.Empty<RelayRoomDto>();
+        private GameObject _root;
+        private Text _identity;
+        private Text _roomName;
+        private Text _listMessage;
+        private InputField _codeField;
+        private Text _goalLimitText;
+        private Button _createButton;
+        private Text _status;
+        private Coroutine _listing;
+        /// <summary>The create or join request in flight; null when none is.</summary>
+        private Coroutine _connecting;
+        /// <summary>Set once the match scene is loading; the screen then takes no more input.</summary>
+        private bool _starting;
+
+        /// <summary>Builds the hidden screen under the menu canvas.</summary>
+        public void Build(Transform parent)
+        {
+            _root = new GameObject("Multiplayer", typeof(RectTransform));
+            RectTransform rect = (RectTransform)_root.transform;
+            rect.SetParent(parent, false);
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.offsetMin = Vector2.zero;
+            rect.offsetMax = Vector2.zero;
+            _root.AddComponent<Image>().color = UiSupport.Screen;
+            UiSupport.AddCopperRails(_root.transform, 8f);
+            UiSupport.ApplyDisplayFont(Label(_root.transform, "GRA SIECIOWA", 38, TextAnchor.MiddleCenter,
+                new Vector2(0f, 440f), new Vector2(600f, 60f), UiSupport.Gold));
+
+            BuildRelaySection(_root.transform);
+            // The right column (centre x = 410, 760 x 700 like the relay panel) is kept for direct
+            // play by address through NetworkSession. It shares the status line, the guard against
+            // a second request and StartMatch below.
+
+            _status = MonoLabel(_root.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, -385f), new Vector2(1500f, 34f), ErrorColor);
+            CreateButton(_root.transform, "WRÓĆ", new Vector2(0f, -450f), new Vector2(400f, 56f), Close, RetroButtonVariant.Neutral, 18);
+            SpatialFocusNavigation.Ensure(_root);
+            _root.SetActive(false);
+        }
+
+        /// <summary>Shows the screen above the menu and fetches the room list anew.</summary>
+        public void Open()
+        {
+            if (_starting) return;
+            RefreshProfile();
+            SetStatus("", ErrorColor);
+            _root.SetActive(true);
+            // Drawn above the menu, like the options and statistics screens.
+            _root.transform.SetAsLastSibling();
+            UiModalStack.Push(_root, Close);
+            RefreshRooms();
+            if (InputDeviceTracker.GamepadActive) UiFocus.Focus(_createButton.gameObject);
+        }
+
+        private void BuildRelaySection(Transform root)
+        {
+            Image panel = UiSupport.CreateRetroPanel(root, "RelayRooms", new Vector2(-410f, 10f), new Vector2(760f, 700f), UiSupport.Panel);
+            Transform content = panel.transform;
+            UiSupport.ApplyDisplayFont(Label(content, "POKOJE ONLINE", 20, TextAnchor.MiddleCenter,
+                new Vector2(0f, 305f), new Vector2(520f, 40f), UiSupport.Orange));
+            _identity = MonoLabel(content, "", 15, TextAnchor.MiddleCenter, new Vector2(0f, 262f), new Vector2(700f, 30f), UiSupport.MutedInk);
+
+            // Five rows 50 units apart; a row's label is rewritten whenever the list arrives.
+            for (int index = 0; index < RowCount; index++)
+            {
+                int row = index;
+                _rows[index] = CreateButton(content, "", new Vector2(0f, 205f - index * 50f), new Vector2(700f, 42f),
+                    () => JoinListed(row), RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
+            }
+            // Shown where the rows would be: loading, no rooms, or why the list failed.
+            _listMessage = Label(content, "", 18, TextAnchor.MiddleCenter, new Vector2(0f, 105f), new Vector2(680f, 220f), UiSupport.Ink);
+            _listMessage.horizontalOverflow = HorizontalWrapMode.Wrap;
+            CreateButton(content, "ODŚWIEŻ LISTĘ", new Vector2(0f, -50f), new Vector2(300f, 42f), RefreshRooms,
+                RetroButtonVariant.Neutral, 16);
+
+            RowLabel(content, "KOD POKOJU", -118f);
+            _codeField = CreateCodeField(content, new Vector2(-20f, -118f), new Vector2(260f, 48f));
+            CreateButton(content, "DOŁĄCZ", new Vector2(250f, -118f), new Vector2(200f, 48f), JoinByCode, RetroButtonVariant.Blue, 18);
+
+            RowLabel(content, "GOLE DO WYGRANEJ", -186f);
+            CreateButton(content, "◀", new Vector2(-100f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(-1),
+                RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
+            _goalLimitText = Label(content, "", 20, TextAnchor.MiddleCenter, new Vector2(-40f, -186f), new Vector2(60f, 42f), UiSupport.Gold);
+            _goalLimitText.font = UiSupport.MonoFont;
+            CreateButton(content, "▶", new Vector2(20f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(1),
+                RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
+            MonoLabel(content, "ustala twórca pokoju", 14, TextAnchor.MiddleLeft, new Vector2(215f, -186f), new Vector2(290f, 42f), LabelColor);
+
+            _createButton = CreateButton(content, "UTWÓRZ POKÓJ", new Vector2(0f, -262f), new Vector2(700f, 60f), CreateRoom,
+                RetroButtonVariant.Green, 20);
+            _roomName = MonoLabel(content, "", 14, TextAnchor.MiddleCenter, new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
+        }
+
+        /// <summary>WRÓĆ and cancel. A create or join cut short takes its half-made session with it.</summary>
+        private void Close()
+        {
+            if (_starting) return;
+            StopAllCoroutines();
+            _listing = null;
+            if (_connecting != null)
+            {
+                _connecting = null;
+                RelaySession.DestroyActive();
+            }
+            _root.SetActive(false);
+            UiModalStack.Pop(_root);
+        }
+
+        /// <summary>Nickname and room name come from OPCJE, the team from the main menu's card.</summary>
+        private void RefreshProfile()
+        {
+            _identity.text = "Grasz jako: " + PlayerProfile.Nickname + " · " + NationalTeams.Kit(MatchSelection.PlayerTeam).Name;
+            _roomName.text = "Twój pokój: " + PlayerProfile.DefaultRoomName + " (zmienisz w OPCJACH)";
+            _goalLimitText.text = MatchSelection.GoalLimit.ToString();
+        }
+
+        private void StepGoalLimit(int direction)
+        {
+            MatchSelection.GoalLimit = Mathf.Clamp(MatchSelection.GoalLimit + direction, MinimumGoalLimit, MaximumGoalLimit);
+            RefreshProfile();
+        }
+
+        /// <summary>
+        /// Fetches the open rooms; a list still loading is dropped first, so only the newest answer
+        /// lands on screen.
+        /// </summary>
+        private void RefreshRooms()
+        {
+            if (_listing != null) StopCoroutine(_listing);
+            ShowRooms(Array.Empty<RelayRoomDto>(), "Wczytywanie listy pokoi…", UiSupport.Ink);
+            _listing = StartCoroutine(RelayMultiplayerClient.ListSessions(
+                rooms => ShowRooms(rooms, rooms.Length == 0 ? "Brak otwartych pokoi. Utwórz własny albo dołącz kodem." : "", UiSupport.Ink),
+                failure => ShowRooms(Array.Empty<RelayRoomDto>(), RelayMultiplayerClient.FriendlyMessage(failure), ErrorColor)));
+        }
+
+        private void ShowRooms(RelayRoomDto[] rooms, string message, Color color)
+        {
+            _rooms = rooms;
+            for (int index = 0; index < RowCount; index++)
+            {
+                bool used = index < rooms.Length;
+                _rows[index].gameObject.SetActive(used);
+                if (used) _rows[index].GetComponentInChildren<Text>().text = RoomLabel(rooms[index]);
+            }
+            _listMessage.text = message;
+            _listMessage.color = color;
+        }
+
+        /// <summary>E.g. "Pokój Ala · Ala · Polska · gole: 3".</summary>
+        private static string RoomLabel(RelayRoomDto room)
+        {
+            string team = Enum.IsDefined(typeof(NationalTeam), room.team) ? NationalTeams.Kit((NationalTeam)room.team).Name : "?";
+            return room.roomName + " · " + room.hostName + " · " + team + " · gole: " + room.goalLimit;
+        }
+
+        private void JoinListed(int index)
+        {
+            if (index < _rooms.Length) JoinRoom(_rooms[index].joinCode);
+        }
+
+        private void JoinByCode()
+        {
+            string code = (_codeField.text ?? "").Trim().ToUpperInvariant();
+            if (code.Length == 0)
+            {
+                SetStatus("Wpisz kod pokoju.", ErrorColor);
+                return;
+            }
+            JoinRoom(code);
+        }
+
+        private void JoinRoom(string joinCode)
+        {
+            if (_starting || _connecting != null) return;
+            SetStatus("Dołączanie do pokoju " + joinCode + "…", UiSupport.Gold);
+            _connecting = StartCoroutine(RelaySession.Join(joinCode, PlayerProfile.Nickname, OnSessionOpen, OnSessionFailed));
+        }
+
+        private void CreateRoom()
+        {
+            if (_starting || _connecting != null) return;
+            SetStatus("Tworzenie pokoju…", UiSupport.Gold);
+            _connecting = StartCoroutine(RelaySession.Create(PlayerProfile.Nickname, PlayerProfile.DefaultRoomName,
+                MatchSelection.PlayerTeam, MatchSelection.GoalLimit, OnSessionOpen, OnSessionFailed));
+        }
+
+        /// <summary>The session reports its failure already worded for the player.</summary>
+        private void OnSessionFailed(string message)
+        {
+            _connecting = null;
+            SetStatus(message, ErrorColor);
+        }
+
+        private void OnSessionOpen(RelaySession session)
+        {
+            _connecting = null;
+            SetStatus(session.IsCreator
+                ? "Pokój " + session.JoinCode + " utworzony. Wczytywanie meczu…"
+                : "Dołączono do pokoju " + session.RoomName + ". Wczytywanie meczu…", UiSupport.Gold);
+            StartMatch();
+        }
+
+        /// <summary>
+        /// Every way into an online match ends here: like ROZPOCZNIJ MECZ it blocks the menu and
+        /// loads the match scene, carrying the menu music (a child of the menu's object) across.
+        /// </summary>
+        private void StartMatch()
+        {
+            _starting = true;
+            Canvas canvas = _root.GetComponentInParent<Canvas>();
+            canvas.GetComponent<GraphicRaycaster>().enabled = false;
+            canvas.gameObject.AddComponent<CanvasGroup>().interactable = false;
+            MatchLoadingScreen.LoadGame(GetComponentInChildren<AudioSource>());
+        }
+
+        private void SetStatus(string message, Color color)
+        {
+            _status.text = message;
+            _status.color = color;
+        }
+
+        // ---------------------------------------------------------------- helpers ------
+
+        private static void RowLabel(Transform parent, string value, float y)
+        {
+            MonoLabel(parent, value, 16, TextAnchor.MiddleLeft, new Vector2(-265f, y), new Vector2(200f, 42f), LabelColor);
+        }
+
+        /// <summary>A single-line field for the join code, styled like the nickname field in OPCJE.</summary>
+        private static InputField CreateCodeField(Transform parent, Vector2 position, Vector2 size)
+        {
+            GameObject fieldObject = new GameObject("JoinCodeInput", typeof(RectTransform));
+            RectTransform rect = (RectTransform)fieldObject.transform;
+            rect.SetParent(parent, false);
+            rect.pivot = Centre;
+            rect.anchorMin = rect.anchorMax = Centre;
+            rect.anchoredPosition = position;
+            rect.sizeDelta = size;
+            Image background = fieldObject.AddComponent<Image>();
+            background.color = new Color(0.035f, 0.055f, 0.085f, 1f);
+            Outline outline = fieldObject.AddComponent<Outline>();
+            outline.effectColor = new Color(0.25f, 0.40f, 0.52f, 1f);
+            outline.effectDistance = new Vector2(2f, -2f);
+            Text text = UiSupport.CreateText(fieldObject.transform, "", 22, TextAnchor.MiddleCenter,
+                Vector2.zero, Vector2.one, Centre, Vector2.zero, Vector2.zero, UiSupport.Gold);
+            text.font = UiSupport.MonoFont;
+            text.supportRichText = false;
+            InputField field = fieldObject.AddComponent<InputField>();
+            field.targetGraphic = background;
+            field.textComponent = text;
+            field.lineType = InputField.LineType.SingleLine;
+            field.characterLimit = JoinCodeLength;
+            fieldObject.AddComponent<GamepadFocusOutline>();
+            fieldObject.AddComponent<InputFieldFocusHighlight>();
+            return field;
+        }
+
+        private static Text Label(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
+        {
+            return UiSupport.CreateText(parent, value, size, alignment, Centre, Centre, Centre, position, box, color);
+        }
+
+        private static Text MonoLabel(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
+        {
+            Text text = Label(parent, value, size, alignment, position, box, color);
+            text.font = UiSupport.MonoFont;
+            return text;
+        }
+
+        private static Button CreateButton(Transform parent, string label, Vector2 position, Vector2 size, Action onClick,
+                                           RetroButtonVariant variant, int fontSize,
+                                           RetroButtonDensity density = RetroButtonDensity.Regular, bool monospace = false)
+        {
+            return UiSupport.CreateRetroButton(parent, label, Centre, Centre, Centre, position, size, onClick, variant, fontSize, density, monospace);
+        }
+    }
+}
