@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Net.Sockets;
 using TacticsFootball.Core;
 using TacticsFootball.Game.Relay;
 using UnityEngine;
@@ -11,7 +13,8 @@ namespace TacticsFootball.Game
     /// it lists the open rooms, creates a room with the player's nickname, default room name, team
     /// and goal limit, and joins a listed room or one named by its code. Once a session is open the
     /// match scene loads, where GameBootstrap picks the session up from RelaySession.Active. The
-    /// right column is kept for direct play by address.
+    /// right column plays directly: it hosts a NetworkSession on a port (forwarded at the router by
+    /// UPnP and listed in the lobby until a guest connects) or joins one by address and port.
     /// </summary>
     public sealed class MultiplayerMenu : MonoBehaviour
     {
@@ -22,6 +25,12 @@ namespace TacticsFootball.Game
         private const int MaximumGoalLimit = 9;
         /// <summary>Join codes are six letters and digits; the server ignores case.</summary>
         private const int JoinCodeLength = 6;
+        /// <summary>Suggested in both port fields of the direct column.</summary>
+        private const int DefaultDirectPort = 7777;
+        private const int PortLength = 5;
+        private const int AddressLength = 64;
+        /// <summary>The lobby drops a game it has not heard from for two minutes.</summary>
+        private const float LobbyHeartbeatSeconds = 30f;
 
         private static readonly Vector2 Centre = new Vector2(0.5f, 0.5f);
         private static readonly Color ErrorColor = new Color(1f, 0.45f, 0.35f);
@@ -42,6 +51,12 @@ namespace TacticsFootball.Game
         private Coroutine _connecting;
         /// <summary>Set once the match scene is loading; the screen then takes no more input.</summary>
         private bool _starting;
+        private InputField _hostPortField;
+        private InputField _addressField;
+        private InputField _joinPortField;
+        /// <summary>The hosted game's lobby listing; null when it is not listed.</summary>
+        private string _lobbyId;
+        private string _lobbySecret;
 
         /// <summary>Builds the hidden screen under the menu canvas.</summary>
         public void Build(Transform parent)
@@ -59,9 +74,7 @@ namespace TacticsFootball.Game
                 new Vector2(0f, 440f), new Vector2(600f, 60f), UiSupport.Gold));
 
             BuildRelaySection(_root.transform);
-            // The right column (centre x = 410, 760 x 700 like the relay panel) is kept for direct
-            // play by address through NetworkSession. It shares the status line, the guard against
-            // a second request and StartMatch below.
+            BuildDirectSection(_root.transform);
 
             _status = MonoLabel(_root.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, -385f), new Vector2(1500f, 34f), ErrorColor);
             CreateButton(_root.transform, "WRÓĆ", new Vector2(0f, -450f), new Vector2(400f, 56f), Close, RetroButtonVariant.Neutral, 18);
@@ -105,7 +118,7 @@ namespace TacticsFootball.Game
                 RetroButtonVariant.Neutral, 16);
 
             RowLabel(content, "KOD POKOJU", -118f);
-            _codeField = CreateCodeField(content, new Vector2(-20f, -118f), new Vector2(260f, 48f));
+            _codeField = CreateField(content, "JoinCodeInput", new Vector2(-20f, -118f), new Vector2(260f, 48f), JoinCodeLength);
             CreateButton(content, "DOŁĄCZ", new Vector2(250f, -118f), new Vector2(200f, 48f), JoinByCode, RetroButtonVariant.Blue, 18);
 
             RowLabel(content, "GOLE DO WYGRANEJ", -186f);
@@ -122,6 +135,41 @@ namespace TacticsFootball.Game
             _roomName = MonoLabel(content, "", 14, TextAnchor.MiddleCenter, new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
         }
 
+        /// <summary>
+        /// The right column: host on a port of this machine, or join a host by address and port. It
+        /// shares the status line, the guard against a second request and StartMatch.
+        /// </summary>
+        private void BuildDirectSection(Transform root)
+        {
+            Image panel = UiSupport.CreateRetroPanel(root, "DirectPlay", new Vector2(410f, 10f), new Vector2(760f, 700f), UiSupport.Panel);
+            Transform content = panel.transform;
+            UiSupport.ApplyDisplayFont(Label(content, "GRA PO ADRESIE", 20, TextAnchor.MiddleCenter,
+                new Vector2(0f, 305f), new Vector2(520f, 40f), UiSupport.Orange));
+            MonoLabel(content, "bez serwera relay: gospodarz podaje rywalowi adres i port", 15, TextAnchor.MiddleCenter,
+                new Vector2(0f, 262f), new Vector2(700f, 30f), UiSupport.MutedInk);
+
+            UiSupport.ApplyDisplayFont(Label(content, "GOSPODARZ", 18, TextAnchor.MiddleCenter,
+                new Vector2(0f, 190f), new Vector2(520f, 36f), UiSupport.Gold));
+            RowLabel(content, "PORT", 130f);
+            _hostPortField = CreateField(content, "HostPortInput", new Vector2(-20f, 130f), new Vector2(260f, 48f), PortLength);
+            _hostPortField.text = DefaultDirectPort.ToString();
+            CreateButton(content, "ZAŁÓŻ GRĘ", new Vector2(250f, 130f), new Vector2(200f, 48f), HostDirect, RetroButtonVariant.Green, 18);
+
+            UiSupport.ApplyDisplayFont(Label(content, "GOŚĆ", 18, TextAnchor.MiddleCenter,
+                new Vector2(0f, 30f), new Vector2(520f, 36f), UiSupport.Gold));
+            RowLabel(content, "ADRES", -30f);
+            _addressField = CreateField(content, "AddressInput", new Vector2(90f, -30f), new Vector2(480f, 48f), AddressLength);
+            _addressField.placeholder = UiSupport.CreateText(_addressField.transform, "np. 192.168.1.20", 20, TextAnchor.MiddleCenter,
+                Vector2.zero, Vector2.one, Centre, Vector2.zero, Vector2.zero, UiSupport.MutedInk);
+            RowLabel(content, "PORT", -98f);
+            _joinPortField = CreateField(content, "JoinPortInput", new Vector2(-20f, -98f), new Vector2(260f, 48f), PortLength);
+            _joinPortField.text = DefaultDirectPort.ToString();
+            CreateButton(content, "POŁĄCZ", new Vector2(250f, -98f), new Vector2(200f, 48f), JoinDirect, RetroButtonVariant.Blue, 18);
+
+            MonoLabel(content, "Gospodarz wybiera obie drużyny i liczbę goli.", 14, TextAnchor.MiddleCenter,
+                new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
+        }
+
         /// <summary>WRÓĆ and cancel. A create or join cut short takes its half-made session with it.</summary>
         private void Close()
         {
@@ -132,6 +180,7 @@ namespace TacticsFootball.Game
             {
                 _connecting = null;
                 RelaySession.DestroyActive();
+                LeaveDirectPlay();
             }
             _root.SetActive(false);
             UiModalStack.Pop(_root);
@@ -244,6 +293,122 @@ namespace TacticsFootball.Game
             MatchLoadingScreen.LoadGame(GetComponentInChildren<AudioSource>());
         }
 
+        private void HostDirect()
+        {
+            if (_starting || _connecting != null || !TryReadPort(_hostPortField, out ushort port)) return;
+            NetworkSession session;
+            try
+            {
+                session = NetworkSession.Host(port, PlayerProfile.Nickname);
+            }
+            catch (SocketException e)
+            {
+                SetStatus("Nie można otworzyć portu " + port + " (" + e.Message + ").", ErrorColor);
+                return;
+            }
+            _connecting = StartCoroutine(WaitForGuest(session, port));
+        }
+
+        /// <summary>
+        /// Forwards the port at the router, lists the game in the lobby and keeps it listed until a
+        /// guest connects. The listing then goes; the forwarding stays with the session until it ends.
+        /// </summary>
+        private IEnumerator WaitForGuest(NetworkSession session, ushort port)
+        {
+            bool joined = false;
+            session.Connected += () => joined = true;
+            session.PortMapping = new UpnpPortMapping();
+            // Run on the session, which outlives this menu's scene.
+            session.StartCoroutine(session.PortMapping.Add(port));
+            string waiting = "Czekamy na gracza na porcie " + port + ".";
+            SetStatus(waiting + " Zgłaszanie gry do lobby…", UiSupport.Gold);
+
+            bool compatible = false;
+            string problem = "brak odpowiedzi";
+            yield return LobbyClient.CheckCompatibility(() => compatible = true,
+                _ => problem = "Wymagana jest aktualizacja gry, aby korzystać z trybu sieciowego.", reason => problem = reason);
+            if (compatible)
+            {
+                yield return LobbyClient.Register(PlayerProfile.DefaultRoomName, PlayerProfile.Nickname, port,
+                    (int)MatchSelection.PlayerTeam, MatchSelection.GoalLimit,
+                    (id, secret) => { _lobbyId = id; _lobbySecret = secret; }, reason => problem = reason);
+            }
+            if (!joined)
+            {
+                if (_lobbyId != null) SetStatus(waiting + " Gra jest widoczna w lobby.", UiSupport.Gold);
+                else SetStatus(waiting + " Gra nie trafiła do lobby: " + problem, ErrorColor);
+            }
+
+            float heartbeatAt = Time.realtimeSinceStartup + LobbyHeartbeatSeconds;
+            while (!joined)
+            {
+                if (_lobbyId != null && Time.realtimeSinceStartup >= heartbeatAt)
+                {
+                    heartbeatAt += LobbyHeartbeatSeconds;
+                    StartCoroutine(LobbyClient.Heartbeat(_lobbyId, _lobbySecret));
+                }
+                yield return null;
+            }
+            _connecting = null;
+            if (_lobbyId != null)
+            {
+                session.StartCoroutine(LobbyClient.Remove(_lobbyId, _lobbySecret));
+                _lobbyId = null;
+            }
+            SetStatus(session.GuestNickname + " dołącza. Wczytywanie meczu…", UiSupport.Gold);
+            StartMatch();
+        }
+
+        private void JoinDirect()
+        {
+            if (_starting || _connecting != null) return;
+            string address = (_addressField.text ?? "").Trim();
+            if (address.Length == 0)
+            {
+                SetStatus("Wpisz adres gospodarza.", ErrorColor);
+                return;
+            }
+            if (!TryReadPort(_joinPortField, out ushort port)) return;
+            _connecting = StartCoroutine(ConnectToHost(address, port));
+        }
+
+        private IEnumerator ConnectToHost(string address, ushort port)
+        {
+            SetStatus("Łączenie z " + address + ":" + port + "…", UiSupport.Gold);
+            NetworkSession session = NetworkSession.Join(address, port, PlayerProfile.Nickname);
+            bool connected = false;
+            string failure = null;
+            session.Connected += () => connected = true;
+            session.JoinFailed += message => failure = message;
+            while (!connected && failure == null) yield return null;
+            _connecting = null;
+            if (failure != null)
+            {
+                NetworkSession.DestroyActive();
+                SetStatus(failure, ErrorColor);
+                yield break;
+            }
+            SetStatus("Połączono z " + session.OpponentNickname + ". Wczytywanie meczu…", UiSupport.Gold);
+            StartMatch();
+        }
+
+        /// <summary>Reads a port from the field, or says on the status line what is wrong.</summary>
+        private bool TryReadPort(InputField field, out ushort port)
+        {
+            if (ushort.TryParse((field.text ?? "").Trim(), out port) && port > 0) return true;
+            SetStatus("Port to liczba od 1 do 65535.", ErrorColor);
+            return false;
+        }
+
+        /// <summary>A direct host or join cut short: its session (with the port forwarding) and lobby listing go.</summary>
+        private void LeaveDirectPlay()
+        {
+            NetworkSession.DestroyActive();
+            if (_lobbyId == null) return;
+            StartCoroutine(LobbyClient.Remove(_lobbyId, _lobbySecret));
+            _lobbyId = null;
+        }
+
         private void SetStatus(string message, Color color)
         {
             _status.text = message;
@@ -257,10 +422,10 @@ namespace TacticsFootball.Game
             MonoLabel(parent, value, 16, TextAnchor.MiddleLeft, new Vector2(-265f, y), new Vector2(200f, 42f), LabelColor);
         }
 
-        /// <summary>A single-line field for the join code, styled like the nickname field in OPCJE.</summary>
-        private static InputField CreateCodeField(Transform parent, Vector2 position, Vector2 size)
+        /// <summary>A single-line field (join code, address, port), styled like the nickname field in OPCJE.</summary>
+        private static InputField CreateField(Transform parent, string name, Vector2 position, Vector2 size, int characterLimit)
         {
-            GameObject fieldObject = new GameObject("JoinCodeInput", typeof(RectTransform));
+            GameObject fieldObject = new GameObject(name, typeof(RectTransform));
             RectTransform rect = (RectTransform)fieldObject.transform;
             rect.SetParent(parent, false);
             rect.pivot = Centre;
@@ -280,7 +445,7 @@ namespace TacticsFootball.Game
             field.targetGraphic = background;
             field.textComponent = text;
             field.lineType = InputField.LineType.SingleLine;
-            field.characterLimit = JoinCodeLength;
+            field.characterLimit = characterLimit;
             fieldObject.AddComponent<GamepadFocusOutline>();
             fieldObject.AddComponent<InputFieldFocusHighlight>();
             return field;

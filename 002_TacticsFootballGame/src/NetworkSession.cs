@@ -261,7 +261,7 @@ namespace TacticsFootball.Game
                 return;
             }
             client.NoDelay = true;
-            _writer = new BinaryWriter(client.GetStream(), Encoding.UTF8);
+            _writer = new BinaryWriter(new BufferedStream(client.GetStream()), Encoding.UTF8);
             _client = client;
             _inbox.Enqueue(() => Send(HelloMessage, LocalNickname, null));
         }
@@ -394,6 +394,11 @@ namespace TacticsFootball.Game
             if (_pingSentAt >= 0f)
             {
                 EndLatencySample(-1);
+            }
+            if (IsHost && !wasConnected)
+            {
+                // Something that never greeted (not a game): keep waiting for a guest.
+                return;
             }
             if (IsHost)
             {

@@ -26,6 +26,7 @@ namespace TacticsFootball.Game
         private string _controlUrl;
         private ushort _port;
 
+        /// <summary>True once the gateway is asked to forward, until that fails or is undone.</summary>
         public bool IsMapped => _controlUrl != null;
 
         /// <summary>Asks the gateway to forward the external port to the same port on this machine.</summary>
@@ -71,19 +72,21 @@ namespace TacticsFootball.Game
                 }
             }
 
+            // Kept before the answer, so hosting ended meanwhile still deletes what may be added.
+            _serviceType = serviceType;
+            _controlUrl = controlUrl;
+            _port = port;
             string arguments = UpnpIgd.BuildAddPortMappingArguments(port, port, found[1], LeaseSeconds);
             using (UnityWebRequest request = Soap(controlUrl, serviceType, "AddPortMapping", arguments))
             {
                 yield return request.SendWebRequest();
                 if (request.result != UnityWebRequest.Result.Success)
                 {
+                    _controlUrl = null;
                     Debug.LogWarning($"[UPnP] AddPortMapping {port} odrzucone: {request.error} {request.downloadHandler.text}");
                     yield break;
                 }
             }
-            _serviceType = serviceType;
-            _controlUrl = controlUrl;
-            _port = port;
             Debug.Log($"[UPnP] Przekierowano port {port} na {found[1]}.");
         }
 

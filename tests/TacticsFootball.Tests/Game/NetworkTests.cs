@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,14 +13,15 @@ using TacticsFootball.Core;
 using TacticsFootball.Game;
 using TacticsFootball.Servers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace TacticsFootball.Tests.Game
 {
     /// <summary>
     /// Direct network play: a host and a guest NetworkSession in one process, talking over
-    /// 127.0.0.1 on a free port, with the frames driven by hand; and the host's port mapping
-    /// against the replacement UPnP gateway started in-process.
+    /// 127.0.0.1 on a free port, with the frames driven by hand; and the host's port mapping and
+    /// lobby listing against the replacement servers (lobby, UPnP gateway) started in-process.
     /// </summary>
     public sealed class NetworkTests
     {
@@ -136,10 +140,10 @@ namespace TacticsFootball.Tests.Game
                 host.StartCoroutine(Then(mapping.Add(47999), () => done = true));
                 RunUntil(() => done, "the mapping");
                 Assert.True(mapping.IsMapped);
-                Assert.Contains("\"externalPort\":47999", Mappings(app));
+                Assert.Contains("\"externalPort\":47999", Get(app, "/upnp/mappings"));
 
                 mapping.DeleteAndForget();
-                RunUntil(() => !Mappings(app).Contains("47999"), "the deletion");
+                RunUntil(() => !Get(app, "/upnp/mappings").Contains("47999"), "the deletion");
             }
             finally
             {
@@ -151,13 +155,72 @@ namespace TacticsFootball.Tests.Game
             }
         }
 
+        [Fact]
+        public void HostingFromTheMenuListsTheGameUntilTheHostLeaves()
+        {
+            WebApplication app = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0", "--TF_UPNP_SSDP=127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            app.StartAsync().GetAwaiter().GetResult();
+            var host = new GameObject("DirectMenuTestHost");
+            Canvas canvas = UiSupport.CreateCanvas("DirectTestMenu", CanvasScaleProfile.MainMenu);
+            try
+            {
+                string url = app.Urls.First();
+                Environment.SetEnvironmentVariable("UNITY_URL_MAP", "https://lobby.example=" + url + ";https://relay.example=" + url);
+                Environment.SetEnvironmentVariable("TF_UPNP_SSDP", app.Services.GetRequiredService<UpnpGateway>().SsdpEndpoint.ToString());
+                var menu = host.AddComponent<MultiplayerMenu>();
+                menu.Build(canvas.transform);
+                menu.Open();
+                string port = FreePort().ToString();
+                canvas.GetComponentsInChildren<InputField>().First(f => f.name == "HostPortInput").text = port;
+                Click(canvas, "ZAŁÓŻ GRĘ");
+                RunUntil(() => Texts(canvas).Contains("Czekamy na gracza na porcie " + port + ". Gra jest widoczna w lobby."), "the lobby listing");
+                Assert.True(NetworkSession.Active.IsHost);
+                Assert.Contains("\"port\":" + port, Get(app, "/tf-lobby/v1/games"));
+                RunUntil(() => Get(app, "/upnp/mappings").Contains("\"externalPort\":" + port), "the port mapping");
+                Assert.True(NetworkSession.Active.PortMapping.IsMapped);
+
+                Click(canvas, "WRÓĆ");
+                RunUntil(() => Get(app, "/tf-lobby/v1/games").Contains("\"games\":[]") && !Get(app, "/upnp/mappings").Contains(port), "the listing and mapping to go");
+                Assert.Null(NetworkSession.Active);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TF_UPNP_SSDP", null);
+                NetworkSession.DestroyActive();
+                UnityEngine.Object.Destroy(canvas.gameObject);
+                UnityEngine.Object.Destroy(host);
+                PlayerLoopDriver.RunFrame();
+                app.StopAsync().GetAwaiter().GetResult();
+                app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            }
+        }
+
         // ---------------------------------------------------------------- helpers ------
 
-        private static string Mappings(WebApplication app)
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static void Click(Canvas canvas, string label)
+        {
+            canvas.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == label).onClick.Invoke();
+        }
+
+        private static List<string> Texts(Canvas canvas)
+        {
+            return canvas.GetComponentsInChildren<Text>().Select(t => t.text).ToList();
+        }
+
+        private static string Get(WebApplication app, string path)
         {
             using (var http = new HttpClient())
             {
-                return http.GetStringAsync(app.Urls.First() + "/upnp/mappings").GetAwaiter().GetResult();
+                return http.GetStringAsync(app.Urls.First() + path).GetAwaiter().GetResult();
             }
         }
 
