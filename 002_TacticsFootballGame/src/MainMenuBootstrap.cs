@@ -482,7 +482,7 @@ namespace TacticsFootball.Game
             _musicLevelText.text = _musicLevel + "/10";
             RefreshSegments(_musicSegments, _musicLevel);
             if (_commentaryToggleButton == null) return;
-            Text label = _commentaryToggleButton.GetComponentInChildren<Text>();
+            Text label = _commentaryToggleButton.GetComponentInChildren<Text>(true);
             if (label != null) label.text = _commentaryEnabled ? "WŁ" : "WYŁ";
             // The commentary label text comes from the first Text found under the button.
             UiSupport.ApplyButtonStyle(_commentaryToggleButton,
@@ -495,7 +495,7 @@ namespace TacticsFootball.Game
             _hapticsLevelText.text = _hapticsLevel + "/10";
             RefreshSegments(_hapticsSegments, _hapticsLevel);
             if (_hapticsToggleButton == null) return;
-            Text label = _hapticsToggleButton.GetComponentInChildren<Text>();
+            Text label = _hapticsToggleButton.GetComponentInChildren<Text>(true);
             if (label != null) label.text = _hapticsEnabled ? "WŁ" : "WYŁ";
             UiSupport.ApplyButtonStyle(_hapticsToggleButton,
                 _hapticsEnabled ? RetroButtonVariant.Green : RetroButtonVariant.Neutral, RetroButtonDensity.Regular, false);

@@ -246,7 +246,7 @@ namespace TacticsFootball.Game
             float thickness = density == RetroButtonDensity.Regular ? 3f : 2f;
             border.effectDistance = new Vector2(thickness, -thickness);
 
-            Text label = button.GetComponentInChildren<Text>();
+            Text label = button.GetComponentInChildren<Text>(true);
             if (label == null) return;
             // Bright faces carry dark labels; the dark neutral face carries light ones.
             label.color = variant == RetroButtonVariant.Neutral ? Ink : DarkInk;

@@ -102,7 +102,11 @@ namespace TacticsFootball.Player
                     }
                     else
                     {
-                        ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                        // Press, release and click, as a pointer does: the press selects the control.
+                        var pointer = new PointerEventData(EventSystem.current) { position = Centre(button) };
+                        ExecuteEvents.Execute(button.gameObject, pointer, ExecuteEvents.pointerDownHandler);
+                        ExecuteEvents.Execute(button.gameObject, pointer, ExecuteEvents.pointerUpHandler);
+                        ExecuteEvents.Execute(button.gameObject, pointer, ExecuteEvents.pointerClickHandler);
                     }
 
                     Frames(1);
@@ -167,7 +171,29 @@ namespace TacticsFootball.Player
             return ActiveTexts()
                 .Where(text => text.text != null && text.text.IndexOf(label, StringComparison.OrdinalIgnoreCase) >= 0)
                 .Select(text => text.GetComponentInParent<Selectable>())
-                .FirstOrDefault(button => button != null && button.isActiveAndEnabled && button.interactable);
+                .FirstOrDefault(button => button != null && button.isActiveAndEnabled && button.interactable && Reachable(button));
+        }
+
+        /// <summary>True when a pointer at the control's centre lands on it, not on a screen drawn over it.</summary>
+        private static bool Reachable(Selectable button)
+        {
+            if (EventSystem.current == null || !(button.transform is RectTransform))
+            {
+                return true;
+            }
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Centre(button) }, hits);
+            return hits.Count > 0 && hits[0].gameObject.GetComponentInParent<Selectable>() == button;
+        }
+
+        /// <summary>The control's centre in screen pixels (world units are pixels on an overlay canvas).</summary>
+        private static Vector2 Centre(Selectable button)
+        {
+            RectTransform rect = button.transform as RectTransform;
+            Vector3 centre = rect != null ? rect.TransformPoint(rect.rect.center) : button.transform.position;
+            GraphicRaycaster raycaster = button.GetComponentInParent<GraphicRaycaster>();
+            Camera camera = raycaster != null ? raycaster.eventCamera : null;
+            return camera != null ? (Vector2)camera.WorldToScreenPoint(centre) : (Vector2)centre;
         }
 
         /// <summary>Every active UI text, in hierarchy order (the order Find gives): the headless screen.</summary>
