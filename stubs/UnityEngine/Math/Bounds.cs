@@ -17,13 +17,13 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-        public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+        public Vector3 center { get => m_Center; set => m_Center = value; }
+        public Vector3 extents => m_Extents;
+        public Vector3 size => m_Extents * 2f;
+        public Vector3 min => m_Center - m_Extents;
+        public Vector3 max => m_Center + m_Extents;
 
-        public void SetMinMax(Vector3 min, Vector3 max)
+        private void SetMinMax(Vector3 min, Vector3 max)
         {
             m_Extents = (max - min) * 0.5f;
             m_Center = min + m_Extents;
@@ -54,25 +54,12 @@ namespace UnityEngine
             m_Extents += amount * 0.5f;
         }
 
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
+        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents;
+        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
 
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents; }
-        public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
-
-        public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
-        public override bool Equals(object other) { return other is Bounds b && Equals(b); }
-        public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
+        public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
+        public override bool Equals(object other) => other is Bounds b && Equals(b);
+        public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
 
         public override string ToString()
         {

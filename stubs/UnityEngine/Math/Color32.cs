@@ -35,9 +35,9 @@ namespace UnityEngine
             return (byte)Math.Round(Mathf.Clamp01(channel) * 255f);
         }
 
-        public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
-        public override bool Equals(object other) { return other is Color32 c && Equals(c); }
-        public override int GetHashCode() { return r | (g << 8) | (b << 16) | (a << 24); }
-        public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
+        public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
+        public override bool Equals(object other) => other is Color32 c && Equals(c);
+        public override int GetHashCode() => r | (g << 8) | (b << 16) | (a << 24);
+        public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
     }
 }

@@ -127,17 +127,6 @@ namespace UnityEngine
             return m;
         }
 
-        /// <summary>Full projective transform of a point (divides by w).</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
-
         /// <summary>Affine transform of a point (ignores the projective row).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
@@ -156,7 +145,7 @@ namespace UnityEngine
                 m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
-        public Matrix4x4 inverse { get { return Inverse(this); } }
+        public Matrix4x4 inverse => Inverse(this);
 
         /// <summary>General inverse by cofactors; a singular matrix gives the zero matrix.</summary>
         public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -238,7 +227,7 @@ namespace UnityEngine
             return true;
         }
 
-        public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
+        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
 
         public override int GetHashCode()
         {

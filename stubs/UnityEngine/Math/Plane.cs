@@ -10,20 +10,13 @@ namespace UnityEngine
         private Vector3 m_Normal;
         private float m_Distance;
 
-        public Plane(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
         public Plane(Vector3 inNormal, float d)
         {
             m_Normal = inNormal.normalized;
             m_Distance = d;
         }
 
-        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Vector3 normal => m_Normal;
 
         public float GetDistanceToPoint(Vector3 point)
         {

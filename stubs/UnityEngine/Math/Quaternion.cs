@@ -21,7 +21,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         /// <summary>Rotation by angle degrees around axis (clockwise looking along the axis, left-handed).</summary>
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -223,12 +223,12 @@ namespace UnityEngine
         }
 
         /// <summary>True when both describe (almost) the same rotation.</summary>
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 1f - 1e-6f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
+        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - 1e-6f;
+        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
-        public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
-        public override bool Equals(object other) { return other is Quaternion q && Equals(q); }
-        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
+        public override bool Equals(object other) => other is Quaternion q && Equals(q);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
 
         public override string ToString()
         {

@@ -21,26 +21,19 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
+        public float x { get => m_XMin; set => m_XMin = value; }
+        public float y => m_YMin;
+        public float width => m_Width;
+        public float height => m_Height;
+        public Vector2 size => new Vector2(m_Width, m_Height);
+        public Vector2 center => new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f);
+        public Vector2 min => new Vector2(xMin, yMin);
+        public Vector2 max => new Vector2(xMax, yMax);
 
-        public float x { get { return m_XMin; } set { m_XMin = value; } }
-        public float y { get { return m_YMin; } set { m_YMin = value; } }
-        public float width { get { return m_Width; } set { m_Width = value; } }
-        public float height { get { return m_Height; } set { m_Height = value; } }
-        public Vector2 position { get { return new Vector2(m_XMin, m_YMin); } set { m_XMin = value.x; m_YMin = value.y; } }
-        public Vector2 size { get { return new Vector2(m_Width, m_Height); } set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2 center { get { return new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f); } }
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
-
-        /// <summary>Setting xMin moves the left edge and keeps the right edge.</summary>
-        public float xMin { get { return m_XMin; } set { float old = xMax; m_XMin = value; m_Width = old - m_XMin; } }
-        public float yMin { get { return m_YMin; } set { float old = yMax; m_YMin = value; m_Height = old - m_YMin; } }
-        public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
-        public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
+        public float xMin => m_XMin;
+        public float yMin => m_YMin;
+        public float xMax => m_Width + m_XMin;
+        public float yMax => m_Height + m_YMin;
 
         /// <summary>True when point lies inside (left/bottom edges included, right/top excluded).</summary>
         public bool Contains(Vector2 point)
@@ -48,16 +41,16 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
-        public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
+        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
+        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 
         public bool Equals(Rect other)
         {
             return m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
         }
 
-        public override bool Equals(object other) { return other is Rect r && Equals(r); }
-        public override int GetHashCode() { return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1); }
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+        public override int GetHashCode() => m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1);
 
         public override string ToString()
         {

@@ -16,18 +16,18 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2Int zero { get { return new Vector2Int(0, 0); } }
+        public static Vector2Int zero => new Vector2Int(0, 0);
 
-        public static Vector2Int operator +(Vector2Int a, Vector2Int b) { return new Vector2Int(a.x + b.x, a.y + b.y); }
-        public static Vector2Int operator -(Vector2Int a) { return new Vector2Int(-a.x, -a.y); }
-        public static Vector2Int operator *(Vector2Int a, int b) { return new Vector2Int(a.x * b, a.y * b); }
+        public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
+        public static Vector2Int operator -(Vector2Int a) => new Vector2Int(-a.x, -a.y);
+        public static Vector2Int operator *(Vector2Int a, int b) => new Vector2Int(a.x * b, a.y * b);
 
-        public static bool operator ==(Vector2Int a, Vector2Int b) { return a.x == b.x && a.y == b.y; }
-        public static bool operator !=(Vector2Int a, Vector2Int b) { return !(a == b); }
+        public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
+        public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
 
-        public bool Equals(Vector2Int other) { return x == other.x && y == other.y; }
-        public override bool Equals(object other) { return other is Vector2Int v && Equals(v); }
-        public override int GetHashCode() { return x * 73856093 ^ y * 19349663; }
-        public override string ToString() { return "(" + x + ", " + y + ")"; }
+        public bool Equals(Vector2Int other) => x == other.x && y == other.y;
+        public override bool Equals(object other) => other is Vector2Int v && Equals(v);
+        public override int GetHashCode() => x * 73856093 ^ y * 19349663;
+        public override string ToString() => "(" + x + ", " + y + ")";
     }
 }

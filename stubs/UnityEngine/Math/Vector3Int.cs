@@ -18,12 +18,12 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static bool operator ==(Vector3Int a, Vector3Int b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
-        public static bool operator !=(Vector3Int a, Vector3Int b) { return !(a == b); }
+        public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
+        public static bool operator !=(Vector3Int a, Vector3Int b) => !(a == b);
 
-        public bool Equals(Vector3Int other) { return x == other.x && y == other.y && z == other.z; }
-        public override bool Equals(object other) { return other is Vector3Int v && Equals(v); }
-        public override int GetHashCode() { return x * 73856093 ^ y * 19349663 ^ z * 83492791; }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
+        public bool Equals(Vector3Int other) => x == other.x && y == other.y && z == other.z;
+        public override bool Equals(object other) => other is Vector3Int v && Equals(v);
+        public override int GetHashCode() => x * 73856093 ^ y * 19349663 ^ z * 83492791;
+        public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 }
