@@ -1259,10 +1259,10 @@ namespace TacticsFootball.Game
                 _views.TryGetValue(passerId, out var passerView))
                 passerView.PlayHeadShake();
             ReactCrowdToPass(outcome, passingTeam, passerId);
+            ResumeAfterAction();
             _hud.SetHint(successful ? "Podanie celne."
                 : headBounce ? "Odbiorca nie przyjął piłki — luźna piłka."
                 : "Podanie niecelne — luźna piłka.");
-            ResumeAfterAction();
         }
 
         private void OnCancelPassRequested()
