@@ -829,8 +829,8 @@ namespace TacticsFootball.Game
         }
 
         /// <summary>
-        /// Returns to the selection view if the local turn is still in Selecting. Otherwise it only
-        /// restores the board markers.
+        /// Returns to the selection view if the local turn is still in Selecting. Otherwise it
+        /// restores the board markers, and in Idle the turn hint.
         /// </summary>
         private void ExitInspectionOverlay()
         {
@@ -846,6 +846,8 @@ namespace TacticsFootball.Game
             else
                 _board.HideSelection();
             RefreshVisuals();
+            if (_mode == Mode.Idle)
+                _hud.SetHint(IsMyTurn ? NextActivationHint() : "Ruch przeciwnika — poczekaj na swoją turę.");
         }
 
         /// <summary>
@@ -1719,6 +1721,7 @@ namespace TacticsFootball.Game
             }
             if (shooter != null) ReactCrowdToShot(attempt.Outcome, shooter.Team, shooterId);
             if (_views.TryGetValue(shooterId, out var shooterView)) shooterView.PlayHeadShake();
+            ResumeAfterAction();
             _hud.SetHint(attempt.Outcome == ShotOutcome.Caught ? "Bramkarz łapie piłkę." :
                 attempt.Outcome == ShotOutcome.Deflected ? "Piłka odbija się od głowy bramkarza." :
                 attempt.Outcome == ShotOutcome.OffTarget
@@ -1726,7 +1729,6 @@ namespace TacticsFootball.Game
                     : attempt.Miss.Kind == ShotMissKind.Crossbar ? "Poprzeczka! Piłka wraca do gry."
                     : attempt.Miss.Kind == ShotMissKind.High ? "Strzał wysoko ponad bramką."
                     : "Strzał niecelny.") : "Strzał zablokowany.");
-            EnterIdle();
         }
 
         private void CelebrateGoal(int scorerId, int reactionSeed)
@@ -2595,7 +2597,7 @@ namespace TacticsFootball.Game
             _inputLocked = false;
             FlushMatchEvent();
             FocusAttentionAfterAction();
-            EnterIdle();
+            ResumeAfterAction();
             _hud.SetHint(resultHint);
         }
 

@@ -84,7 +84,7 @@ namespace TacticsFootball.Tests.Game
             Console.SetError(errors);
             try
             {
-                MatchScene.ShootAndScore(match);
+                MatchScene.Shoot(match, scores: true);
                 MatchScene.RunUntil(() => MatchScene.Shows("GOL!"), 600, "the goal banner");
                 Assert.True(MatchScene.Shows("1 : 0"));
                 MatchScene.RunUntil(() => MatchScene.Shows("● POWTÓRKA"), 600, "the instant replay");
@@ -107,6 +107,22 @@ namespace TacticsFootball.Tests.Game
             Assert.Contains(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None),
                             source => source.name == "MatchEffectAudio");
             Assert.DoesNotContain("Exception", errors.ToString());
+            MatchScene.OpenMenu();
+        }
+
+        [Fact]
+        public void AfterAMissedShotSpaceEndsTheShootersActivation()
+        {
+            MatchController match = MatchScene.StartLocalMatch();
+            PlayerState forward = MatchScene.Player(match, Team.TeamA, PlayerRole.Forward);
+            MatchScene.Shoot(match, scores: false);
+            MatchScene.RunUntil(() => match.CurrentContext != MatchController.InputContext.Blocked, 600,
+                                "the shot to land");
+
+            InputSimulation.Press(Key.Space);
+            MatchScene.Frames(2);
+            Assert.True(forward.HasActivated);
+            Assert.Equal(Team.TeamB, match.State.ActiveTeam);
             MatchScene.OpenMenu();
         }
 
@@ -151,6 +167,9 @@ namespace TacticsFootball.Tests.Game
             MatchScene.RunUntil(() => new[] { "Czysty odbiór", "Piłka wybita", "Przeciwnik utrzymał", "Nieudany odbiór" }
                                           .Any(MatchScene.Shows), 600, "the tackle's outcome");
             Assert.True(defender.HasTackledThisActivation);
+            InputSimulation.Press(Key.Space);
+            MatchScene.Frames(2);
+            Assert.True(defender.HasActivated);
             MatchScene.OpenMenu();
         }
 
@@ -167,6 +186,7 @@ namespace TacticsFootball.Tests.Game
 
             match.SelectTile(new GridCoord(9, 0));
             Assert.False(MatchScene.Shows($"#{opponent.ShirtNumber} • "));
+            Assert.True(MatchScene.Shows("ANGLIA: kliknij zawodnika, aby go aktywować."));
             MatchScene.OpenMenu();
         }
 

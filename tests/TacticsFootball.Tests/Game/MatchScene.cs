@@ -94,9 +94,10 @@ namespace TacticsFootball.Tests.Game
 
         /// <summary>
         /// Puts Team A's forward with the ball in front of the computer's goal, aims a shot at the
-        /// middle of the goal through the HUD, sets the dice so that it goes in, and confirms it.
+        /// middle of the goal through the HUD, sets the dice so that it scores or not, and
+        /// confirms it.
         /// </summary>
-        public static void ShootAndScore(MatchController match)
+        public static void Shoot(MatchController match, bool scores)
         {
             MatchState state = match.State;
             PlayerState forward = Player(match, Team.TeamA, PlayerRole.Forward);
@@ -107,15 +108,15 @@ namespace TacticsFootball.Tests.Game
             match.SelectTile(target);
             Assert.True(state.TryGetShotForecast(target, out ShotForecast forecast));
             Assert.True(Shows($"STRZEL ({forecast.Goal * 100.0:0}% GOL)"));
-            MakeNextShotScore(state, target);
+            MakeNextShot(state, target, scores);
             Click("STRZEL");
         }
 
         /// <summary>
         /// Sets the state's dice to the first sequence under which the selected player's shot at
-        /// the target scores, found by trying the shot on copies of the state.
+        /// the target scores (or misses), found by trying the shot on copies of the state.
         /// </summary>
-        private static void MakeNextShotScore(MatchState state, GridCoord target)
+        private static void MakeNextShot(MatchState state, GridCoord target, bool scores)
         {
             MatchSnapshot snapshot = MatchSnapshot.Capture(state, 0, 1);
             MatchState.LiveState live = state.CaptureLiveState();
@@ -124,13 +125,13 @@ namespace TacticsFootball.Tests.Game
                 MatchState trial = snapshot.CreateState();
                 live.RngState = dice;
                 trial.RestoreLiveState(live);
-                if (trial.TryShoot(target).GoalScored)
+                if (trial.TryShoot(target).GoalScored == scores)
                 {
                     state.RestoreLiveState(live);
                     return;
                 }
             }
-            Assert.Fail("No dice found under which the shot scores.");
+            Assert.Fail("No dice found for the shot's outcome.");
         }
 
         /// <summary>Every active UI text, as the start's "screen" prints it.</summary>

@@ -113,7 +113,7 @@ namespace TacticsFootball.Tests.Game
             live.ScoreA = 2;
             match.State.RestoreLiveState(live);
 
-            MatchScene.ShootAndScore(match);
+            MatchScene.Shoot(match, scores: true);
             MatchScene.RunUntil(() => MatchScene.Shows("KONIEC MECZU") && MatchScene.Shows("WYGRYWA: ANGLIA"), 3000,
                                 "the post-match statistics");
             Assert.True(match.State.IsMatchOver);
