@@ -351,6 +351,12 @@ namespace TacticsFootball.Game.Relay
                         evb.actorHadBall,
                         evb.actorWasUnderPressure);
                     _recorder?.BeforeCommand(_state, command);
+                    // The live state has no reaction, tackle or weakened flags, which the checksum
+                    // covers: a peer that did not simulate gets them by applying the command too.
+                    if (!IsSimulationAuthority)
+                    {
+                        MatchCommandProcessor.Apply(_state, command);
+                    }
                     // If the live state cannot be read, the result is skipped and the loop goes on
                     // to the next one.
                     if (RestoreLive(payload.state))

@@ -155,6 +155,68 @@ namespace TacticsFootball.Tests.Game
         }
 
         [Fact]
+        public void GuestKeepsTheAuthoritysChecksumThroughATackle()
+        {
+            WebApplication app = StartServer();
+            var host = new GameObject("RelayTestHost").AddComponent<CoroutineHost>();
+            try
+            {
+                // The test plays the authority over the raw client; the guest is the game's own session and link.
+                RelaySessionDto creator = CreateRaw(host, "relay-test-creator", "Ola", "Pokój Oli");
+                var authority = new RelayCredentials(creator.sessionId, creator.peerId, creator.peerSecret);
+                Environment.SetEnvironmentVariable("TF_RELAY_CLIENT_ID", "relay-test-guest");
+                RelaySession session = null;
+                string failure = null;
+                Run(host, RelaySession.Join(creator.joinCode, "Kuba", s => session = s, f => failure = f), () => session != null || failure != null);
+                Assert.Null(failure);
+                var link = new RelayMatchLink(session, new BoardConfig());
+                RelayStateEnvelope initial = null;
+                link.InitialStateAvailable += envelope => initial = envelope;
+
+                string setup = MatchSnapshot.Capture(MatchFactory.CreateDefaultMatch(new BoardConfig(), 7), 0, 1, "Ola", "Kuba").Serialize();
+                Assert.True(MatchSnapshot.TryDeserialize(setup, out MatchSnapshot snapshot));
+                MatchState simulated = snapshot.CreateState();
+                void Publish(long revision, RelayResultEvent evt)
+                {
+                    var envelope = new RelayStateEnvelope { revision = revision, setup = setup, live = LiveStateCodec.Serialize(simulated.CaptureLiveState()) };
+                    var request = new RelayResultRequest { actionId = "a" + revision, revision = revision, phase = "INPUT", state = envelope, @event = evt };
+                    Fetch<RelayResultResponse>(host, (sent, failed) => RelayMultiplayerClient.SendResult(authority, request, sent, failed));
+                }
+                Publish(1, new RelayResultEvent { kind = "kickoff" });
+                RunUntil(() => initial != null, "kickoff");
+                Assert.True(RelayMatchLink.TryBuildState(initial, out MatchState state, out _));
+                link.AttachState(state, initial.setup);
+
+                // Team A's forward carries the ball to i7; Team B's forward steps next to him and tackles,
+                // which marks the tackler: a flag the live state does not carry but the checksum does.
+                MatchCommand[] commands =
+                {
+                    MatchCommand.Select(Team.TeamA, 3), MatchCommand.Move(Team.TeamA, new GridCoord(8, 6)), MatchCommand.EndActivation(Team.TeamA),
+                    MatchCommand.Select(Team.TeamB, 7), MatchCommand.Move(Team.TeamB, new GridCoord(9, 6)), MatchCommand.Tackle(Team.TeamB)
+                };
+                for (int index = 0; index < commands.Length; index++)
+                {
+                    MatchCommand command = commands[index];
+                    Assert.True(MatchCommandProcessor.Apply(simulated, command).Accepted);
+                    Publish(index + 2, new RelayResultEvent
+                    {
+                        kind = "command", commandType = (int)command.Type, issuerTeam = (int)command.IssuerTeam, accepted = true,
+                        targetPlayerId = command.TargetPlayerId, targetX = command.TargetX, targetY = command.TargetY,
+                        checksum = NetworkRules.ComputeChecksum(simulated)
+                    });
+                    bool dequeued = false;
+                    RunUntil(() => dequeued = dequeued || link.TryDequeue(out _, out _, out _), "result " + (index + 2));
+                    Assert.Equal(NetworkRules.ComputeChecksum(simulated), NetworkRules.ComputeChecksum(state));
+                }
+                Assert.True(state.GetPlayer(7).HasTackledThisActivation);
+            }
+            finally
+            {
+                Stop(app, host);
+            }
+        }
+
+        [Fact]
         public void MenuListsOpenRoomsAndShowsWhyAJoinFailed()
         {
             WebApplication app = StartServer();
