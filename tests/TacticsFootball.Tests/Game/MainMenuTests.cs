@@ -16,20 +16,6 @@ namespace TacticsFootball.Tests.Game
     /// </summary>
     public sealed class MainMenuTests
     {
-        static MainMenuTests()
-        {
-            // Before anything reads Application.persistentDataPath, which keeps the first folder it sees.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
-            {
-                string folder = Path.Combine(Path.GetTempPath(), "tf-menu-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-            }
-
-            SceneManager.RegisterScene("MainMenu", () => new GameObject("MainMenu").AddComponent<MainMenuBootstrap>());
-            SceneManager.RegisterScene("Empty", () => { });
-        }
-
         [Fact]
         public void TeamArrowsSkipTheOtherSidesTeam()
         {

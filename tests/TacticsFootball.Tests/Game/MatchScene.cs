@@ -21,14 +21,6 @@ namespace TacticsFootball.Tests.Game
     {
         static MatchScene()
         {
-            // Before anything reads Application.persistentDataPath, which keeps the first folder it sees.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
-            {
-                string folder = Path.Combine(Path.GetTempPath(), "tf-match-tests-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-            }
-
             SceneManager.RegisterScene("MainMenu", () => new GameObject("MainMenu").AddComponent<MainMenuBootstrap>());
             SceneManager.RegisterScene("Game", () => new GameObject("Game").AddComponent<GameBootstrap>());
         }

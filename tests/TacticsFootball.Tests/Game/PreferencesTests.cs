@@ -12,14 +12,6 @@ namespace TacticsFootball.Tests.Game
     /// </summary>
     public sealed class PreferencesTests
     {
-        static PreferencesTests()
-        {
-            // Must happen before PlayerPrefs is first touched, since it reads the folder then.
-            string folder = Path.Combine(Path.GetTempPath(), "tf-prefs-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-        }
-
         [Fact]
         public void SavedPreferencesReadBack()
         {

@@ -25,14 +25,6 @@ namespace TacticsFootball.Tests.Game
     /// </summary>
     public sealed class RelayTests
     {
-        static RelayTests()
-        {
-            // Must happen before PlayerPrefs is first touched, since the stand-in keeps the folder then.
-            string folder = Path.Combine(Path.GetTempPath(), "tf-relay-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-        }
-
         [Fact]
         public void InstallationIdIsStableAndTheEnvironmentOverridesIt()
         {

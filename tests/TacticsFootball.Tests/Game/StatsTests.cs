@@ -21,14 +21,6 @@ namespace TacticsFootball.Tests.Game
     /// </summary>
     public sealed class StatsTests
     {
-        static StatsTests()
-        {
-            // Must happen before persistentDataPath is first read, since the stand-in keeps it then.
-            string folder = Path.Combine(Path.GetTempPath(), "tf-stats-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-        }
-
         [Fact]
         public void SavedLocalMatchReadsBackWithItsGoalClips()
         {
