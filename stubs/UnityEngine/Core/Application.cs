@@ -48,19 +48,7 @@ namespace UnityEngine
             get { return true; }
         }
 
-        public static bool isFocused
-        {
-            get { return true; }
-        }
-
-        public static string version
-        {
-            get { return "1.0"; }
-        }
-
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         public static void Quit()
         {

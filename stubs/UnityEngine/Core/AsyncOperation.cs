@@ -6,7 +6,7 @@ using System.Threading;
 namespace UnityEngine
 {
     /// <summary>
-    /// A background operation a coroutine can yield on. Subclasses report progress and call MarkDone;
+    /// A background operation a coroutine can yield on. Subclasses call MarkDone;
     /// when that happens off the main thread the completion is applied at the start of the next frame,
     /// so isDone and the completed event always change on the main thread.
     /// </summary>
@@ -17,21 +17,13 @@ namespace UnityEngine
 
         private Action<AsyncOperation> m_Completed;
         private bool m_IsDone;
-        private float m_Progress;
 
         public bool isDone
         {
             get { return m_IsDone; }
         }
 
-        public float progress
-        {
-            get { return m_IsDone ? 1f : m_Progress; }
-        }
-
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed
         {
@@ -50,12 +42,6 @@ namespace UnityEngine
             {
                 m_Completed -= value;
             }
-        }
-
-        /// <summary>For subclasses: the fraction done while still running.</summary>
-        protected internal void SetProgress(float value)
-        {
-            m_Progress = value;
         }
 
         /// <summary>For subclasses: the operation has finished (may be called from any thread).</summary>
@@ -93,7 +79,6 @@ namespace UnityEngine
                 return;
             }
             m_IsDone = true;
-            m_Progress = 1f;
             Action<AsyncOperation> handlers = m_Completed;
             m_Completed = null;
             if (handlers == null)

@@ -40,17 +40,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Running.ToArray())
-            {
-                if (c.m_Owner == owner && c.m_Routine == routine)
-                {
-                    Finish(c);
-                }
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_Running.ToArray())

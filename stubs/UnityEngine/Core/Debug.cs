@@ -11,16 +11,6 @@ namespace UnityEngine
             Console.Out.WriteLine(Format(message));
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(format, args));
-        }
-
         public static void LogWarning(object message)
         {
             Console.Error.WriteLine("Warning: " + Format(message));
@@ -49,22 +39,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context)
         {
             LogException(exception);
-        }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                LogError("Assertion failed");
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                LogError("Assertion failed: " + Format(message));
-            }
         }
 
         private static string Format(object message)

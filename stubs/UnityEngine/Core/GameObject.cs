@@ -57,11 +57,6 @@ namespace UnityEngine
             get { return m_Transform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public int layer { get; set; }
 
         public bool isStatic { get; set; }
@@ -145,12 +140,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> results = new List<T>();
@@ -168,11 +157,6 @@ namespace UnityEngine
                     results.Add(found);
                 }
             }
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)

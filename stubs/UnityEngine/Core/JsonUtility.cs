@@ -55,15 +55,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrWhiteSpace(json) || objectToOverwrite == null)
-            {
-                return;
-            }
-            Populate(objectToOverwrite, objectToOverwrite.GetType(), ParseObject(json));
-        }
-
         private static Dictionary<string, object> ParseObject(string json)
         {
             Dictionary<string, object> data = JsonReader.Parse(json) as Dictionary<string, object>;

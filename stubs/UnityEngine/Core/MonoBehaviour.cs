@@ -16,11 +16,6 @@ namespace UnityEngine
             CoroutineScheduler.Stop(this, routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            CoroutineScheduler.Stop(this, routine);
-        }
-
         public void StopAllCoroutines()
         {
             CoroutineScheduler.StopAll(this);

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -73,11 +72,6 @@ namespace UnityEngine
             return !ReferenceEquals(o, null) && !o.m_Destroyed;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Instantiate((Object)original);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return Instantiate(original, parent, false);
@@ -88,27 +82,12 @@ namespace UnityEngine
             return (T)ObjectCloner.Clone(original, parent, worldPositionStays, false, default, default);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, false, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, false, true, position, rotation);
-        }
-
         public static AsyncInstantiateOperation<T> InstantiateAsync<T>(T original, InstantiateParameters parameters) where T : Object
         {
             T copy = Instantiate(original, parameters.parent, parameters.worldSpace);
             AsyncInstantiateOperation<T> operation = new AsyncInstantiateOperation<T>(new[] { copy });
             operation.CompleteNextFrame();
             return operation;
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, false, default, default);
         }
 
         public static void Destroy(Object obj)
@@ -126,19 +105,9 @@ namespace UnityEngine
             ObjectLifecycle.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            ObjectLifecycle.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             ObjectLifecycle.MarkDontDestroyOnLoad(target);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return FindObjectOfType<T>(false);
         }
 
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object
@@ -147,34 +116,14 @@ namespace UnityEngine
             return found.Count > 0 ? found[0] : null;
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return FindObjectsOfType<T>(false);
-        }
-
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             return ObjectLifecycle.FindAll<T>(includeInactive, false).ToArray();
         }
 
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            return FindObjectOfType<T>(false);
-        }
-
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        }
-
         public static T FindAnyObjectByType<T>() where T : Object
         {
             return FindObjectOfType<T>(false);
-        }
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
 
         public static T[] FindObjectsByType<T>() where T : Object
@@ -190,11 +139,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
             return FindObjectsOfType<T>(false);
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
     }
 }

@@ -283,7 +283,7 @@ namespace UnityEngine
             {
                 t.position = worldPosition;
                 t.rotation = worldRotation;
-                t.m_LocalScale = newParent == null ? worldScale : TransformMath.Divide(worldScale, newParent.lossyScale);
+                t.m_LocalScale = newParent == null ? worldScale : Transform.Divide(worldScale, newParent.lossyScale);
             }
             bool isActive = go.activeInHierarchy;
             if (wasActive != isActive)
@@ -480,36 +480,6 @@ namespace UnityEngine
                 DestroyNow(root.m_GameObject);
             }
             s_FrameComponents.Clear();
-        }
-
-        /// <summary>
-        /// For other engine parts (e.g. physics sending OnCollisionEnter): calls the named method, with the
-        /// argument when it takes one, on every component of the object that declares it.
-        /// </summary>
-        internal static void SendMessage(GameObject target, string methodName, object argument)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            foreach (Component c in target.m_Components.ToArray())
-            {
-                if (c.m_Destroyed)
-                {
-                    continue;
-                }
-                MethodInfo method = (argument != null ? c.GetType().GetMethod(methodName, flags, null, new[] { argument.GetType() }, null) : null)
-                    ?? c.GetType().GetMethod(methodName, flags, null, Type.EmptyTypes, null);
-                if (method == null)
-                {
-                    continue;
-                }
-                try
-                {
-                    method.Invoke(c, method.GetParameters().Length == 1 ? new[] { argument } : null);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException ?? e, c);
-                }
-            }
         }
 
         // ---- destruction ----------------------------------------------------------------------

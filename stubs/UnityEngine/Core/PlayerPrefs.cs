@@ -63,12 +63,6 @@ namespace UnityEngine
             return Values.TryGetValue(key, out value) && value is int i ? i : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            object value;
-            return Values.TryGetValue(key, out value) && value is float f ? f : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             object value;
@@ -80,33 +74,9 @@ namespace UnityEngine
             Set(key, value);
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, value);
-        }
-
         public static void SetString(string key, string value)
         {
             Set(key, value ?? string.Empty);
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key))
-            {
-                Save();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void Save()

@@ -118,12 +118,12 @@ namespace UnityEngine
 
             public void Face(Vector3 center, Vector3 right, Vector3 up)
             {
-                Vector3 normal = TransformMath.Normalized(TransformMath.Cross(up, right));
+                Vector3 normal = Vector3.Cross(up, right).normalized;
                 int start = m_Vertices.Count;
-                Add(TransformMath.Subtract(TransformMath.Subtract(center, right), up), normal, new Vector2(0f, 0f));
-                Add(TransformMath.Add(TransformMath.Subtract(center, right), up), normal, new Vector2(0f, 1f));
-                Add(TransformMath.Add(TransformMath.Add(center, right), up), normal, new Vector2(1f, 1f));
-                Add(TransformMath.Subtract(TransformMath.Add(center, right), up), normal, new Vector2(1f, 0f));
+                Add(center - right - up, normal, new Vector2(0f, 0f));
+                Add(center - right + up, normal, new Vector2(0f, 1f));
+                Add(center + right + up, normal, new Vector2(1f, 1f));
+                Add(center + right - up, normal, new Vector2(1f, 0f));
                 Triangle(start, start + 1, start + 2);
                 Triangle(start, start + 2, start + 3);
             }
@@ -165,14 +165,14 @@ namespace UnityEngine
             private void Triangle(int a, int b, int c)
             {
                 Vector3 pa = m_Vertices[a];
-                Vector3 face = TransformMath.Cross(TransformMath.Subtract(m_Vertices[b], pa), TransformMath.Subtract(m_Vertices[c], pa));
-                if (TransformMath.Dot(face, face) < 1e-12f)
+                Vector3 face = Vector3.Cross(m_Vertices[b] - pa, m_Vertices[c] - pa);
+                if (face.sqrMagnitude < 1e-12f)
                 {
                     return;
                 }
-                Vector3 normal = TransformMath.Add(TransformMath.Add(m_Normals[a], m_Normals[b]), m_Normals[c]);
+                Vector3 normal = m_Normals[a] + m_Normals[b] + m_Normals[c];
                 m_Triangles.Add(a);
-                if (TransformMath.Dot(face, normal) >= 0f)
+                if (Vector3.Dot(face, normal) >= 0f)
                 {
                     m_Triangles.Add(b);
                     m_Triangles.Add(c);

@@ -48,11 +48,6 @@ namespace UnityEngine
             { ".otf", new[] { "Font" } }
         };
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static T Load<T>(string path) where T : Object
         {
             return (T)Load(path, typeof(T));
@@ -103,11 +98,6 @@ namespace UnityEngine
             return assets.ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return LoadAsync(path, typeof(Object));
-        }
-
         public static ResourceRequest LoadAsync<T>(string path) where T : Object
         {
             return LoadAsync(path, typeof(T));
@@ -119,13 +109,6 @@ namespace UnityEngine
             request.m_Asset = Load(path, type);
             request.CompleteNextFrame();
             return request;
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            AsyncOperation operation = new AsyncOperation();
-            operation.CompleteNextFrame();
-            return operation;
         }
 
         private static string Root

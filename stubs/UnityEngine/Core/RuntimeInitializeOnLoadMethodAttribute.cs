@@ -9,11 +9,6 @@ namespace UnityEngine
     {
         public RuntimeInitializeLoadType loadType { get; set; }
 
-        public RuntimeInitializeOnLoadMethodAttribute()
-        {
-            loadType = RuntimeInitializeLoadType.AfterSceneLoad;
-        }
-
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
         {
             this.loadType = loadType;

@@ -14,16 +14,6 @@ namespace UnityEngine
             get { return 1080; }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
-        public static Rect safeArea
-        {
-            get { return new Rect(0f, 0f, width, height); }
-        }
-
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 }

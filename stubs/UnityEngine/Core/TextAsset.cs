@@ -8,15 +8,6 @@ namespace UnityEngine
     {
         private readonly byte[] m_Bytes;
 
-        public TextAsset() : this(string.Empty)
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            m_Bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             m_Bytes = bytes;
@@ -25,11 +16,6 @@ namespace UnityEngine
         public string text
         {
             get { return Encoding.UTF8.GetString(m_Bytes); }
-        }
-
-        public byte[] bytes
-        {
-            get { return (byte[])m_Bytes.Clone(); }
         }
 
         public override string ToString()

@@ -13,7 +13,6 @@ namespace UnityEngine
         internal static double s_UnscaledTime;
         private static float s_DeltaTime;
         private static float s_UnscaledDeltaTime;
-        private static float s_TimeScale = 1f;
         private static double s_FixedTime;
         private static bool s_InFixedStep;
 
@@ -32,23 +31,12 @@ namespace UnityEngine
             get { return (float)s_Time; }
         }
 
-        public static double timeAsDouble
-        {
-            get { return s_Time; }
-        }
-
         public static float unscaledTime
         {
             get { return (float)s_UnscaledTime; }
         }
 
         public static int frameCount { get; private set; }
-
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set { s_TimeScale = value < 0f ? 0f : value; }
-        }
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
@@ -80,7 +68,7 @@ namespace UnityEngine
         {
             frameCount++;
             s_UnscaledDeltaTime = FrameSeconds;
-            s_DeltaTime = FrameSeconds * s_TimeScale;
+            s_DeltaTime = FrameSeconds;
             s_UnscaledTime += s_UnscaledDeltaTime;
             s_Time += s_DeltaTime;
         }

@@ -26,7 +26,7 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = TransformMath.Normalize(value); }
+            set { m_LocalRotation = Quaternion.Normalize(value); }
         }
 
         public Vector3 localScale
@@ -48,14 +48,14 @@ namespace UnityEngine
                 Quaternion q = m_LocalRotation;
                 for (Transform t = m_Parent; t != null; t = t.m_Parent)
                 {
-                    q = TransformMath.Multiply(t.m_LocalRotation, q);
+                    q = t.m_LocalRotation * q;
                 }
                 return q;
             }
             set
             {
-                Quaternion q = TransformMath.Normalize(value);
-                m_LocalRotation = m_Parent == null ? q : TransformMath.Multiply(TransformMath.Inverse(m_Parent.rotation), q);
+                Quaternion q = Quaternion.Normalize(value);
+                m_LocalRotation = m_Parent == null ? q : Quaternion.Inverse(m_Parent.rotation) * q;
             }
         }
 
@@ -66,40 +66,28 @@ namespace UnityEngine
                 Vector3 s = m_LocalScale;
                 for (Transform t = m_Parent; t != null; t = t.m_Parent)
                 {
-                    s = TransformMath.Scale(s, t.m_LocalScale);
+                    s = Scale(s, t.m_LocalScale);
                 }
                 return s;
             }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 right
         {
-            get { return TransformMath.Rotate(rotation, new Vector3(1f, 0f, 0f)); }
-            set { rotation = TransformMath.FromToRotation(new Vector3(1f, 0f, 0f), value); }
+            get { return rotation * Vector3.right; }
+            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
         public Vector3 up
         {
-            get { return TransformMath.Rotate(rotation, new Vector3(0f, 1f, 0f)); }
-            set { rotation = TransformMath.FromToRotation(new Vector3(0f, 1f, 0f), value); }
+            get { return rotation * Vector3.up; }
+            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
         public Vector3 forward
         {
-            get { return TransformMath.Rotate(rotation, new Vector3(0f, 0f, 1f)); }
-            set { rotation = TransformMath.LookRotation(value, new Vector3(0f, 1f, 0f)); }
+            get { return rotation * Vector3.forward; }
+            set { rotation = Quaternion.LookRotation(value, Vector3.up); }
         }
 
         public Transform parent
@@ -128,12 +116,11 @@ namespace UnityEngine
 
         public Matrix4x4 localToWorldMatrix
         {
-            get { return TransformMath.ToMatrix(this); }
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
+            }
         }
 
         public void SetParent(Transform parent, bool worldPositionStays)
@@ -223,38 +210,31 @@ namespace UnityEngine
             Vector3 p = point;
             for (Transform t = this; t != null; t = t.m_Parent)
             {
-                p = TransformMath.Add(TransformMath.Rotate(t.m_LocalRotation, TransformMath.Scale(p, t.m_LocalScale)), t.m_LocalPosition);
+                p = t.m_LocalRotation * Scale(p, t.m_LocalScale) + t.m_LocalPosition;
             }
             return p;
         }
 
         public Vector3 TransformDirection(Vector3 direction)
         {
-            return TransformMath.Rotate(rotation, direction);
+            return rotation * direction;
         }
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 p = m_Parent == null ? point : m_Parent.InverseTransformPoint(point);
-            p = TransformMath.Rotate(TransformMath.Inverse(m_LocalRotation), TransformMath.Subtract(p, m_LocalPosition));
-            return TransformMath.Divide(p, m_LocalScale);
+            return Divide(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale);
         }
 
         public Vector3 InverseTransformDirection(Vector3 direction)
         {
-            return TransformMath.Rotate(TransformMath.Inverse(rotation), direction);
+            return Quaternion.Inverse(rotation) * direction;
         }
 
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             Vector3 v = m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
-            v = TransformMath.Rotate(TransformMath.Inverse(m_LocalRotation), v);
-            return TransformMath.Divide(v, m_LocalScale);
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers, Space.Self);
+            return Divide(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
         }
 
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -262,11 +242,11 @@ namespace UnityEngine
             Quaternion q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self)
             {
-                localRotation = TransformMath.Multiply(m_LocalRotation, q);
+                localRotation = m_LocalRotation * q;
             }
             else
             {
-                rotation = TransformMath.Multiply(q, rotation);
+                rotation = q * rotation;
             }
         }
 
@@ -287,45 +267,26 @@ namespace UnityEngine
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
-            Quaternion q = TransformMath.AngleAxis(angle, axis);
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
             if (relativeTo == Space.Self)
             {
-                localRotation = TransformMath.Multiply(m_LocalRotation, q);
+                localRotation = m_LocalRotation * q;
             }
             else
             {
-                rotation = TransformMath.Multiply(q, rotation);
+                rotation = q * rotation;
             }
         }
 
-        public void Translate(Vector3 translation)
+        private static Vector3 Scale(Vector3 a, Vector3 b)
         {
-            Translate(translation, Space.Self);
+            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
 
-        public void Translate(Vector3 translation, Space relativeTo)
+        /// <summary>Component-wise a / b, where a zero scale gives 0.</summary>
+        internal static Vector3 Divide(Vector3 a, Vector3 b)
         {
-            Vector3 delta = relativeTo == Space.Self ? TransformDirection(translation) : translation;
-            position = TransformMath.Add(position, delta);
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = TransformMath.Subtract(worldPosition, position);
-            if (TransformMath.Dot(direction, direction) > 1e-12f)
-            {
-                rotation = TransformMath.LookRotation(direction, worldUp);
-            }
+            return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
 namespace UnityEngine
 {
-    /// <summary>Suspends a coroutine for the given unscaled time (the frame clock, not scaled by Time.timeScale).</summary>
+    /// <summary>Suspends a coroutine for the given unscaled time (the frame clock).</summary>
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private float m_WaitUntil = -1f;

@@ -33,35 +33,6 @@ namespace UnityEngine
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
-        /// <summary>Euler angles in degrees (0..360) such that Euler(eulerAngles) gives this rotation back.</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Entries of the rotation matrix Ry * Rx * Rz that isolate each angle.
-                float m12 = 2f * (y * z - w * x);
-                float sinX = Mathf.Clamp(-m12, -1f, 1f);
-                float ax = (float)Math.Asin(sinX);
-                float ay;
-                float az;
-                if (Math.Abs(sinX) < 0.99999f)
-                {
-                    ay = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                    az = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
-                }
-                else
-                {
-                    // Gimbal lock: the z turn folds into y.
-                    ay = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-                    az = 0f;
-                }
-                return new Vector3(
-                    Mathf.Repeat(ax * Mathf.Rad2Deg, 360f),
-                    Mathf.Repeat(ay * Mathf.Rad2Deg, 360f),
-                    Mathf.Repeat(az * Mathf.Rad2Deg, 360f));
-            }
-        }
-
         /// <summary>Rotation by z degrees around z, then x around x, then y around y.</summary>
         public static Quaternion Euler(float x, float y, float z)
         {

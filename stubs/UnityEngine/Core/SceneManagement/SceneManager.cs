@@ -12,9 +12,7 @@ namespace UnityEngine.SceneManagement
     /// </summary>
     public static class SceneManager
     {
-        private static readonly List<string> s_Names = new List<string>();
         private static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-        private static Scene s_Active;
         private static string s_PendingName;
         private static LoadSceneMode s_PendingMode;
         private static AsyncOperation s_PendingOperation;
@@ -24,16 +22,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Stand-in only: registers the code that builds the root objects of a scene.</summary>
         public static void RegisterScene(string name, Action build)
         {
-            if (!s_Builders.ContainsKey(name))
-            {
-                s_Names.Add(name);
-            }
             s_Builders[name] = build;
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return s_Active;
         }
 
         public static void LoadScene(string sceneName)
@@ -79,10 +68,6 @@ namespace UnityEngine.SceneManagement
         {
             if (s_PendingName == null || !s_PendingOperation.allowSceneActivation)
             {
-                if (s_PendingOperation != null)
-                {
-                    s_PendingOperation.SetProgress(0.9f);
-                }
                 return;
             }
             string name = s_PendingName;
@@ -95,7 +80,7 @@ namespace UnityEngine.SceneManagement
             {
                 ObjectLifecycle.DestroySceneRoots();
             }
-            s_Active = new Scene(name, s_Names.IndexOf(name));
+            Scene scene = new Scene(name);
             try
             {
                 s_Builders[name]();
@@ -111,7 +96,7 @@ namespace UnityEngine.SceneManagement
                 {
                     try
                     {
-                        handler(s_Active, mode);
+                        handler(scene, mode);
                     }
                     catch (Exception e)
                     {

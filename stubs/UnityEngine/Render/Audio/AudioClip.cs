@@ -63,17 +63,5 @@ namespace UnityEngine
             Array.Copy(data, 0, m_Data, start, Math.Min(data.Length, m_Data.Length - start));
             return true;
         }
-
-        /// <summary>Reads interleaved samples starting at frame offsetSamples.</summary>
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * channels;
-            if (start < 0 || start > m_Data.Length)
-            {
-                return false;
-            }
-            Array.Copy(m_Data, start, data, 0, Math.Min(data.Length, m_Data.Length - start));
-            return true;
-        }
     }
 }

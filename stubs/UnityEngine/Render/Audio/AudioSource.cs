@@ -116,15 +116,6 @@ namespace UnityEngine
             m_OneShotsEndDsp = double.NegativeInfinity;
         }
 
-        public void Pause()
-        {
-            if (m_Playing)
-            {
-                m_StartOffset = time;
-                m_Playing = false;
-            }
-        }
-
         /// <summary>Plays the clip once over whatever else plays; the source stays busy until it ends.</summary>
         public void PlayOneShot(AudioClip shot, float volumeScale)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
 namespace UnityEngine
 {
-    /// <summary>Moving an axis-aligned box by a matrix, shared by renderers and colliders.</summary>
+    /// <summary>Moving an axis-aligned box by a matrix, shared by the renderers.</summary>
     internal static class BoundsMath
     {
         /// <summary>The axis-aligned box around a local box's eight corners moved by the matrix.</summary>

@@ -115,11 +115,6 @@ namespace UnityEngine
             return count;
         }
 
-        /// <summary>Drawing does not happen; nothing to do.</summary>
-        public void Render()
-        {
-        }
-
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
@@ -152,11 +147,6 @@ namespace UnityEngine
             float halfWidth = halfHeight * aspect;
             var local = new Vector3((position.x * 2f - 1f) * halfWidth, (position.y * 2f - 1f) * halfHeight, position.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         public Vector3 ViewportToScreenPoint(Vector3 position)

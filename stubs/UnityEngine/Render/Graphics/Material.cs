@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// A shader plus the values set on it, kept in dictionaries by property id. Nothing is drawn.
+    /// A shader plus the values set on it, kept by property id. Nothing is drawn.
     /// The stand-in's shaders have no property list, so every property counts as present.
     /// </summary>
     public class Material : Object
@@ -14,9 +14,6 @@ namespace UnityEngine
         private readonly Dictionary<string, string> m_Tags = new Dictionary<string, string>();
         private readonly HashSet<string> m_DisabledPasses = new HashSet<string>();
         private int m_RenderQueue = -1;
-
-        /// <summary>The renderer that made this material as its own copy, if any.</summary>
-        internal Renderer m_Owner;
 
         public Material(Shader shader)
         {
@@ -31,13 +28,6 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
-
-        /// <summary>The main colour (_BaseColor for URP shaders, else _Color).</summary>
-        public Color color
-        {
-            get { return GetColor(MainColorName); }
-            set { SetColor(MainColorName, value); }
-        }
 
         public Texture mainTexture
         {
@@ -62,11 +52,6 @@ namespace UnityEngine
 
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
 
-        private string MainColorName
-        {
-            get { return shader != null ? shader.mainColorProperty : "_Color"; }
-        }
-
         private string MainTextureName
         {
             get { return shader != null ? shader.mainTextureProperty : "_MainTex"; }
@@ -89,7 +74,7 @@ namespace UnityEngine
 
         public void SetColor(int nameID, Color value)
         {
-            m_Properties.Colors[nameID] = value;
+            m_Properties.Set(nameID, value);
         }
 
         /// <summary>An unset colour reads as white, the default of the main colour.</summary>
@@ -100,8 +85,7 @@ namespace UnityEngine
 
         public Color GetColor(int nameID)
         {
-            Color value;
-            return m_Properties.Colors.TryGetValue(nameID, out value) ? value : Color.white;
+            return m_Properties.Get(nameID, Color.white);
         }
 
         public void SetFloat(string name, float value)
@@ -111,7 +95,7 @@ namespace UnityEngine
 
         public void SetFloat(int nameID, float value)
         {
-            m_Properties.Floats[nameID] = value;
+            m_Properties.Set(nameID, value);
         }
 
         public float GetFloat(string name)
@@ -121,13 +105,7 @@ namespace UnityEngine
 
         public float GetFloat(int nameID)
         {
-            float value;
-            return m_Properties.Floats.TryGetValue(nameID, out value) ? value : 0f;
-        }
-
-        public void SetInt(string name, int value)
-        {
-            SetFloat(name, value);
+            return m_Properties.Get(nameID, 0f);
         }
 
         public void SetVector(string name, Vector4 value)
@@ -137,18 +115,7 @@ namespace UnityEngine
 
         public void SetVector(int nameID, Vector4 value)
         {
-            m_Properties.Vectors[nameID] = value;
-        }
-
-        public Vector4 GetVector(string name)
-        {
-            return GetVector(Shader.PropertyToID(name));
-        }
-
-        public Vector4 GetVector(int nameID)
-        {
-            Vector4 value;
-            return m_Properties.Vectors.TryGetValue(nameID, out value) ? value : Vector4.zero;
+            m_Properties.Set(nameID, value);
         }
 
         public void SetTexture(string name, Texture value)
@@ -158,7 +125,7 @@ namespace UnityEngine
 
         public void SetTexture(int nameID, Texture value)
         {
-            m_Properties.Textures[nameID] = value;
+            m_Properties.Set(nameID, value);
         }
 
         public Texture GetTexture(string name)
@@ -168,8 +135,7 @@ namespace UnityEngine
 
         public Texture GetTexture(int nameID)
         {
-            Texture value;
-            return m_Properties.Textures.TryGetValue(nameID, out value) ? value : null;
+            return m_Properties.Get<Texture>(nameID, null);
         }
 
         /// <summary>Tiling and offset live in the texture's "_ST" vector (scale xy, offset zw).</summary>
@@ -200,11 +166,6 @@ namespace UnityEngine
         public void EnableKeyword(string keyword)
         {
             m_Keywords.Add(keyword);
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-            m_Keywords.Remove(keyword);
         }
 
         public void SetOverrideTag(string tag, string value)
@@ -243,10 +204,7 @@ namespace UnityEngine
 
         private Vector4 TilingOffset(string textureName)
         {
-            Vector4 value;
-            return m_Properties.Vectors.TryGetValue(Shader.PropertyToID(textureName + "_ST"), out value)
-                ? value
-                : new Vector4(1f, 1f, 0f, 0f);
+            return m_Properties.Get(Shader.PropertyToID(textureName + "_ST"), new Vector4(1f, 1f, 0f, 0f));
         }
     }
 }

@@ -6,37 +6,31 @@ namespace UnityEngine
     /// <summary>The values a Material or MaterialPropertyBlock keeps, by property id.</summary>
     internal sealed class MaterialProperties
     {
-        public readonly Dictionary<int, Color> Colors = new Dictionary<int, Color>();
-        public readonly Dictionary<int, float> Floats = new Dictionary<int, float>();
-        public readonly Dictionary<int, Vector4> Vectors = new Dictionary<int, Vector4>();
-        public readonly Dictionary<int, Texture> Textures = new Dictionary<int, Texture>();
+        private readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
+
+        public void Set(int nameID, object value)
+        {
+            m_Values[nameID] = value;
+        }
+
+        /// <summary>The value set under the id, or fallback when none of type T was set.</summary>
+        public T Get<T>(int nameID, T fallback)
+        {
+            object value;
+            return m_Values.TryGetValue(nameID, out value) && value is T typed ? typed : fallback;
+        }
 
         public void Clear()
         {
-            Colors.Clear();
-            Floats.Clear();
-            Vectors.Clear();
-            Textures.Clear();
+            m_Values.Clear();
         }
 
         public void CopyFrom(MaterialProperties other)
         {
             Clear();
-            foreach (KeyValuePair<int, Color> pair in other.Colors)
+            foreach (KeyValuePair<int, object> pair in other.m_Values)
             {
-                Colors[pair.Key] = pair.Value;
-            }
-            foreach (KeyValuePair<int, float> pair in other.Floats)
-            {
-                Floats[pair.Key] = pair.Value;
-            }
-            foreach (KeyValuePair<int, Vector4> pair in other.Vectors)
-            {
-                Vectors[pair.Key] = pair.Value;
-            }
-            foreach (KeyValuePair<int, Texture> pair in other.Textures)
-            {
-                Textures[pair.Key] = pair.Value;
+                m_Values[pair.Key] = pair.Value;
             }
         }
     }

@@ -18,17 +18,7 @@ namespace UnityEngine
 
         public void SetColor(int nameID, Color value)
         {
-            m_Properties.Colors[nameID] = value;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            SetFloat(Shader.PropertyToID(name), value);
-        }
-
-        public void SetFloat(int nameID, float value)
-        {
-            m_Properties.Floats[nameID] = value;
+            m_Properties.Set(nameID, value);
         }
 
         public void SetVector(string name, Vector4 value)
@@ -38,17 +28,7 @@ namespace UnityEngine
 
         public void SetVector(int nameID, Vector4 value)
         {
-            m_Properties.Vectors[nameID] = value;
-        }
-
-        public void SetTexture(string name, Texture value)
-        {
-            SetTexture(Shader.PropertyToID(name), value);
-        }
-
-        public void SetTexture(int nameID, Texture value)
-        {
-            m_Properties.Textures[nameID] = value;
+            m_Properties.Set(nameID, value);
         }
     }
 }

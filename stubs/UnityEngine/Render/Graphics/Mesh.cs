@@ -184,11 +184,6 @@ namespace UnityEngine
             m_Uvs[channel] = uvs.ToArray();
         }
 
-        public void SetUVs(int channel, Vector2[] uvs)
-        {
-            m_Uvs[channel] = CopyOf(uvs);
-        }
-
         public void SetTriangles(int[] indices, int submesh)
         {
             SetTriangles(indices, submesh, true);
@@ -197,11 +192,6 @@ namespace UnityEngine
         public void SetTriangles(List<int> indices, int submesh)
         {
             SetTriangles(indices.ToArray(), submesh, true);
-        }
-
-        public void SetTriangles(List<int> indices, int submesh, bool calculateBounds)
-        {
-            SetTriangles(indices.ToArray(), submesh, calculateBounds);
         }
 
         public void SetTriangles(int[] indices, int submesh, bool calculateBounds)
@@ -278,60 +268,6 @@ namespace UnityEngine
                 sums[i] = sums[i].normalized;
             }
             m_Normals = sums;
-        }
-
-        /// <summary>Per-vertex tangents from the first UV channel, with the bitangent sign in w.</summary>
-        public void RecalculateTangents()
-        {
-            int count = m_Vertices.Length;
-            Vector2[] uvs = m_Uvs[0];
-            if (uvs.Length != count)
-            {
-                m_Tangents = new Vector4[count];
-                return;
-            }
-            if (m_Normals.Length != count)
-            {
-                RecalculateNormals();
-            }
-            var tan = new Vector3[count];
-            var bitan = new Vector3[count];
-            foreach (int[] sub in m_SubMeshes)
-            {
-                for (int i = 0; i + 2 < sub.Length; i += 3)
-                {
-                    int i0 = sub[i];
-                    int i1 = sub[i + 1];
-                    int i2 = sub[i + 2];
-                    Vector3 e1 = m_Vertices[i1] - m_Vertices[i0];
-                    Vector3 e2 = m_Vertices[i2] - m_Vertices[i0];
-                    Vector2 d1 = uvs[i1] - uvs[i0];
-                    Vector2 d2 = uvs[i2] - uvs[i0];
-                    float det = d1.x * d2.y - d2.x * d1.y;
-                    if (Mathf.Abs(det) < 1e-12f)
-                    {
-                        continue;
-                    }
-                    float r = 1f / det;
-                    Vector3 t = (e1 * d2.y - e2 * d1.y) * r;
-                    Vector3 b = (e2 * d1.x - e1 * d2.x) * r;
-                    tan[i0] += t;
-                    tan[i1] += t;
-                    tan[i2] += t;
-                    bitan[i0] += b;
-                    bitan[i1] += b;
-                    bitan[i2] += b;
-                }
-            }
-            var result = new Vector4[count];
-            for (int i = 0; i < count; i++)
-            {
-                Vector3 n = m_Normals[i];
-                Vector3 t = (tan[i] - n * Vector3.Dot(n, tan[i])).normalized;
-                float w = Vector3.Dot(Vector3.Cross(n, t), bitan[i]) < 0f ? -1f : 1f;
-                result[i] = new Vector4(t.x, t.y, t.z, w);
-            }
-            m_Tangents = result;
         }
 
         /// <summary>Only a hint for the GPU upload; nothing to do here.</summary>

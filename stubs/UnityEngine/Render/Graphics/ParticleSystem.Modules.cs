@@ -1,205 +1,59 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
 namespace UnityEngine
 {
-    /// <summary>The module views of a particle system: each writes through to the system's settings.</summary>
+    /// <summary>The module views of a particle system: each is the system's own, so a copy writes through.</summary>
     public sealed partial class ParticleSystem
     {
         /// <summary>Lifetime, speed, size, colour and playback settings.</summary>
-        public struct MainModule
+        public sealed class MainModule
         {
-            private readonly Settings m_Settings;
-
-            internal MainModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public bool loop
-            {
-                get { return m_Settings.Loop; }
-                set { m_Settings.Loop = value; }
-            }
-
-            public bool playOnAwake
-            {
-                get { return m_Settings.PlayOnAwake; }
-                set { m_Settings.PlayOnAwake = value; }
-            }
-
-            public ParticleSystemSimulationSpace simulationSpace
-            {
-                get { return m_Settings.SimulationSpace; }
-                set { m_Settings.SimulationSpace = value; }
-            }
-
-            public ParticleSystemScalingMode scalingMode
-            {
-                get { return m_Settings.ScalingMode; }
-                set { m_Settings.ScalingMode = value; }
-            }
-
-            public MinMaxCurve startLifetime
-            {
-                get { return m_Settings.StartLifetime; }
-                set { m_Settings.StartLifetime = value; }
-            }
-
-            public MinMaxCurve startSpeed
-            {
-                get { return m_Settings.StartSpeed; }
-                set { m_Settings.StartSpeed = value; }
-            }
-
-            public MinMaxCurve startSize
-            {
-                get { return m_Settings.StartSize; }
-                set { m_Settings.StartSize = value; }
-            }
-
-            public MinMaxCurve startRotation
-            {
-                get { return m_Settings.StartRotation; }
-                set { m_Settings.StartRotation = value; }
-            }
-
-            public MinMaxGradient startColor
-            {
-                get { return m_Settings.StartColor; }
-                set { m_Settings.StartColor = value; }
-            }
-
-            public int maxParticles
-            {
-                get { return m_Settings.MaxParticles; }
-                set { m_Settings.MaxParticles = value; }
-            }
+            public bool loop { get; set; } = true;
+            public bool playOnAwake { get; set; } = true;
+            public ParticleSystemSimulationSpace simulationSpace { get; set; }
+            public ParticleSystemScalingMode scalingMode { get; set; } = ParticleSystemScalingMode.Local;
+            public MinMaxCurve startLifetime { get; set; } = 5f;
+            public MinMaxCurve startSpeed { get; set; } = 5f;
+            public MinMaxCurve startSize { get; set; } = 1f;
+            public MinMaxCurve startRotation { get; set; } = 0f;
+            public MinMaxGradient startColor { get; set; } = Color.white;
+            public int maxParticles { get; set; } = 1000;
         }
 
         /// <summary>How many particles are emitted.</summary>
-        public struct EmissionModule
+        public sealed class EmissionModule
         {
-            private readonly Settings m_Settings;
-
-            internal EmissionModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public MinMaxCurve rateOverTime
-            {
-                get { return m_Settings.RateOverTime; }
-                set { m_Settings.RateOverTime = value; }
-            }
+            public MinMaxCurve rateOverTime { get; set; } = 10f;
         }
 
         /// <summary>Where particles start.</summary>
-        public struct ShapeModule
+        public sealed class ShapeModule
         {
-            private readonly Settings m_Settings;
-
-            internal ShapeModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public ParticleSystemShapeType shapeType
-            {
-                get { return m_Settings.ShapeType; }
-                set { m_Settings.ShapeType = value; }
-            }
-
-            public float radius
-            {
-                get { return m_Settings.ShapeRadius; }
-                set { m_Settings.ShapeRadius = value; }
-            }
-
-            public Vector3 scale
-            {
-                get { return m_Settings.ShapeScale; }
-                set { m_Settings.ShapeScale = value; }
-            }
+            public ParticleSystemShapeType shapeType { get; set; } = ParticleSystemShapeType.Cone;
+            public float radius { get; set; } = 1f;
+            public Vector3 scale { get; set; } = Vector3.one;
         }
 
         /// <summary>Colour over each particle's life.</summary>
-        public struct ColorOverLifetimeModule
+        public sealed class ColorOverLifetimeModule
         {
-            private readonly Settings m_Settings;
-
-            internal ColorOverLifetimeModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public bool enabled
-            {
-                get { return m_Settings.ColorOverLifetimeEnabled; }
-                set { m_Settings.ColorOverLifetimeEnabled = value; }
-            }
-
-            public MinMaxGradient color
-            {
-                get { return m_Settings.ColorOverLifetime; }
-                set { m_Settings.ColorOverLifetime = value; }
-            }
+            public bool enabled { get; set; }
+            public MinMaxGradient color { get; set; } = Color.white;
         }
 
         /// <summary>Size over each particle's life.</summary>
-        public struct SizeOverLifetimeModule
+        public sealed class SizeOverLifetimeModule
         {
-            private readonly Settings m_Settings;
-
-            internal SizeOverLifetimeModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public bool enabled
-            {
-                get { return m_Settings.SizeOverLifetimeEnabled; }
-                set { m_Settings.SizeOverLifetimeEnabled = value; }
-            }
-
-            public MinMaxCurve size
-            {
-                get { return m_Settings.SizeOverLifetime; }
-                set { m_Settings.SizeOverLifetime = value; }
-            }
+            public bool enabled { get; set; }
+            public MinMaxCurve size { get; set; } = 1f;
         }
 
         /// <summary>Turbulence added to particle motion.</summary>
-        public struct NoiseModule
+        public sealed class NoiseModule
         {
-            private readonly Settings m_Settings;
-
-            internal NoiseModule(Settings settings)
-            {
-                m_Settings = settings;
-            }
-
-            public bool enabled
-            {
-                get { return m_Settings.NoiseEnabled; }
-                set { m_Settings.NoiseEnabled = value; }
-            }
-
-            public MinMaxCurve strength
-            {
-                get { return m_Settings.NoiseStrength; }
-                set { m_Settings.NoiseStrength = value; }
-            }
-
-            public float frequency
-            {
-                get { return m_Settings.NoiseFrequency; }
-                set { m_Settings.NoiseFrequency = value; }
-            }
-
-            public MinMaxCurve scrollSpeed
-            {
-                get { return m_Settings.NoiseScrollSpeed; }
-                set { m_Settings.NoiseScrollSpeed = value; }
-            }
+            public bool enabled { get; set; }
+            public MinMaxCurve strength { get; set; } = 1f;
+            public float frequency { get; set; } = 0.5f;
+            public MinMaxCurve scrollSpeed { get; set; } = 0f;
         }
     }
 }

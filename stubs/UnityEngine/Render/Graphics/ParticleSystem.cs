@@ -2,43 +2,23 @@
 namespace UnityEngine
 {
     /// <summary>
-    /// A particle emitter kept as settings (the module structs write through to this system) and
-    /// a playing/emitting state. No particles are simulated.
+    /// A particle emitter kept as settings (its modules) and a playing/emitting state. No particles
+    /// are simulated.
     /// </summary>
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed partial class ParticleSystem : Component
     {
-        internal readonly Settings m_Settings = new Settings();
+        public MainModule main { get; } = new MainModule();
 
-        public MainModule main
-        {
-            get { return new MainModule(m_Settings); }
-        }
+        public EmissionModule emission { get; } = new EmissionModule();
 
-        public EmissionModule emission
-        {
-            get { return new EmissionModule(m_Settings); }
-        }
+        public ShapeModule shape { get; } = new ShapeModule();
 
-        public ShapeModule shape
-        {
-            get { return new ShapeModule(m_Settings); }
-        }
+        public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
 
-        public ColorOverLifetimeModule colorOverLifetime
-        {
-            get { return new ColorOverLifetimeModule(m_Settings); }
-        }
+        public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
 
-        public SizeOverLifetimeModule sizeOverLifetime
-        {
-            get { return new SizeOverLifetimeModule(m_Settings); }
-        }
-
-        public NoiseModule noise
-        {
-            get { return new NoiseModule(m_Settings); }
-        }
+        public NoiseModule noise { get; } = new NoiseModule();
 
         public bool isPlaying { get; private set; }
 
@@ -67,33 +47,6 @@ namespace UnityEngine
         private ParticleSystem[] Affected(bool withChildren)
         {
             return withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
-        }
-
-        /// <summary>Every module's values, shared by the module structs.</summary>
-        internal sealed class Settings
-        {
-            public bool Loop = true;
-            public bool PlayOnAwake = true;
-            public ParticleSystemSimulationSpace SimulationSpace;
-            public ParticleSystemScalingMode ScalingMode = ParticleSystemScalingMode.Local;
-            public MinMaxCurve StartLifetime = 5f;
-            public MinMaxCurve StartSpeed = 5f;
-            public MinMaxCurve StartSize = 1f;
-            public MinMaxCurve StartRotation = 0f;
-            public MinMaxGradient StartColor = Color.white;
-            public int MaxParticles = 1000;
-            public MinMaxCurve RateOverTime = 10f;
-            public ParticleSystemShapeType ShapeType = ParticleSystemShapeType.Cone;
-            public float ShapeRadius = 1f;
-            public Vector3 ShapeScale = Vector3.one;
-            public bool ColorOverLifetimeEnabled;
-            public MinMaxGradient ColorOverLifetime = Color.white;
-            public bool SizeOverLifetimeEnabled;
-            public MinMaxCurve SizeOverLifetime = 1f;
-            public bool NoiseEnabled;
-            public MinMaxCurve NoiseStrength = 1f;
-            public float NoiseFrequency = 0.5f;
-            public MinMaxCurve NoiseScrollSpeed = 0f;
         }
     }
 }

@@ -4,8 +4,8 @@ using UnityEngine.Rendering;
 namespace UnityEngine
 {
     /// <summary>
-    /// Base of the renderers: materials and render settings kept as set. Reading material(s)
-    /// gives this renderer its own copies, as the engine does. bounds and isVisible are computed.
+    /// Base of the renderers: materials and render settings kept as set. bounds and isVisible are
+    /// computed.
     /// </summary>
     public class Renderer : Component
     {
@@ -45,37 +45,6 @@ namespace UnityEngine
         {
             get { return (Material[])m_Materials.Clone(); }
             set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
-        }
-
-        /// <summary>The first material, copied for this renderer the first time it is read.</summary>
-        public Material material
-        {
-            get
-            {
-                if (m_Materials.Length == 0 || m_Materials[0] == null)
-                {
-                    return null;
-                }
-                m_Materials[0] = OwnCopy(m_Materials[0]);
-                return m_Materials[0];
-            }
-            set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++)
-                {
-                    if (m_Materials[i] != null)
-                    {
-                        m_Materials[i] = OwnCopy(m_Materials[i]);
-                    }
-                }
-                return (Material[])m_Materials.Clone();
-            }
-            set { sharedMaterials = value; }
         }
 
         /// <summary>World-space box around what this renderer draws.</summary>
@@ -127,15 +96,6 @@ namespace UnityEngine
         internal virtual Bounds WorldBounds()
         {
             return new Bounds(transform.position, Vector3.zero);
-        }
-
-        private Material OwnCopy(Material shared)
-        {
-            if (shared.m_Owner == this)
-            {
-                return shared;
-            }
-            return new Material(shared) { name = shared.name + " (Instance)", m_Owner = this };
         }
     }
 }

@@ -11,20 +11,10 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Shader> s_ByName = new Dictionary<string, Shader>();
         private static readonly Dictionary<string, int> s_PropertyIds = new Dictionary<string, int>();
-        private static readonly List<string> s_PropertyNames = new List<string>();
 
         private Shader(string shaderName)
         {
             name = shaderName;
-        }
-
-        /// <summary>
-        /// The property that Material.color reads and writes: URP shaders name their main colour
-        /// _BaseColor, the others _Color.
-        /// </summary>
-        internal string mainColorProperty
-        {
-            get { return IsUniversal ? "_BaseColor" : "_Color"; }
         }
 
         /// <summary>The property behind Material.mainTexture: _BaseMap for URP, else _MainTex.</summary>
@@ -60,9 +50,8 @@ namespace UnityEngine
                 int id;
                 if (!s_PropertyIds.TryGetValue(name, out id))
                 {
-                    id = s_PropertyNames.Count;
+                    id = s_PropertyIds.Count;
                     s_PropertyIds.Add(name, id);
-                    s_PropertyNames.Add(name);
                 }
                 return id;
             }

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         private bool m_Readable = true;
 
+        /// <summary>Also how Resources makes a loaded image (found by reflection).</summary>
         public Texture2D(int width, int height)
             : this(width, height, TextureFormat.RGBA32, true, false)
         {
@@ -23,31 +24,10 @@ namespace UnityEngine
             Allocate(width, height);
         }
 
-        public bool isReadable
-        {
-            get { return m_Readable; }
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            m_Pixels[Index(x, y)] = color;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            return m_Pixels[Index(x, y)];
-        }
-
         public void SetPixels(Color[] colors)
         {
             CheckLength(colors.Length);
             Array.Copy(colors, m_Pixels, m_Pixels.Length);
-        }
-
-        public Color[] GetPixels()
-        {
-            CheckReadable();
-            return (Color[])m_Pixels.Clone();
         }
 
         public void SetPixels32(Color32[] colors)
@@ -135,15 +115,6 @@ namespace UnityEngine
                 bytes[i * 4 + 3] = c.a;
             }
             return bytes;
-        }
-
-        private int Index(int x, int y)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height)
-            {
-                throw new ArgumentOutOfRangeException("Pixel (" + x + ", " + y + ") is outside " + m_Width + "x" + m_Height + ".");
-            }
-            return y * m_Width + x;
         }
 
         private void CheckLength(int length)

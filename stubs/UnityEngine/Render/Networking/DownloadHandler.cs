@@ -9,11 +9,6 @@ namespace UnityEngine.Networking
     {
         private byte[] m_Data;
 
-        public byte[] data
-        {
-            get { return m_Data; }
-        }
-
         /// <summary>The body decoded as UTF-8; an empty string before anything arrived.</summary>
         public string text
         {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -32,7 +31,6 @@ namespace UnityEngine.Networking
         private static bool s_Hooked;
 
         private readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private CancellationTokenSource m_Cancel;
         private Task<Outcome> m_Task;
         private UnityWebRequestAsyncOperation m_Operation;
@@ -84,12 +82,6 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value)
         {
             m_RequestHeaders[name] = value;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            string value;
-            return m_ResponseHeaders.TryGetValue(name, out value) ? value : null;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -201,8 +193,6 @@ namespace UnityEngine.Networking
                 {
                     outcome.Status = (long)response.StatusCode;
                     outcome.Reason = response.ReasonPhrase;
-                    CopyHeaders(response.Headers, outcome.Headers);
-                    CopyHeaders(response.Content.Headers, outcome.Headers);
                     outcome.Body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     token.ThrowIfCancellationRequested();
                 }
@@ -217,14 +207,6 @@ namespace UnityEngine.Networking
                 outcome.Failure = exception.InnerException != null ? exception.InnerException.Message : exception.Message;
             }
             return outcome;
-        }
-
-        private static void CopyHeaders(HttpHeaders from, Dictionary<string, string> to)
-        {
-            foreach (KeyValuePair<string, IEnumerable<string>> header in from)
-            {
-                to[header.Key] = string.Join(", ", header.Value);
-            }
         }
 
         /// <summary>Runs on the main thread each frame: finishes the requests whose transfer ended.</summary>
@@ -258,10 +240,6 @@ namespace UnityEngine.Networking
 
         private void Finish(Outcome outcome)
         {
-            foreach (KeyValuePair<string, string> header in outcome.Headers)
-            {
-                m_ResponseHeaders[header.Key] = header.Value;
-            }
             if (outcome.Cancelled)
             {
                 responseCode = 0;
@@ -304,7 +282,6 @@ namespace UnityEngine.Networking
             public byte[] Body;
             public bool Cancelled;
             public string Failure;
-            public readonly Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -12,10 +12,5 @@ namespace UnityEngine
         {
             return RayBox(transform.localToWorldMatrix, new Bounds(center, size), ray, maxDistance, out distance, out normal);
         }
-
-        internal override Bounds WorldBounds()
-        {
-            return BoundsMath.Transform(transform.localToWorldMatrix, new Bounds(center, size));
-        }
     }
 }

@@ -24,18 +24,6 @@ namespace UnityEngine
             return RayCapsule(a, b, r, ray, maxDistance, out distance, out normal);
         }
 
-        internal override Bounds WorldBounds()
-        {
-            Vector3 a;
-            Vector3 b;
-            float r;
-            WorldShape(transform.localToWorldMatrix, transform.lossyScale, out a, out b, out r);
-            var box = new Bounds(a, Vector3.zero);
-            box.Encapsulate(b);
-            box.Expand(r * 2f);
-            return box;
-        }
-
         /// <summary>The segment ends and radius once placed by the matrix with that scale.</summary>
         internal void WorldShape(Matrix4x4 toWorld, Vector3 scale, out Vector3 a, out Vector3 b, out float r)
         {

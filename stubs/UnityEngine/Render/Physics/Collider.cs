@@ -18,15 +18,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         public PhysicsMaterial sharedMaterial { get; set; }
-
-        /// <summary>World-space box around the shape.</summary>
-        public Bounds bounds
-        {
-            get { return WorldBounds(); }
-        }
 
         /// <summary>Casts the ray against this collider only (layers do not matter).</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -69,11 +61,6 @@ namespace UnityEngine
             distance = 0f;
             normal = Vector3.zero;
             return false;
-        }
-
-        internal virtual Bounds WorldBounds()
-        {
-            return new Bounds(transform.position, Vector3.zero);
         }
 
         /// <summary>Ray against a box given in the space of the matrix: slab test in that space.</summary>

@@ -72,11 +72,5 @@ namespace UnityEngine
                     + new Vector3(c2.x, c2.y, c2.z) * localNormal.z).normalized;
             return true;
         }
-
-        internal override Bounds WorldBounds()
-        {
-            Mesh mesh = sharedMesh;
-            return mesh == null ? base.WorldBounds() : BoundsMath.Transform(transform.localToWorldMatrix, mesh.bounds);
-        }
     }
 }

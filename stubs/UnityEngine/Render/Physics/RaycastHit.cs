@@ -19,10 +19,5 @@ namespace UnityEngine
         public float distance { get; set; }
 
         public Collider collider { get; }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 }

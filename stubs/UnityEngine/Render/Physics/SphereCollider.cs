@@ -21,11 +21,5 @@ namespace UnityEngine
         {
             return RaySphere(transform.TransformPoint(center), WorldRadius, ray, maxDistance, out distance, out normal);
         }
-
-        internal override Bounds WorldBounds()
-        {
-            float r = WorldRadius;
-            return new Bounds(transform.TransformPoint(center), new Vector3(r, r, r) * 2f);
-        }
     }
 }

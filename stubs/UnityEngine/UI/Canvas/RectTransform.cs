@@ -8,12 +8,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -85,42 +79,6 @@ namespace UnityEngine
                 Vector2 position = anchoredPosition;
                 sizeDelta = m_SizeDelta + shift;
                 anchoredPosition = position + shift * m_Pivot;
-            }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = ParentRect().size;
-            Vector2 delta = m_SizeDelta;
-            int i = (int)axis;
-            float span = i == 0 ? parentSize.x * (m_AnchorMax.x - m_AnchorMin.x) : parentSize.y * (m_AnchorMax.y - m_AnchorMin.y);
-            if (i == 0)
-            {
-                delta.x = size - span;
-            }
-            else
-            {
-                delta.y = size - span;
-            }
-            sizeDelta = delta;
-        }
-
-        /// <summary>Corners in this transform's space: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
             }
         }
 

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
-using UnityEngine;
-
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData : AbstractEventData

@@ -10,22 +10,12 @@ namespace UnityEngine.Events
     {
         private readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-        public void RemoveAllListeners()
-        {
-            m_Listeners.Clear();
-        }
-
         internal void Add(Delegate listener)
         {
             if (listener != null)
             {
                 m_Listeners.Add(listener);
             }
-        }
-
-        internal void Remove(Delegate listener)
-        {
-            m_Listeners.Remove(listener);
         }
 
         /// <summary>A copy, so listeners may add or remove listeners while being called.</summary>

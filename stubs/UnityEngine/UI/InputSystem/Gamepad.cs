@@ -87,14 +87,5 @@ namespace UnityEngine.InputSystem
         {
             s_All.Add(this);
         }
-
-        internal override void OnRemoved()
-        {
-            s_All.Remove(this);
-            if (s_Current == this)
-            {
-                s_Current = s_All.Count > 0 ? s_All[s_All.Count - 1] : null;
-            }
-        }
     }
 }

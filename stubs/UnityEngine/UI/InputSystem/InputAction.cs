@@ -20,8 +20,6 @@ namespace UnityEngine.InputSystem
         private bool m_Pressed;
         private Vector2 m_Vector;
         private float m_Scalar;
-        private int m_PressedUpdate = -1;
-        private int m_ReleasedUpdate = -1;
         private int m_PerformedUpdate = -1;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null,
@@ -29,7 +27,6 @@ namespace UnityEngine.InputSystem
         {
             this.name = name;
             this.type = type;
-            this.expectedControlType = expectedControlType;
             if (!string.IsNullOrEmpty(binding))
             {
                 AddBinding(binding);
@@ -40,21 +37,9 @@ namespace UnityEngine.InputSystem
 
         public InputActionType type { get; }
 
-        public string expectedControlType { get; }
-
-        public bool enabled
-        {
-            get { return m_Enabled; }
-        }
-
-        public bool triggered
-        {
-            get { return WasPerformedThisFrame(); }
-        }
-
         public void AddBinding(string path, string groups = null)
         {
-            m_Bindings.Add(new InputBinding { path = path, groups = groups });
+            m_Bindings.Add(new InputBinding { path = path });
         }
 
         /// <summary>Adds a composite; its parts are added with CompositeSyntax.With. Only "2DVector" is read.</summary>
@@ -85,21 +70,6 @@ namespace UnityEngine.InputSystem
             m_Pressed = false;
             m_Vector = Vector2.zero;
             m_Scalar = 0f;
-        }
-
-        public bool IsPressed()
-        {
-            return m_Enabled && m_Pressed;
-        }
-
-        public bool WasPressedThisFrame()
-        {
-            return m_Enabled && m_PressedUpdate == InputSystem.UpdateCount;
-        }
-
-        public bool WasReleasedThisFrame()
-        {
-            return m_Enabled && m_ReleasedUpdate == InputSystem.UpdateCount;
         }
 
         public bool WasPerformedThisFrame()
@@ -166,14 +136,6 @@ namespace UnityEngine.InputSystem
             m_Pressed = best >= PressPoint;
             m_Vector = vector;
             m_Scalar = scalar;
-            if (m_Pressed && !wasPressed)
-            {
-                m_PressedUpdate = now;
-            }
-            if (!m_Pressed && wasPressed)
-            {
-                m_ReleasedUpdate = now;
-            }
             bool performed = type == InputActionType.Button ? m_Pressed && !wasPressed : best > 0f && changed;
             if (performed)
             {
@@ -215,9 +177,9 @@ namespace UnityEngine.InputSystem
             return result.sqrMagnitude > 0f ? result.normalized : result;
         }
 
-        private void AddPart(string partName, string path, string groups)
+        private void AddPart(string partName, string path)
         {
-            m_Bindings.Add(new InputBinding { name = partName, path = path, groups = groups, isPartOfComposite = true });
+            m_Bindings.Add(new InputBinding { name = partName, path = path, isPartOfComposite = true });
         }
 
         /// <summary>Adds the parts of the composite just added.</summary>
@@ -232,7 +194,7 @@ namespace UnityEngine.InputSystem
 
             public CompositeSyntax With(string name, string binding, string groups = null)
             {
-                m_Action.AddPart(name, binding, groups);
+                m_Action.AddPart(name, binding);
                 return this;
             }
         }

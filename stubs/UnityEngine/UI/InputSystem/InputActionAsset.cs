@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (not the engine's code): written from the game's calls so the game runs headless.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -10,11 +9,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
         private readonly List<InputControlScheme> m_Schemes = new List<InputControlScheme>();
-
-        public ReadOnlyArray<InputControlScheme> controlSchemes
-        {
-            get { return new ReadOnlyArray<InputControlScheme>(m_Schemes.ToArray()); }
-        }
 
         public InputActionMap AddActionMap(string name)
         {

@@ -3,15 +3,13 @@ namespace UnityEngine.InputSystem
 {
     /// <summary>
     /// One binding of an action: a control path, or a composite (such as "2DVector") whose parts
-    /// follow it. Groups name the control schemes the binding belongs to, separated by ';'.
+    /// follow it.
     /// </summary>
     public struct InputBinding
     {
         public string name { get; set; }
 
         public string path { get; set; }
-
-        public string groups { get; set; }
 
         public bool isComposite { get; set; }
 

@@ -23,11 +23,6 @@ namespace UnityEngine.InputSystem
         {
         }
 
-        /// <summary>Called when the device leaves the system: the type's current and lists forget it.</summary>
-        internal virtual void OnRemoved()
-        {
-        }
-
         internal virtual void Advance()
         {
             foreach (AxisControl control in m_StoredControls)

@@ -33,15 +33,6 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static void RemoveDevice(InputDevice device)
-        {
-            if (device == null || !s_Devices.Remove(device))
-            {
-                return;
-            }
-            device.OnRemoved();
-        }
-
         /// <summary>Touching this class runs its static constructor, which adds the default devices.</summary>
         internal static void EnsureInitialized()
         {

@@ -58,14 +58,6 @@ namespace UnityEngine.InputSystem
             s_Current = this;
         }
 
-        internal override void OnRemoved()
-        {
-            if (s_Current == this)
-            {
-                s_Current = null;
-            }
-        }
-
         internal void QueueText(string text)
         {
             foreach (char c in text)

@@ -46,14 +46,6 @@ namespace UnityEngine.InputSystem
             s_Current = this;
         }
 
-        internal override void OnRemoved()
-        {
-            if (s_Current == this)
-            {
-                s_Current = null;
-            }
-        }
-
         /// <summary>The axis' change over the last update (previous: over the update before).</summary>
         private static float Moved(AxisControl axis, bool previous)
         {

@@ -40,13 +40,5 @@ namespace UnityEngine.InputSystem
         {
             s_Current = this;
         }
-
-        internal override void OnRemoved()
-        {
-            if (s_Current == this)
-            {
-                s_Current = null;
-            }
-        }
     }
 }

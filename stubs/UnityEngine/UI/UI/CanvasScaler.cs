@@ -23,8 +23,6 @@ namespace UnityEngine.UI
             Shrink
         }
 
-        private float m_ScaleFactor = 1f;
-
         public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
 
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
@@ -34,18 +32,11 @@ namespace UnityEngine.UI
         /// <summary>0 matches the width, 1 the height, in between a blend of the two.</summary>
         public float matchWidthOrHeight { get; set; }
 
-        /// <summary>The factor used by ConstantPixelSize.</summary>
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set { m_ScaleFactor = Mathf.Max(0.01f, value); }
-        }
-
         internal float ComputeScaleFactor()
         {
             if (uiScaleMode != ScaleMode.ScaleWithScreenSize || referenceResolution.x <= 0f || referenceResolution.y <= 0f)
             {
-                return m_ScaleFactor;
+                return 1f;
             }
             float byWidth = Screen.width / referenceResolution.x;
             float byHeight = Screen.height / referenceResolution.y;

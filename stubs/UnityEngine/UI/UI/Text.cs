@@ -100,26 +100,6 @@ namespace UnityEngine.UI
             set { SetField(ref m_LineSpacing, value); }
         }
 
-        /// <summary>Width of the longest line, unwrapped, at the font size.</summary>
-        public virtual float preferredWidth
-        {
-            get
-            {
-                int longest = 0;
-                foreach (string line in VisibleText().Split('\n'))
-                {
-                    longest = Mathf.Max(longest, line.Length);
-                }
-                return longest * m_FontSize * AdvanceRatio;
-            }
-        }
-
-        /// <summary>Height of the lines wrapped to the current width, at the font size.</summary>
-        public virtual float preferredHeight
-        {
-            get { return Layout(m_FontSize, rectTransform.rect.width).Count * LineHeight(m_FontSize); }
-        }
-
         protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
