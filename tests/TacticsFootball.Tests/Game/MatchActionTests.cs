@@ -204,6 +204,12 @@ namespace TacticsFootball.Tests.Game
             Assert.Equal(3, camera.BoardInputQuarterTurns);
             MatchScene.Click("▶");
             Assert.Equal(0, camera.BoardInputQuarterTurns);
+            InputSimulation.Press(Key.Q);
+            MatchScene.Frames(2);
+            Assert.Equal(3, camera.BoardInputQuarterTurns);
+            InputSimulation.Press(Key.E);
+            MatchScene.Frames(2);
+            Assert.Equal(0, camera.BoardInputQuarterTurns);
 
             MatchScene.Frames(180);
             float height = camera.transform.position.y;
