@@ -1,5 +1,7 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -11,13 +13,16 @@ using UnityEngine;
 namespace TacticsFootball.Game
 {
     /// <summary>
-    /// Direct network play over one TCP connection: the host listens on a port and plays TeamA,
-    /// the guest connects by address and plays TeamB. Kept across scene loads; socket reads run on
-    /// background threads and every received message is handled on the main thread in Update.
+    /// Direct network play over UDP, the protocol the host's router forwarding maps: the host
+    /// listens on a port and plays TeamA, the guest greets it by address and plays TeamB. Kept
+    /// across scene loads; socket reads run on a background thread and every received message is
+    /// handled on the main thread in Update.
     /// </summary>
     public sealed class NetworkSession : MonoBehaviour, ILatencyProbe
     {
-        // One byte opens each message; strings follow BinaryWriter's length prefix.
+        // One datagram a message. One byte opens it; hello, ready, snapshot and match messages then
+        // carry a sequence number and are resent until acknowledged; strings follow BinaryWriter's
+        // length prefix.
         private const byte HelloMessage = 1;
         private const byte FullMessage = 2;
         private const byte ReadyMessage = 3;
@@ -25,18 +30,35 @@ namespace TacticsFootball.Game
         private const byte MatchMessage = 5;
         private const byte PingMessage = 6;
         private const byte PongMessage = 7;
+        private const byte AckMessage = 8;
+        private const byte LeaveMessage = 9;
 
         /// <summary>A sample not answered within this many seconds counts as failed.</summary>
         private const float LatencyTimeoutSeconds = 5f;
+
+        /// <summary>A side that sends nothing for this long (keep-alives go every 2 s) is gone.</summary>
+        private const float PeerTimeoutSeconds = 10f;
+
+        private const float KeepAliveSeconds = 2f;
+
+        private const float ResendSeconds = 0.2f;
 
         public static NetworkSession Active { get; private set; }
 
         private readonly ConcurrentQueue<Action> _inbox = new ConcurrentQueue<Action>();
         private readonly ConcurrentQueue<int[]> _matchMessages = new ConcurrentQueue<int[]>();
-        private TcpListener _listener;
-        private volatile TcpClient _client;
-        private BinaryWriter _writer;
+        // Sent and not yet acknowledged, oldest first; the receive thread removes acknowledged ones.
+        private readonly List<byte[]> _unacked = new List<byte[]>();
+        private Socket _socket;
+        private volatile IPEndPoint _peer;
         private volatile bool _closed;
+        private volatile bool _heard;
+        private bool _peerGone;
+        private int _sendSequence;
+        private int _receiveSequence;
+        private float _lastHeardAt;
+        private float _resendAt;
+        private float _keepAliveAt;
         private int _pingId;
         private float _pingSentAt = -1f;
 
@@ -54,7 +76,7 @@ namespace TacticsFootball.Game
 
         public string GuestNickname => IsHost ? OpponentNickname : LocalNickname;
 
-        /// <summary>True once the other side's greeting arrived, until its connection closes.</summary>
+        /// <summary>True once the other side's greeting arrived, until it leaves or goes silent.</summary>
         public bool OpponentConnected { get; private set; }
 
         public bool GuestReadyReceived { get; private set; }
@@ -69,7 +91,7 @@ namespace TacticsFootball.Game
         /// <summary>Host: the guest has greeted. Guest: the host accepted and greeted back.</summary>
         public event Action Connected;
 
-        /// <summary>Guest only: the connection could not be made or the host turned it away.</summary>
+        /// <summary>Guest only: the host did not answer or turned it away.</summary>
         public event Action<string> JoinFailed;
 
         public event Action GuestReady;
@@ -86,26 +108,34 @@ namespace TacticsFootball.Game
         /// </summary>
         public static NetworkSession Host(int port, string nickname)
         {
-            var listener = new TcpListener(IPAddress.Any, port);
-            listener.Start();
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try
+            {
+                socket.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
+            catch (SocketException)
+            {
+                socket.Close();
+                throw;
+            }
             NetworkSession session = Spawn("NetworkSession (host)", nickname);
             session.IsHost = true;
-            session._listener = listener;
-            session.Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            StartThread(session.AcceptLoop);
+            session._socket = socket;
+            session.Port = ((IPEndPoint)socket.LocalEndPoint).Port;
+            StartThread(() => session.ReceiveLoop(socket));
             Debug.Log($"[Sieć] Gospodarz nasłuchuje na porcie {session.Port}.");
             return session;
         }
 
         /// <summary>
-        /// Starts connecting to a host and makes the session Active; Connected or JoinFailed tells
-        /// how it went.
+        /// Starts greeting a host and makes the session Active; Connected or JoinFailed tells how it
+        /// went.
         /// </summary>
         public static NetworkSession Join(string address, int port, string nickname)
         {
             NetworkSession session = Spawn("NetworkSession (guest)", nickname);
             session.Port = port;
-            StartThread(() => session.ConnectLoop(address, port));
+            StartThread(() => session.JoinLoop(address, port));
             return session;
         }
 
@@ -126,6 +156,7 @@ namespace TacticsFootball.Game
             DontDestroyOnLoad(go);
             NetworkSession session = go.AddComponent<NetworkSession>();
             session.LocalNickname = nickname ?? "";
+            session._lastHeardAt = Time.realtimeSinceStartup;
             Active = session;
             return session;
         }
@@ -142,6 +173,7 @@ namespace TacticsFootball.Game
             Send(ReadyMessage, null, null);
         }
 
+        /// <summary>One datagram: the text is about 60 bytes a player (0.5 KB for the default match).</summary>
         public void SendSnapshotToGuest(MatchSnapshot snapshot)
         {
             Send(SnapshotMessage, snapshot.Serialize(), null);
@@ -172,147 +204,194 @@ namespace TacticsFootball.Game
 
         private void Send(byte kind, string text, int[] values)
         {
-            BinaryWriter writer = _writer;
-            if (writer == null)
+            if (_peer == null || _peerGone)
             {
                 return;
             }
+            bool reliable = kind != PingMessage && kind != PongMessage;
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream, Encoding.UTF8);
+            writer.Write(kind);
+            if (reliable)
+            {
+                writer.Write(_sendSequence++);
+            }
+            if (text != null)
+            {
+                writer.Write(text);
+            }
+            if (values != null)
+            {
+                writer.Write(values.Length);
+                foreach (int value in values)
+                {
+                    writer.Write(value);
+                }
+            }
+            byte[] datagram = stream.ToArray();
+            if (reliable)
+            {
+                lock (_unacked)
+                {
+                    _unacked.Add(datagram);
+                }
+            }
+            SendDatagram(datagram, _peer);
+        }
+
+        private void SendDatagram(byte[] datagram, IPEndPoint to)
+        {
             try
             {
-                writer.Write(kind);
-                if (text != null)
-                {
-                    writer.Write(text);
-                }
-                if (values != null)
-                {
-                    writer.Write(values.Length);
-                    foreach (int value in values)
-                    {
-                        writer.Write(value);
-                    }
-                }
-                writer.Flush();
+                _socket.SendTo(datagram, to);
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
             {
-                // The read side sees the same broken connection and reports it.
+                // A lost datagram is resent, or the silence ends the session.
                 Debug.LogWarning("[Sieć] Wysyłanie nie powiodło się: " + e.Message);
             }
         }
 
-        // ---- Socket threads -----------------------------------------------------------------
+        // ---- Socket thread ------------------------------------------------------------------
 
-        private void AcceptLoop()
+        private void JoinLoop(string address, int port)
         {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = _listener.AcceptTcpClient();
-                }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-                {
-                    return; // listener stopped
-                }
-                // The host is one connection itself, so a guest makes two and a second guest is
-                // turned away.
-                int connections = _client == null ? 1 : 2;
-                if (!NetworkRules.CanAcceptNewConnection(connections))
-                {
-                    try
-                    {
-                        client.GetStream().WriteByte(FullMessage);
-                    }
-                    catch (IOException)
-                    {
-                    }
-                    client.Close();
-                    continue;
-                }
-                Attach(client);
-                StartThread(() => ReadLoop(client));
-            }
-        }
-
-        private void ConnectLoop(string address, int port)
-        {
-            var client = new TcpClient();
+            IPAddress target;
             try
             {
-                client.Connect(address, port);
+                IPAddress[] addresses = Dns.GetHostAddresses(address);
+                target = Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
             }
-            catch (Exception e) when (e is SocketException || e is ArgumentException)
+            catch (Exception e) when (e is SocketException || e is ArgumentException || e is IndexOutOfRangeException)
             {
-                client.Close();
                 _inbox.Enqueue(() => Fail("Nie udało się połączyć z " + address + ":" + port + " (" + e.Message + ")."));
                 return;
             }
-            Attach(client);
-            ReadLoop(client);
-        }
-
-        private void Attach(TcpClient client)
-        {
+            var socket = new Socket(target.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+            socket.Bind(new IPEndPoint(target.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0));
+            _socket = socket;
             if (_closed)
             {
-                client.Close();
+                socket.Close();
                 return;
             }
-            client.NoDelay = true;
-            _writer = new BinaryWriter(new BufferedStream(client.GetStream()), Encoding.UTF8);
-            _client = client;
+            _peer = new IPEndPoint(target, port);
             _inbox.Enqueue(() => Send(HelloMessage, LocalNickname, null));
+            ReceiveLoop(socket);
         }
 
-        private void ReadLoop(TcpClient client)
+        private void ReceiveLoop(Socket socket)
         {
-            bool refused = false;
-            try
+            var buffer = new byte[65536];
+            while (true)
             {
-                var reader = new BinaryReader(client.GetStream(), Encoding.UTF8);
-                while (!refused)
+                EndPoint from = new IPEndPoint(socket.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0);
+                int length;
+                try
                 {
-                    byte kind = reader.ReadByte();
-                    switch (kind)
-                    {
-                        case HelloMessage:
-                            string nickname = reader.ReadString();
-                            _inbox.Enqueue(() => OnHello(nickname));
-                            break;
-                        case FullMessage:
-                            // The host turned this guest away and closes the connection.
-                            refused = true;
-                            break;
-                        case ReadyMessage:
-                            _inbox.Enqueue(OnReady);
-                            break;
-                        case SnapshotMessage:
-                            string text = reader.ReadString();
-                            _inbox.Enqueue(() => OnSnapshot(text));
-                            break;
-                        case MatchMessage:
-                            _matchMessages.Enqueue(ReadInts(reader));
-                            break;
-                        case PingMessage:
-                            int[] ping = ReadInts(reader);
-                            _inbox.Enqueue(() => Send(PongMessage, null, ping));
-                            break;
-                        case PongMessage:
-                            int[] pong = ReadInts(reader);
-                            _inbox.Enqueue(() => OnPong(pong[0]));
-                            break;
-                        default:
-                            throw new IOException("nieznany komunikat " + kind);
-                    }
+                    length = socket.ReceiveFrom(buffer, ref from);
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset)
+                {
+                    continue; // Windows reports here that an earlier datagram found no port
+                }
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+                {
+                    return; // socket closed
+                }
+                try
+                {
+                    Receive((IPEndPoint)from, new BinaryReader(new MemoryStream(buffer, 0, length), Encoding.UTF8));
+                }
+                catch (IOException)
+                {
+                    // A short or garbled datagram is dropped.
                 }
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException)
+        }
+
+        private void Receive(IPEndPoint from, BinaryReader reader)
+        {
+            byte kind = reader.ReadByte();
+            IPEndPoint peer = _peer;
+            if (peer == null || !peer.Equals(from))
             {
-                // End of stream or a closed socket ends the connection.
+                // Only a host takes a greeting from a new address. It is one connection itself, so
+                // a guest makes two and a second guest is turned away.
+                if (!IsHost || kind != HelloMessage)
+                {
+                    return;
+                }
+                if (!NetworkRules.CanAcceptNewConnection(peer == null ? 1 : 2))
+                {
+                    SendDatagram(new[] { FullMessage }, from);
+                    return;
+                }
+                _peer = from;
+                _inbox.Enqueue(() => Send(HelloMessage, LocalNickname, null));
             }
-            _inbox.Enqueue(() => OnClosed(client, refused));
+            _heard = true;
+            switch (kind)
+            {
+                case FullMessage:
+                    _inbox.Enqueue(() => OnPeerGone("Gospodarz ma już komplet graczy."));
+                    return;
+                case LeaveMessage:
+                    _inbox.Enqueue(() => OnPeerGone("Gospodarz zamknął połączenie."));
+                    return;
+                case AckMessage:
+                    int acknowledged = reader.ReadInt32();
+                    lock (_unacked)
+                    {
+                        while (_unacked.Count > 0 && BinaryPrimitives.ReadInt32LittleEndian(new ReadOnlySpan<byte>(_unacked[0], 1, 4)) <= acknowledged)
+                        {
+                            _unacked.RemoveAt(0);
+                        }
+                    }
+                    return;
+                case PingMessage:
+                    int[] ping = ReadInts(reader);
+                    _inbox.Enqueue(() => Send(PongMessage, null, ping));
+                    return;
+                case PongMessage:
+                    int[] pong = ReadInts(reader);
+                    _inbox.Enqueue(() => OnPong(pong[0]));
+                    return;
+            }
+            // Reliable messages are taken in order: a repeat is acknowledged again, one past the
+            // next expected is dropped and comes again with the resends.
+            int sequence = reader.ReadInt32();
+            if (sequence > _receiveSequence)
+            {
+                return;
+            }
+            if (sequence == _receiveSequence)
+            {
+                switch (kind)
+                {
+                    case HelloMessage:
+                        string nickname = reader.ReadString();
+                        _inbox.Enqueue(() => OnHello(nickname));
+                        break;
+                    case ReadyMessage:
+                        _inbox.Enqueue(OnReady);
+                        break;
+                    case SnapshotMessage:
+                        string text = reader.ReadString();
+                        _inbox.Enqueue(() => OnSnapshot(text));
+                        break;
+                    case MatchMessage:
+                        _matchMessages.Enqueue(ReadInts(reader));
+                        break;
+                    default:
+                        return;
+                }
+                _receiveSequence++;
+            }
+            var ack = new byte[5];
+            ack[0] = AckMessage;
+            BinaryPrimitives.WriteInt32LittleEndian(new Span<byte>(ack, 1, 4), _receiveSequence - 1);
+            SendDatagram(ack, from);
         }
 
         private static int[] ReadInts(BinaryReader reader)
@@ -337,6 +416,38 @@ namespace TacticsFootball.Game
             if (_pingSentAt >= 0f && Time.realtimeSinceStartup - _pingSentAt > LatencyTimeoutSeconds)
             {
                 EndLatencySample(-1);
+            }
+            if (_closed || _peerGone || _peer == null)
+            {
+                return;
+            }
+            float now = Time.realtimeSinceStartup;
+            if (_heard)
+            {
+                _heard = false;
+                _lastHeardAt = now;
+            }
+            else if (now - _lastHeardAt > PeerTimeoutSeconds)
+            {
+                OnPeerGone("Nie udało się połączyć z " + _peer + " (brak odpowiedzi).");
+                return;
+            }
+            if (now >= _resendAt)
+            {
+                _resendAt = now + ResendSeconds;
+                lock (_unacked)
+                {
+                    foreach (byte[] datagram in _unacked)
+                    {
+                        SendDatagram(datagram, _peer);
+                    }
+                }
+            }
+            if (OpponentConnected && now >= _keepAliveAt)
+            {
+                // Ping 0 is never a latency sample; its pong only keeps the other side hearing us.
+                _keepAliveAt = now + KeepAliveSeconds;
+                Send(PingMessage, null, new[] { 0 });
             }
         }
 
@@ -380,30 +491,27 @@ namespace TacticsFootball.Game
             LatencySampleRevision++;
         }
 
-        private void OnClosed(TcpClient client, bool refused)
+        /// <summary>
+        /// The other side left, went silent or turned this guest away; a guest that never got the
+        /// host's greeting fails with the reason. One guest per hosted game: the socket closes, so
+        /// the match it joined cannot be handed to another.
+        /// </summary>
+        private void OnPeerGone(string joinFailure)
         {
-            if (client != _client)
+            if (_peerGone)
             {
                 return;
             }
+            _peerGone = true;
+            _socket.Close();
             bool wasConnected = OpponentConnected;
-            _client = null;
-            _writer = null;
-            client.Close();
             OpponentConnected = false;
             if (_pingSentAt >= 0f)
             {
                 EndLatencySample(-1);
             }
-            if (IsHost && !wasConnected)
-            {
-                // Something that never greeted (not a game): keep waiting for a guest.
-                return;
-            }
             if (IsHost)
             {
-                // One guest per hosted game: the match it joined cannot be handed to another.
-                _listener?.Stop();
                 Debug.Log("[Sieć] Gość rozłączył się.");
                 GuestLeft?.Invoke();
             }
@@ -414,7 +522,7 @@ namespace TacticsFootball.Game
             }
             else
             {
-                Fail(refused ? "Gospodarz ma już komplet graczy." : "Gospodarz zamknął połączenie.");
+                Fail(joinFailure);
             }
         }
 
@@ -444,10 +552,11 @@ namespace TacticsFootball.Game
             }
             _closed = true;
             PortMapping?.DeleteAndForget();
-            _listener?.Stop();
-            _client?.Close();
-            _client = null;
-            _writer = null;
+            if (_peer != null && !_peerGone)
+            {
+                SendDatagram(new[] { LeaveMessage }, _peer);
+            }
+            _socket?.Close();
         }
     }
 }
