@@ -16,6 +16,12 @@ namespace TacticsFootball.Tests.Game
     /// </summary>
     public sealed class MainMenuTests
     {
+        static MainMenuTests()
+        {
+            SceneManager.RegisterScene("MainMenu", () => new GameObject("MainMenu").AddComponent<MainMenuBootstrap>());
+            SceneManager.RegisterScene("Empty", () => { });
+        }
+
         [Fact]
         public void TeamArrowsSkipTheOtherSidesTeam()
         {
