@@ -60,6 +60,13 @@ namespace TacticsFootball.Player
                 }
             }
 
+            // The end of the script quits as the engine does: OnApplicationQuit, then every object is destroyed.
+            if (!PlayerLoopDriver.QuitRequested)
+            {
+                Application.Quit();
+            }
+
+            PlayerLoopDriver.RunFrame();
             return 0;
         }
 
