@@ -61,23 +61,15 @@ namespace TacticsFootball.Game
         /// <summary>Builds the hidden screen under the menu canvas.</summary>
         public void Build(Transform parent)
         {
-            _root = new GameObject("Multiplayer", typeof(RectTransform));
-            RectTransform rect = (RectTransform)_root.transform;
-            rect.SetParent(parent, false);
-            rect.anchorMin = Vector2.zero;
-            rect.anchorMax = Vector2.one;
-            rect.offsetMin = Vector2.zero;
-            rect.offsetMax = Vector2.zero;
-            _root.AddComponent<Image>().color = UiSupport.Screen;
-            UiSupport.AddCopperRails(_root.transform, 8f);
-            UiSupport.ApplyDisplayFont(Label(_root.transform, "GRA SIECIOWA", 38, TextAnchor.MiddleCenter,
+            _root = UiSupport.CreateScreenRoot(parent, "Multiplayer");
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(_root.transform, "GRA SIECIOWA", 38, TextAnchor.MiddleCenter,
                 new Vector2(0f, 440f), new Vector2(600f, 60f), UiSupport.Gold));
 
             BuildRelaySection(_root.transform);
             BuildDirectSection(_root.transform);
 
-            _status = MonoLabel(_root.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, -385f), new Vector2(1500f, 34f), ErrorColor);
-            CreateButton(_root.transform, "WRÓĆ", new Vector2(0f, -450f), new Vector2(400f, 56f), Close, RetroButtonVariant.Neutral, 18);
+            _status = UiSupport.CreateCentredMonoText(_root.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, -385f), new Vector2(1500f, 34f), ErrorColor);
+            UiSupport.CreateCentredButton(_root.transform, "WRÓĆ", new Vector2(0f, -450f), new Vector2(400f, 56f), Close, RetroButtonVariant.Neutral, 18);
             SpatialFocusNavigation.Ensure(_root);
             _root.SetActive(false);
         }
@@ -100,39 +92,39 @@ namespace TacticsFootball.Game
         {
             Image panel = UiSupport.CreateRetroPanel(root, "RelayRooms", new Vector2(-410f, 10f), new Vector2(760f, 700f), UiSupport.Panel);
             Transform content = panel.transform;
-            UiSupport.ApplyDisplayFont(Label(content, "POKOJE ONLINE", 20, TextAnchor.MiddleCenter,
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(content, "POKOJE ONLINE", 20, TextAnchor.MiddleCenter,
                 new Vector2(0f, 305f), new Vector2(520f, 40f), UiSupport.Orange));
-            _identity = MonoLabel(content, "", 15, TextAnchor.MiddleCenter, new Vector2(0f, 262f), new Vector2(700f, 30f), UiSupport.MutedInk);
+            _identity = UiSupport.CreateCentredMonoText(content, "", 15, TextAnchor.MiddleCenter, new Vector2(0f, 262f), new Vector2(700f, 30f), UiSupport.MutedInk);
 
             // Five rows 50 units apart; a row's label is rewritten whenever the list arrives.
             for (int index = 0; index < RowCount; index++)
             {
                 int row = index;
-                _rows[index] = CreateButton(content, "", new Vector2(0f, 205f - index * 50f), new Vector2(700f, 42f),
+                _rows[index] = UiSupport.CreateCentredButton(content, "", new Vector2(0f, 205f - index * 50f), new Vector2(700f, 42f),
                     () => JoinListed(row), RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
             }
             // Shown where the rows would be: loading, no rooms, or why the list failed.
-            _listMessage = Label(content, "", 18, TextAnchor.MiddleCenter, new Vector2(0f, 105f), new Vector2(680f, 220f), UiSupport.Ink);
+            _listMessage = UiSupport.CreateCentredText(content, "", 18, TextAnchor.MiddleCenter, new Vector2(0f, 105f), new Vector2(680f, 220f), UiSupport.Ink);
             _listMessage.horizontalOverflow = HorizontalWrapMode.Wrap;
-            CreateButton(content, "ODŚWIEŻ LISTĘ", new Vector2(0f, -50f), new Vector2(300f, 42f), RefreshRooms,
+            UiSupport.CreateCentredButton(content, "ODŚWIEŻ LISTĘ", new Vector2(0f, -50f), new Vector2(300f, 42f), RefreshRooms,
                 RetroButtonVariant.Neutral, 16);
 
             RowLabel(content, "KOD POKOJU", -118f);
             _codeField = CreateField(content, "JoinCodeInput", new Vector2(-20f, -118f), new Vector2(260f, 48f), JoinCodeLength);
-            CreateButton(content, "DOŁĄCZ", new Vector2(250f, -118f), new Vector2(200f, 48f), JoinByCode, RetroButtonVariant.Blue, 18);
+            UiSupport.CreateCentredButton(content, "DOŁĄCZ", new Vector2(250f, -118f), new Vector2(200f, 48f), JoinByCode, RetroButtonVariant.Blue, 18);
 
             RowLabel(content, "GOLE DO WYGRANEJ", -186f);
-            CreateButton(content, "◀", new Vector2(-100f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(-1),
+            UiSupport.CreateCentredButton(content, "◀", new Vector2(-100f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(-1),
                 RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
-            _goalLimitText = Label(content, "", 20, TextAnchor.MiddleCenter, new Vector2(-40f, -186f), new Vector2(60f, 42f), UiSupport.Gold);
+            _goalLimitText = UiSupport.CreateCentredText(content, "", 20, TextAnchor.MiddleCenter, new Vector2(-40f, -186f), new Vector2(60f, 42f), UiSupport.Gold);
             _goalLimitText.font = UiSupport.MonoFont;
-            CreateButton(content, "▶", new Vector2(20f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(1),
+            UiSupport.CreateCentredButton(content, "▶", new Vector2(20f, -186f), new Vector2(44f, 38f), () => StepGoalLimit(1),
                 RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
-            MonoLabel(content, "ustala twórca pokoju", 14, TextAnchor.MiddleLeft, new Vector2(215f, -186f), new Vector2(290f, 42f), LabelColor);
+            UiSupport.CreateCentredMonoText(content, "ustala twórca pokoju", 14, TextAnchor.MiddleLeft, new Vector2(215f, -186f), new Vector2(290f, 42f), LabelColor);
 
-            _createButton = CreateButton(content, "UTWÓRZ POKÓJ", new Vector2(0f, -262f), new Vector2(700f, 60f), CreateRoom,
+            _createButton = UiSupport.CreateCentredButton(content, "UTWÓRZ POKÓJ", new Vector2(0f, -262f), new Vector2(700f, 60f), CreateRoom,
                 RetroButtonVariant.Green, 20);
-            _roomName = MonoLabel(content, "", 14, TextAnchor.MiddleCenter, new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
+            _roomName = UiSupport.CreateCentredMonoText(content, "", 14, TextAnchor.MiddleCenter, new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
         }
 
         /// <summary>
@@ -143,19 +135,19 @@ namespace TacticsFootball.Game
         {
             Image panel = UiSupport.CreateRetroPanel(root, "DirectPlay", new Vector2(410f, 10f), new Vector2(760f, 700f), UiSupport.Panel);
             Transform content = panel.transform;
-            UiSupport.ApplyDisplayFont(Label(content, "GRA PO ADRESIE", 20, TextAnchor.MiddleCenter,
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(content, "GRA PO ADRESIE", 20, TextAnchor.MiddleCenter,
                 new Vector2(0f, 305f), new Vector2(520f, 40f), UiSupport.Orange));
-            MonoLabel(content, "bez serwera relay: gospodarz podaje rywalowi adres i port", 15, TextAnchor.MiddleCenter,
+            UiSupport.CreateCentredMonoText(content, "bez serwera relay: gospodarz podaje rywalowi adres i port", 15, TextAnchor.MiddleCenter,
                 new Vector2(0f, 262f), new Vector2(700f, 30f), UiSupport.MutedInk);
 
-            UiSupport.ApplyDisplayFont(Label(content, "GOSPODARZ", 18, TextAnchor.MiddleCenter,
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(content, "GOSPODARZ", 18, TextAnchor.MiddleCenter,
                 new Vector2(0f, 190f), new Vector2(520f, 36f), UiSupport.Gold));
             RowLabel(content, "PORT", 130f);
             _hostPortField = CreateField(content, "HostPortInput", new Vector2(-20f, 130f), new Vector2(260f, 48f), PortLength);
             _hostPortField.text = DefaultDirectPort.ToString();
-            CreateButton(content, "ZAŁÓŻ GRĘ", new Vector2(250f, 130f), new Vector2(200f, 48f), HostDirect, RetroButtonVariant.Green, 18);
+            UiSupport.CreateCentredButton(content, "ZAŁÓŻ GRĘ", new Vector2(250f, 130f), new Vector2(200f, 48f), HostDirect, RetroButtonVariant.Green, 18);
 
-            UiSupport.ApplyDisplayFont(Label(content, "GOŚĆ", 18, TextAnchor.MiddleCenter,
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(content, "GOŚĆ", 18, TextAnchor.MiddleCenter,
                 new Vector2(0f, 30f), new Vector2(520f, 36f), UiSupport.Gold));
             RowLabel(content, "ADRES", -30f);
             _addressField = CreateField(content, "AddressInput", new Vector2(90f, -30f), new Vector2(480f, 48f), AddressLength);
@@ -164,9 +156,9 @@ namespace TacticsFootball.Game
             RowLabel(content, "PORT", -98f);
             _joinPortField = CreateField(content, "JoinPortInput", new Vector2(-20f, -98f), new Vector2(260f, 48f), PortLength);
             _joinPortField.text = DefaultDirectPort.ToString();
-            CreateButton(content, "POŁĄCZ", new Vector2(250f, -98f), new Vector2(200f, 48f), JoinDirect, RetroButtonVariant.Blue, 18);
+            UiSupport.CreateCentredButton(content, "POŁĄCZ", new Vector2(250f, -98f), new Vector2(200f, 48f), JoinDirect, RetroButtonVariant.Blue, 18);
 
-            MonoLabel(content, "Gospodarz wybiera obie drużyny i liczbę goli.", 14, TextAnchor.MiddleCenter,
+            UiSupport.CreateCentredMonoText(content, "Gospodarz wybiera obie drużyny i liczbę goli.", 14, TextAnchor.MiddleCenter,
                 new Vector2(0f, -316f), new Vector2(700f, 28f), UiSupport.MutedInk);
         }
 
@@ -419,7 +411,7 @@ namespace TacticsFootball.Game
 
         private static void RowLabel(Transform parent, string value, float y)
         {
-            MonoLabel(parent, value, 16, TextAnchor.MiddleLeft, new Vector2(-265f, y), new Vector2(200f, 42f), LabelColor);
+            UiSupport.CreateCentredMonoText(parent, value, 16, TextAnchor.MiddleLeft, new Vector2(-265f, y), new Vector2(200f, 42f), LabelColor);
         }
 
         /// <summary>A single-line field (join code, address, port), styled like the nickname field in OPCJE.</summary>
@@ -451,23 +443,5 @@ namespace TacticsFootball.Game
             return field;
         }
 
-        private static Text Label(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
-        {
-            return UiSupport.CreateText(parent, value, size, alignment, Centre, Centre, Centre, position, box, color);
-        }
-
-        private static Text MonoLabel(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
-        {
-            Text text = Label(parent, value, size, alignment, position, box, color);
-            text.font = UiSupport.MonoFont;
-            return text;
-        }
-
-        private static Button CreateButton(Transform parent, string label, Vector2 position, Vector2 size, Action onClick,
-                                           RetroButtonVariant variant, int fontSize,
-                                           RetroButtonDensity density = RetroButtonDensity.Regular, bool monospace = false)
-        {
-            return UiSupport.CreateRetroButton(parent, label, Centre, Centre, Centre, position, size, onClick, variant, fontSize, density, monospace);
-        }
     }
 }

@@ -34,8 +34,6 @@ namespace TacticsFootball.Game
             "KARIERA", "HISTORIA", "TABELA", "RANKING ELO", "STRZELCY", "REKORDY", "MECZE ONLINE"
         };
 
-        private static readonly Vector2 Centre = new Vector2(0.5f, 0.5f);
-
         private GameObject _root;
         private Button[] _tabs;
         private Text _heading;
@@ -65,16 +63,8 @@ namespace TacticsFootball.Game
         /// <summary>Builds the hidden screen under the menu canvas.</summary>
         public void Build(Transform parent)
         {
-            _root = new GameObject("Statistics", typeof(RectTransform));
-            RectTransform rect = (RectTransform)_root.transform;
-            rect.SetParent(parent, false);
-            rect.anchorMin = Vector2.zero;
-            rect.anchorMax = Vector2.one;
-            rect.offsetMin = Vector2.zero;
-            rect.offsetMax = Vector2.zero;
-            _root.AddComponent<Image>().color = UiSupport.Screen;
-            UiSupport.AddCopperRails(_root.transform, 8f);
-            UiSupport.ApplyDisplayFont(Label(_root.transform, "STATYSTYKI", 38, TextAnchor.MiddleCenter,
+            _root = UiSupport.CreateScreenRoot(parent, "Statistics");
+            UiSupport.ApplyDisplayFont(UiSupport.CreateCentredText(_root.transform, "STATYSTYKI", 38, TextAnchor.MiddleCenter,
                 new Vector2(0f, 440f), new Vector2(500f, 60f), UiSupport.Gold));
 
             // Seven tabs 232 units apart, centred on the screen: local ones first, online after.
@@ -82,39 +72,39 @@ namespace TacticsFootball.Game
             for (int index = 0; index < TabLabels.Length; index++)
             {
                 View view = (View)index;
-                _tabs[index] = CreateButton(_root.transform, TabLabels[index], new Vector2((index - 3) * 232f, 365f),
+                _tabs[index] = UiSupport.CreateCentredButton(_root.transform, TabLabels[index], new Vector2((index - 3) * 232f, 365f),
                     new Vector2(220f, 50f), () => SelectView(view), RetroButtonVariant.Neutral, 16);
             }
 
             Image panel = UiSupport.CreateRetroPanel(_root.transform, "StatsContent", new Vector2(0f, -15f),
                 new Vector2(1640f, 640f), UiSupport.Panel);
             Transform content = panel.transform;
-            _heading = Label(content, "", 22, TextAnchor.MiddleCenter, new Vector2(0f, 285f), new Vector2(1500f, 40f), UiSupport.Orange);
+            _heading = UiSupport.CreateCentredText(content, "", 22, TextAnchor.MiddleCenter, new Vector2(0f, 285f), new Vector2(1500f, 40f), UiSupport.Orange);
             UiSupport.ApplyDisplayFont(_heading);
-            _columns = MonoLabel(content, "", 16, TextAnchor.MiddleLeft, new Vector2(0f, 240f), new Vector2(RowWidth, 30f), UiSupport.MutedInk);
+            _columns = UiSupport.CreateCentredMonoText(content, "", 16, TextAnchor.MiddleLeft, new Vector2(0f, 240f), new Vector2(RowWidth, 30f), UiSupport.MutedInk);
             _rowsRoot = Stretch(content, "Rows").transform;
-            _message = Label(content, "", 20, TextAnchor.MiddleCenter, Vector2.zero, new Vector2(1400f, 200f), UiSupport.Ink);
+            _message = UiSupport.CreateCentredText(content, "", 20, TextAnchor.MiddleCenter, Vector2.zero, new Vector2(1400f, 200f), UiSupport.Ink);
             _message.horizontalOverflow = HorizontalWrapMode.Wrap;
 
             _paging = Stretch(content, "Paging");
-            CreateButton(_paging.transform, "◀ POPRZEDNIA", new Vector2(-260f, -275f), new Vector2(240f, 40f),
+            UiSupport.CreateCentredButton(_paging.transform, "◀ POPRZEDNIA", new Vector2(-260f, -275f), new Vector2(240f, 40f),
                 () => TurnPage(-1), RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
-            _pageText = MonoLabel(_paging.transform, "", 16, TextAnchor.MiddleCenter, new Vector2(0f, -275f), new Vector2(220f, 40f), UiSupport.Gold);
-            CreateButton(_paging.transform, "NASTĘPNA ▶", new Vector2(260f, -275f), new Vector2(240f, 40f),
+            _pageText = UiSupport.CreateCentredMonoText(_paging.transform, "", 16, TextAnchor.MiddleCenter, new Vector2(0f, -275f), new Vector2(220f, 40f), UiSupport.Gold);
+            UiSupport.CreateCentredButton(_paging.transform, "NASTĘPNA ▶", new Vector2(260f, -275f), new Vector2(240f, 40f),
                 () => TurnPage(1), RetroButtonVariant.Neutral, 15, RetroButtonDensity.Compact, true);
 
             _details = Stretch(content, "MatchDetails");
-            _detailsScore = Label(_details.transform, "", 34, TextAnchor.MiddleCenter, new Vector2(0f, 235f), new Vector2(1500f, 56f), UiSupport.Gold);
+            _detailsScore = UiSupport.CreateCentredText(_details.transform, "", 34, TextAnchor.MiddleCenter, new Vector2(0f, 235f), new Vector2(1500f, 56f), UiSupport.Gold);
             UiSupport.ApplyDisplayFont(_detailsScore);
-            _detailsSummary = MonoLabel(_details.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, 190f), new Vector2(1500f, 34f), UiSupport.MutedInk);
-            _detailsTable = MonoLabel(_details.transform, "", 17, TextAnchor.UpperLeft, new Vector2(-390f, -20f), new Vector2(740f, 380f), UiSupport.Ink);
-            _detailsGoals = MonoLabel(_details.transform, "", 17, TextAnchor.UpperLeft, new Vector2(400f, -20f), new Vector2(700f, 380f), UiSupport.Ink);
+            _detailsSummary = UiSupport.CreateCentredMonoText(_details.transform, "", 17, TextAnchor.MiddleCenter, new Vector2(0f, 190f), new Vector2(1500f, 34f), UiSupport.MutedInk);
+            _detailsTable = UiSupport.CreateCentredMonoText(_details.transform, "", 17, TextAnchor.UpperLeft, new Vector2(-390f, -20f), new Vector2(740f, 380f), UiSupport.Ink);
+            _detailsGoals = UiSupport.CreateCentredMonoText(_details.transform, "", 17, TextAnchor.UpperLeft, new Vector2(400f, -20f), new Vector2(700f, 380f), UiSupport.Ink);
             _detailsTable.lineSpacing = _detailsGoals.lineSpacing = 1.25f;
-            _detailsStatus = MonoLabel(_details.transform, "", 16, TextAnchor.MiddleCenter, new Vector2(0f, -225f), new Vector2(1500f, 30f), UiSupport.Orange);
-            _watchButton = CreateButton(_details.transform, "OBEJRZYJ GOLE", new Vector2(0f, -272f), new Vector2(360f, 52f),
+            _detailsStatus = UiSupport.CreateCentredMonoText(_details.transform, "", 16, TextAnchor.MiddleCenter, new Vector2(0f, -225f), new Vector2(1500f, 30f), UiSupport.Orange);
+            _watchButton = UiSupport.CreateCentredButton(_details.transform, "OBEJRZYJ GOLE", new Vector2(0f, -272f), new Vector2(360f, 52f),
                 WatchGoals, RetroButtonVariant.Green, 18);
 
-            CreateButton(_root.transform, "WRÓĆ", new Vector2(0f, -400f), new Vector2(400f, 56f), Back, RetroButtonVariant.Neutral, 18);
+            UiSupport.CreateCentredButton(_root.transform, "WRÓĆ", new Vector2(0f, -400f), new Vector2(400f, 56f), Back, RetroButtonVariant.Neutral, 18);
             // Directional focus between the tabs, rows and buttons, refreshed as rows change.
             SpatialFocusNavigation.Ensure(_root);
             _root.SetActive(false);
@@ -308,11 +298,11 @@ namespace TacticsFootball.Game
             Text text;
             if (row.Click == null)
             {
-                text = MonoLabel(_rowsRoot, row.Text, 17, TextAnchor.MiddleLeft, new Vector2(0f, y), new Vector2(RowWidth, RowHeight - 6f), UiSupport.Ink);
+                text = UiSupport.CreateCentredMonoText(_rowsRoot, row.Text, 17, TextAnchor.MiddleLeft, new Vector2(0f, y), new Vector2(RowWidth, RowHeight - 6f), UiSupport.Ink);
             }
             else
             {
-                Button button = CreateButton(_rowsRoot, row.Text, new Vector2(0f, y), new Vector2(RowWidth, RowHeight - 6f), row.Click,
+                Button button = UiSupport.CreateCentredButton(_rowsRoot, row.Text, new Vector2(0f, y), new Vector2(RowWidth, RowHeight - 6f), row.Click,
                     RetroButtonVariant.Neutral, 17, RetroButtonDensity.Compact, true);
                 text = button.GetComponentInChildren<Text>();
                 text.alignment = TextAnchor.MiddleLeft;
@@ -590,25 +580,6 @@ namespace TacticsFootball.Game
         {
             value = value ?? "";
             return value.Length <= width ? value : value.Substring(0, width - 1) + "…";
-        }
-
-        private static Text Label(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
-        {
-            return UiSupport.CreateText(parent, value, size, alignment, Centre, Centre, Centre, position, box, color);
-        }
-
-        private static Text MonoLabel(Transform parent, string value, int size, TextAnchor alignment, Vector2 position, Vector2 box, Color color)
-        {
-            Text text = Label(parent, value, size, alignment, position, box, color);
-            text.font = UiSupport.MonoFont;
-            return text;
-        }
-
-        private static Button CreateButton(Transform parent, string label, Vector2 position, Vector2 size, Action onClick,
-                                           RetroButtonVariant variant, int fontSize,
-                                           RetroButtonDensity density = RetroButtonDensity.Regular, bool monospace = false)
-        {
-            return UiSupport.CreateRetroButton(parent, label, Centre, Centre, Centre, position, size, onClick, variant, fontSize, density, monospace);
         }
 
         /// <summary>An empty layer covering its parent, so children place themselves in the parent's units.</summary>

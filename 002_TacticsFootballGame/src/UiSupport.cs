@@ -369,6 +369,50 @@ namespace TacticsFootball.Game
         }
 
         /// <summary>
+        /// The root of a menu screen: hidden until opened, it covers its parent with the screen
+        /// colour between copper rails.
+        /// </summary>
+        public static GameObject CreateScreenRoot(Transform parent, string name)
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            RectTransform rect = (RectTransform)root.transform;
+            rect.SetParent(parent, false);
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.offsetMin = Vector2.zero;
+            rect.offsetMax = Vector2.zero;
+            root.AddComponent<Image>().color = Screen;
+            AddCopperRails(root.transform, 8f);
+            return root;
+        }
+
+        /// <summary>A text anchored and pivoted on its parent's centre, as the menu screens lay theirs out.</summary>
+        public static Text CreateCentredText(Transform parent, string value, int size, TextAnchor alignment,
+                                             Vector2 position, Vector2 box, Color color)
+        {
+            var centre = new Vector2(0.5f, 0.5f);
+            return CreateText(parent, value, size, alignment, centre, centre, centre, position, box, color);
+        }
+
+        /// <summary>A centred text in the monospaced font.</summary>
+        public static Text CreateCentredMonoText(Transform parent, string value, int size, TextAnchor alignment,
+                                                 Vector2 position, Vector2 box, Color color)
+        {
+            Text text = CreateCentredText(parent, value, size, alignment, position, box, color);
+            text.font = MonoFont;
+            return text;
+        }
+
+        /// <summary>A retro button anchored and pivoted on its parent's centre.</summary>
+        public static Button CreateCentredButton(Transform parent, string label, Vector2 position, Vector2 size, Action onClick,
+                                                 RetroButtonVariant variant, int fontSize,
+                                                 RetroButtonDensity density = RetroButtonDensity.Regular, bool monospace = false)
+        {
+            var centre = new Vector2(0.5f, 0.5f);
+            return CreateRetroButton(parent, label, centre, centre, centre, position, size, onClick, variant, fontSize, density, monospace);
+        }
+
+        /// <summary>
         /// Copper rails of the given thickness along the top and bottom edges of the parent.
         /// </summary>
         public static void AddCopperRails(Transform parent, float thickness)
