@@ -95,17 +95,31 @@ namespace TacticsFootball.Servers
             return ServerApp.WriteJson(context, 200, new JsonObject { ["multiplayerProtocolUuid"] = ProtocolUuid, ["sessions"] = rooms });
         }
 
-        async Task CreateSession(HttpContext context)
+        /// <summary>
+        /// Reads a create or join body; answers 400 when it can't be read and 426 when its protocol
+        /// differs, and then returns null.
+        /// </summary>
+        async Task<JsonObject> ReadOpening(HttpContext context)
         {
             var body = await ServerApp.ReadJson(context) as JsonObject;
             if (body == null)
             {
                 await Fail(context, 400, "bad_request", "Nieczytelne zapytanie.", null);
-                return;
+                return null;
             }
             if (ServerApp.Str(body, "multiplayerProtocolUuid") != ProtocolUuid)
             {
                 await Fail(context, 426, "multiplayer_protocol_mismatch", ProtocolUuid, null);
+                return null;
+            }
+            return body;
+        }
+
+        async Task CreateSession(HttpContext context)
+        {
+            var body = await ReadOpening(context);
+            if (body == null)
+            {
                 return;
             }
             JsonObject dto;
@@ -141,15 +155,9 @@ namespace TacticsFootball.Servers
 
         async Task JoinSession(HttpContext context)
         {
-            var body = await ServerApp.ReadJson(context) as JsonObject;
+            var body = await ReadOpening(context);
             if (body == null)
             {
-                await Fail(context, 400, "bad_request", "Nieczytelne zapytanie.", null);
-                return;
-            }
-            if (ServerApp.Str(body, "multiplayerProtocolUuid") != ProtocolUuid)
-            {
-                await Fail(context, 426, "multiplayer_protocol_mismatch", ProtocolUuid, null);
                 return;
             }
             string code = ServerApp.Str(body, "joinCode").Trim().ToUpperInvariant();
