@@ -52,6 +52,14 @@ namespace TacticsFootball.Tests.Game
             MatchController match = MatchScene.StartLocalMatch();
             PlayerState forward = MatchScene.Player(match, Team.TeamA, PlayerRole.Forward);
             PlayerState midfielder = MatchScene.Player(match, Team.TeamA, PlayerRole.Midfielder);
+            // The keeper's pass is a kick; the label follows each selection, hidden panel or not.
+            MatchState.LiveState live = match.State.CaptureLiveState();
+            live.BallOwnerId = match.State.Goalkeeper(Team.TeamA).Id;
+            match.State.RestoreLiveState(live);
+            match.SelectPlayer(live.BallOwnerId.Value);
+            Assert.True(MatchScene.Shows("WYKOP"));
+            live.BallOwnerId = forward.Id;
+            match.State.RestoreLiveState(live);
             match.SelectPlayer(forward.Id);
             MatchScene.Click("PODANIE");
             Assert.True(MatchScene.Shows("Kliknij podświetlonego odbiorcę, aby wycelować podanie."));
