@@ -38,6 +38,30 @@ namespace TacticsFootball.Tests.Game
         }
 
         [Fact]
+        public void KickOffBlowsTheWhistleAndCrossfadesTheMusicAtTheSavedLevel()
+        {
+            AudioPreferences.MusicLevel = 4;
+            try
+            {
+                MatchScene.StartLocalMatch();
+                AudioSource[] sources = Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None);
+                Assert.Contains(sources, source => source.name == "MatchEffectAudio" && source.isPlaying);
+
+                // Midway through the crossfade to the home nation's theme the two music voices
+                // together keep the match music's level times the saved multiplier.
+                MatchScene.Frames(60);
+                AudioSource[] music = sources.Where(source => source.name.StartsWith("MatchMusic")).ToArray();
+                Assert.Contains(music, source => source.clip.name == "England");
+                Assert.Equal(0.24f * 0.4f, Mathf.Sqrt(music.Sum(source => source.volume * source.volume)), 3);
+            }
+            finally
+            {
+                AudioPreferences.MusicLevel = 10;
+                MatchScene.OpenMenu();
+            }
+        }
+
+        [Fact]
         public void MatchWorldIsBuiltAndRestyledForTheNextPairOfTeams()
         {
             MatchScene.OpenMenu();
