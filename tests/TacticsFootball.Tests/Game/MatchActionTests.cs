@@ -53,13 +53,11 @@ namespace TacticsFootball.Tests.Game
             PlayerState forward = MatchScene.Player(match, Team.TeamA, PlayerRole.Forward);
             PlayerState midfielder = MatchScene.Player(match, Team.TeamA, PlayerRole.Midfielder);
             // The keeper's pass is a kick; the label follows each selection, hidden panel or not.
-            MatchState.LiveState live = match.State.CaptureLiveState();
-            live.BallOwnerId = match.State.Goalkeeper(Team.TeamA).Id;
-            match.State.RestoreLiveState(live);
-            match.SelectPlayer(live.BallOwnerId.Value);
+            PlayerState keeper = match.State.Goalkeeper(Team.TeamA);
+            MatchScene.GiveBall(match, keeper);
+            match.SelectPlayer(keeper.Id);
             Assert.True(MatchScene.Shows("WYKOP"));
-            live.BallOwnerId = forward.Id;
-            match.State.RestoreLiveState(live);
+            MatchScene.GiveBall(match, forward);
             match.SelectPlayer(forward.Id);
             MatchScene.Click("PODANIE");
             Assert.True(MatchScene.Shows("Kliknij podświetlonego odbiorcę, aby wycelować podanie."));
@@ -159,9 +157,7 @@ namespace TacticsFootball.Tests.Game
             MatchController match = MatchScene.StartLocalMatch();
             PlayerState carrier = MatchScene.Player(match, Team.TeamB, PlayerRole.Forward);
             PlayerState defender = MatchScene.Player(match, Team.TeamA, PlayerRole.Defender);
-            MatchState.LiveState live = match.State.CaptureLiveState();
-            live.BallOwnerId = carrier.Id;
-            match.State.RestoreLiveState(live);
+            MatchScene.GiveBall(match, carrier);
             MatchScene.Place(defender, new GridCoord(carrier.Coord.X - 1, carrier.Coord.Y));
 
             match.SelectPlayer(defender.Id);

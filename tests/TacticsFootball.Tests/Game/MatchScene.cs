@@ -84,6 +84,14 @@ namespace TacticsFootball.Tests.Game
             view.SetWorldPosition(Object.FindAnyObjectByType<BoardView>().GridToWorld(coord));
         }
 
+        /// <summary>Hands the ball to a player through the match's live state.</summary>
+        public static void GiveBall(MatchController match, PlayerState player)
+        {
+            MatchState.LiveState live = match.State.CaptureLiveState();
+            live.BallOwnerId = player.Id;
+            match.State.RestoreLiveState(live);
+        }
+
         /// <summary>
         /// Puts Team A's forward with the ball in front of the computer's goal, aims a shot at the
         /// middle of the goal through the HUD, sets the dice so that it scores or not, and
