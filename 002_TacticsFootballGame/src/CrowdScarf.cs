@@ -240,9 +240,9 @@ namespace TacticsFootball.Game
             var pln = -across * (length * 0.5f);
             var paln = -pln;
             _scarf.SetPositionAndRotation(scarfPoint + _pitchOffset, heightBasis);
-            // The mesh spans 0.76 on x (-0.55 to 0.5 minus fringe overlap), so dividing by 0.76
-            // makes its width match length.
-            _scarf.localScale = new Vector3(length / 0.76f, thickness, _height * 0.009f);
+            // The stripes span 1.0 on x (-0.5 to 0.5, fringes beyond), so scaling x by length
+            // makes their width match it.
+            _scarf.localScale = new Vector3(length, thickness, _height * 0.009f);
             // Grips sit at the scarf ends without the pitch offset, so hands hold the ends while
             // the cloth leans slightly towards the pitch.
             _left.Solve(scarfPoint + pln);
