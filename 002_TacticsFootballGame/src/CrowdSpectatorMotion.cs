@@ -441,7 +441,7 @@ namespace TacticsFootball.Game
             _modelRoot = animator.transform;
             // Walks up to the direct child of this transform; that child is what gets moved to
             // plant the feet.
-            while (_modelRoot.parent != null && _modelRoot.parent != transform)
+            while (_modelRoot != transform && _modelRoot.parent != null && _modelRoot.parent != transform)
             {
                 _modelRoot = _modelRoot.parent;
             }
