@@ -47,6 +47,12 @@ namespace TacticsFootball.Game
 
         public static void Apply(NationalTeam? team)
         {
+            if (Application.platform != RuntimePlatform.OSXPlayer
+                && Application.platform != RuntimePlatform.OSXEditor)
+            {
+                return;
+            }
+
             ApplyMacDockIcon(team);
         }
 
