@@ -105,7 +105,7 @@ namespace TacticsFootball.Game
         private void Play(float lowMotor, float highMotor, float duration)
         {
             var pad = Gamepad.current;
-            if (pad == null) return;
+            if (pad == null || !isActiveAndEnabled) return;
 
             // Switching controllers silences the old one first.
             if (_activePad != null && _activePad != pad) Stop();
