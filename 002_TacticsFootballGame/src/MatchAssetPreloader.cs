@@ -246,10 +246,12 @@ namespace TacticsFootball.Game
                 _preparedBoard != null && SameBoardConfig(_preparedConfig, config))
             {
                 // A previous restyle is stopped mid-way. The new restyle repaints everything, and
-                // rebuilds players of any side whose key changed.
-                if (_prepareWorldRoutine != null) StopCoroutine(_prepareWorldRoutine);
-                bool changedHome = Key(_preparedHome) != Key(home);
-                bool changedAway = Key(_preparedAway) != Key(away);
+                // rebuilds players of both sides if a routine was stopped, otherwise of any side
+                // whose key changed.
+                bool interrupted = _prepareWorldRoutine != null;
+                if (interrupted) StopCoroutine(_prepareWorldRoutine);
+                bool changedHome = interrupted || Key(_preparedHome) != Key(home);
+                bool changedAway = interrupted || Key(_preparedAway) != Key(away);
                 _preparedMatchKey = matchKey;
                 _preparedConfig = config;
                 _preparedHome = home;

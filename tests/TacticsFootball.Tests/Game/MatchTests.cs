@@ -4,6 +4,7 @@ using TacticsFootball.Core;
 using TacticsFootball.Game;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -89,6 +90,18 @@ namespace TacticsFootball.Tests.Game
             Assert.True(MatchScene.Shows("FORZA AZZURRI"));
             Assert.False(MatchScene.Shows("COME ON ENGLAND"));
             AssertKits(NationalTeam.Italy, NationalTeam.Argentina);
+
+            // A second team change while the first restyle still runs gives both sides new players.
+            MatchScene.OpenMenu();
+            MatchScene.Frames(300);
+            foreach (string card in new[] { "PlayerTeamCard", "ComputerTeamCard" })
+            {
+                GameObject.Find(card).GetComponentsInChildren<Button>().First(button => button.GetComponentInChildren<Text>().text == "▶").onClick.Invoke();
+                MatchScene.Frames(1);
+            }
+            MatchScene.Click("ROZPOCZNIJ MECZ");
+            MatchScene.RunUntil(() => Object.FindAnyObjectByType<MatchController>() != null, 3000, "the third kick-off");
+            AssertKits(MatchSelection.PlayerTeam, MatchSelection.ComputerTeam);
             MatchScene.OpenMenu();
         }
 
