@@ -3491,6 +3491,7 @@ namespace TacticsFootball.Game
                         passAnimationStarted = true;
                     }, 0.88f);
                     yield return new WaitUntil(() => passAnimationStarted);
+                    yield return new WaitUntil(() => !_ball.IsAnimating);
                     _cameraController.ClearAim();
                     FlushMatchEvent();
                     SyncBall();

@@ -247,6 +247,26 @@ namespace TacticsFootball.Tests.Game
             MatchScene.OpenMenu();
         }
 
+        [Fact]
+        public void ComputersPassLandsBeforeItsActivationEnds()
+        {
+            MatchController match = MatchScene.StartLocalMatch();
+            MatchState state = match.State;
+            PlayerState keeper = state.Goalkeeper(Team.TeamB);
+            MatchScene.GiveBall(match, keeper);
+            match.SelectPlayer(MatchScene.Player(match, Team.TeamA, PlayerRole.Defender).Id);
+            InputSimulation.Press(Key.Space);
+            MatchScene.Frames(2);
+
+            BallView ball = Object.FindAnyObjectByType<BallView>();
+            bool endedInFlight = false;
+            MatchScene.RunUntil(() => (endedInFlight |= state.ActiveTeam == Team.TeamA && ball.IsAnimating)
+                                      || state.ActiveTeam == Team.TeamA, 1200, "the computer to end its activation");
+            Assert.NotEqual(keeper.Id, state.BallOwnerId);
+            Assert.False(endedInFlight);
+            MatchScene.OpenMenu();
+        }
+
         /// <summary>
         /// A cell the forward can move to after which an easy and a normal computer would pick
         /// different players, found on copies of the state, so the pick tells the difficulty.
