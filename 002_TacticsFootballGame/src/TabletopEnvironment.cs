@@ -70,7 +70,11 @@ namespace TacticsFootball.Game
         public static IEnumerator CreateOrUpdateAsync(BoardView board, NationalTeam nationA, NationalTeam nationB, bool populateCrowd = true)
         {
             GameObject root = GameObject.Find(RootName) ?? new GameObject(RootName);
-            TabletopEnvironment tabletop = root.GetComponent<TabletopEnvironment>() ?? root.AddComponent<TabletopEnvironment>();
+            TabletopEnvironment tabletop = root.GetComponent<TabletopEnvironment>();
+            if (tabletop == null)
+            {
+                tabletop = root.AddComponent<TabletopEnvironment>();
+            }
             yield return tabletop.RebuildAsync(board, nationA, nationB, populateCrowd);
         }
 
