@@ -54,12 +54,10 @@ namespace TacticsFootball.Game
             Bounds board = tabletop.BoardBounds;
             stadium.EnsureStands(board, cell, out Transform far, out Transform near);
 
-            StadiumBannerDecoration banners = stadium.GetComponent<StadiumBannerDecoration>()
-                ?? stadium.gameObject.AddComponent<StadiumBannerDecoration>();
+            StadiumBannerDecoration banners = UiSupport.GetOrAdd<StadiumBannerDecoration>(stadium.gameObject);
             banners.Rebuild(far, near, tabletop.PitchApronBounds, cell, nationA, nationB, tabletop.PitchWallBounds);
 
-            StadiumCrowd crowd = stadium.GetComponent<StadiumCrowd>()
-                ?? stadium.gameObject.AddComponent<StadiumCrowd>();
+            StadiumCrowd crowd = UiSupport.GetOrAdd<StadiumCrowd>(stadium.gameObject);
             if (populateCrowd)
             {
                 crowd.Rebuild(far, near, board, cell, nationA, nationB);
@@ -92,8 +90,7 @@ namespace TacticsFootball.Game
 
             Transform far = stadium.transform.Find(FarStandName);
             Transform near = stadium.transform.Find(NearStandName);
-            StadiumCrowd crowd = stadium.GetComponent<StadiumCrowd>()
-                ?? stadium.gameObject.AddComponent<StadiumCrowd>();
+            StadiumCrowd crowd = UiSupport.GetOrAdd<StadiumCrowd>(stadium.gameObject);
             IEnumerator steps = crowd.RebuildAsync(far, near, tabletop.BoardBounds, tabletop.CellSize, nationA, nationB);
             while (steps.MoveNext())
             {
@@ -157,7 +154,7 @@ namespace TacticsFootball.Game
                 return null;
             }
 
-            return root.GetComponent<StadiumEnvironment>() ?? root.AddComponent<StadiumEnvironment>();
+            return UiSupport.GetOrAdd<StadiumEnvironment>(root);
         }
 
         private static StadiumEnvironment FindOrCreate(TabletopEnvironment tabletop)
@@ -229,7 +226,7 @@ namespace TacticsFootball.Game
             stand.transform.localScale = Vector3.one * cell;
             // Model benches are split into single planks with their own weathered paint; the
             // generated stand has no benches, so this leaves it unchanged.
-            BenchPaintVariation paint = stand.GetComponent<BenchPaintVariation>() ?? stand.AddComponent<BenchPaintVariation>();
+            BenchPaintVariation paint = UiSupport.GetOrAdd<BenchPaintVariation>(stand);
             paint.Apply(stand.transform);
             return stand.transform;
         }

@@ -521,7 +521,7 @@ namespace TacticsFootball.Game
             return font != null ? font : BodyFont;
         }
 
-        private static T GetOrAdd<T>(GameObject target) where T : Component
+        internal static T GetOrAdd<T>(GameObject target) where T : Component
         {
             T component = target.GetComponent<T>();
             return component != null ? component : target.AddComponent<T>();
