@@ -14,27 +14,26 @@ namespace TacticsFootball.Core
             // Without a seed the line-up is not reproducible. The seed actually used is stored in
             // the match so it can be replayed.
             int resolvedSeed = seed ?? Environment.TickCount;
-            var rng = new Random(resolvedSeed ^ unchecked((int)0x5F3759DF));
-            int attackX = 1;
-            int defendX = config.Width - 2;
-            // These are used as x columns. At width 18, Team A's outfield starts in column 4 and
-            // Team B's in column 13.
-            int topY = Math.Max(2, config.Width / 4);
-            int bottomY = config.Width - 1 - topY;
-            // At height 12, the rows are vertical = 3, middleY = 6 and lowerY = 8.
-            int vertical = Math.Max(1, config.Height / 4);
+            var rng = new Random(resolvedSeed ^ 0x5F3759DF);
+            int teamAKeeperX = 1;
+            int teamBKeeperX = config.Width - 2;
+            // At width 18, Team A's outfield starts in column 4 and Team B's in column 13.
+            int teamAOutfieldX = Math.Max(2, config.Width / 4);
+            int teamBOutfieldX = config.Width - 1 - teamAOutfieldX;
+            // At height 12, the rows are upperY = 3, middleY = 6 and lowerY = 8.
+            int upperY = Math.Max(1, config.Height / 4);
             int middleY = config.Height / 2;
-            int lowerY = Math.Min(config.Height - 2, config.Height - 1 - vertical);
+            int lowerY = Math.Min(config.Height - 2, config.Height - 1 - upperY);
             var players = new List<PlayerState>
             {
-                Goalkeeper(0, Team.TeamA, attackX, middleY, rng),
-                Outfield(1, Team.TeamA, topY, lowerY, PlayerRole.Defender, rng),
-                Outfield(2, Team.TeamA, topY, vertical, PlayerRole.Midfielder, rng),
-                Outfield(3, Team.TeamA, topY, middleY, PlayerRole.Forward, rng),
-                Goalkeeper(4, Team.TeamB, defendX, middleY, rng),
-                Outfield(5, Team.TeamB, bottomY, vertical, PlayerRole.Defender, rng),
-                Outfield(6, Team.TeamB, bottomY, lowerY, PlayerRole.Midfielder, rng),
-                Outfield(7, Team.TeamB, bottomY, middleY, PlayerRole.Forward, rng)
+                Goalkeeper(0, Team.TeamA, teamAKeeperX, middleY, rng),
+                Outfield(1, Team.TeamA, teamAOutfieldX, lowerY, PlayerRole.Defender, rng),
+                Outfield(2, Team.TeamA, teamAOutfieldX, upperY, PlayerRole.Midfielder, rng),
+                Outfield(3, Team.TeamA, teamAOutfieldX, middleY, PlayerRole.Forward, rng),
+                Goalkeeper(4, Team.TeamB, teamBKeeperX, middleY, rng),
+                Outfield(5, Team.TeamB, teamBOutfieldX, upperY, PlayerRole.Defender, rng),
+                Outfield(6, Team.TeamB, teamBOutfieldX, lowerY, PlayerRole.Midfielder, rng),
+                Outfield(7, Team.TeamB, teamBOutfieldX, middleY, PlayerRole.Forward, rng)
             };
             // Player 3, Team A's forward, starts with the ball.
             return new MatchState(config, players, ballHolderId: 3, seed: resolvedSeed, winningScore: winningScore);
