@@ -83,10 +83,9 @@ namespace TacticsFootball.Core
                         return passOwnership;
                     }
 
-                    double passChance;
                     // A pass needs both a reachable receiver and enough action points left for
                     // PassActionCost; either failing gives IllegalPass.
-                    return state.TryGetPassChance(command.TargetPlayerId, out passChance) && state.ActionPointsRemaining >= state.Config.PassActionCost ? CommandRejection.None : CommandRejection.IllegalPass;
+                    return state.TryGetPassChance(command.TargetPlayerId, out _) && state.ActionPointsRemaining >= state.Config.PassActionCost ? CommandRejection.None : CommandRejection.IllegalPass;
 
                 case MatchCommandType.Tackle:
                     CommandRejection tackleOwnership = RequireOwnSelection(state, command);
