@@ -2050,13 +2050,13 @@ namespace TacticsFootball.Game
                     shooter.BallControl * 0.45));
             float directionRange = Mathf.Lerp(0.28f, 1f, techniqueQuality);
             float speedScale = Mathf.Lerp(0.74f, 1.18f, skill);
-            int salt = unchecked((((((((-2128831035 ^ (shooter?.Id ?? 0)) * 16777619) ^
+            int hash = unchecked((((((((-2128831035 ^ (shooter?.Id ?? 0)) * 16777619) ^
                 target.X) * 16777619) ^ target.Y) * 16777619) ^ (int)attempt.Outcome) *
                 16777619) ^ attempt.Miss.RicochetOffset;
-            salt = unchecked(salt * 16777619);
-            float direction = ((salt & 0xFF) / 255f * 2f - 1f) * directionRange;
-            float speedUnit = ((salt >> 8) & 0xFF) / 255f;
-            bool topSpin = ((salt >> 16) & 3) == 0;
+            hash = unchecked(hash * 16777619);
+            float direction = ((hash & 0xFF) / 255f * 2f - 1f) * directionRange;
+            float speedUnit = ((hash >> 8) & 0xFF) / 255f;
+            bool topSpin = ((hash >> 16) & 3) == 0;
             float speed = (topSpin
                 ? -Mathf.Lerp(0.45f, 0.95f, speedUnit)
                 : Mathf.Lerp(0.75f, 1.35f, speedUnit)) * speedScale;
@@ -2081,13 +2081,13 @@ namespace TacticsFootball.Game
             float targetLane = target.Y + 0.5f;
             float goalLineX = target.X == 0 ? 0f : _state.Config.Width;
             float goalDepth = Mathf.Abs(shooter.Coord.X + 0.5f - goalLineX);
-            float forwardDistance = Mathf.Abs(targetLane - startLane);
-            float targetDistance = Mathf.Sqrt(goalDepth * goalDepth + forwardDistance * forwardDistance);
+            float lateralDistance = Mathf.Abs(targetLane - startLane);
+            float targetDistance = Mathf.Sqrt(goalDepth * goalDepth + lateralDistance * lateralDistance);
             bool pointBlank = goalDepth <= PointBlankGoalDepth &&
-                Mathf.Abs(forwardDistance) <= PointBlankSquareLateral;
+                lateralDistance <= PointBlankSquareLateral;
             if (pointBlank) return;
             float amount;
-            if (goalDepth <= TightAngleGoalDepth && Mathf.Abs(forwardDistance) > 0.35f)
+            if (goalDepth <= TightAngleGoalDepth && lateralDistance > 0.35f)
             {
                 // Ostry kąt: piłka podkręcana do środka bramki.
                 curveDirection = startLane <= width * 0.5f ? 1f : -1f;
@@ -2095,7 +2095,7 @@ namespace TacticsFootball.Game
                 // 0.5 to 1.4.
                 float closeness = Mathf.InverseLerp(TightAngleGoalDepth, 0f, goalDepth);
                 amount = Mathf.Lerp(0.5f, 1.4f, closeness) * Mathf.Lerp(0.85f, 1.15f, (float)shooter.ShootSkill);
-                amount *= Mathf.Lerp(1f, PointBlankGoalDepth, Mathf.Abs(forwardDistance) /
+                amount *= Mathf.Lerp(1f, PointBlankGoalDepth, lateralDistance /
                     Mathf.Max(0.01f, targetDistance));
             }
             else
@@ -2152,9 +2152,9 @@ namespace TacticsFootball.Game
             float lateral = Mathf.Abs(start.z - _state.Config.Height * 0.5f);
             // Here the tight-angle test is used, and its result forces a search even when the
             // current curve already finds the mouth.
-            bool pointBlank = depth <= TightAngleGoalDepth && lateral > 0.35f;
+            bool tightAngle = depth <= TightAngleGoalDepth && lateral > 0.35f;
 
-            if (!pointBlank && GoalCurveCrossesMouth(
+            if (!tightAngle && GoalCurveCrossesMouth(
                     start, target, goalLineX, curveDirection, curveAmount))
                 return;
 
@@ -2163,7 +2163,7 @@ namespace TacticsFootball.Game
                 ? curveDirection : towardKeeper;
             // Tries growing amounts in steps of 0.03 up to 3, first in the preferred direction and
             // then the opposite. If nothing enters the mouth, the shot flies straight.
-            for (float amount = Mathf.Max(pointBlank ? ShotFlightMinDuration : 0f, 0.03f);
+            for (float amount = Mathf.Max(tightAngle ? ShotFlightMinDuration : 0f, 0.03f);
                  amount <= 3.001f; amount += 0.03f)
             {
                 if (GoalCurveCrossesMouth(
@@ -2358,12 +2358,12 @@ namespace TacticsFootball.Game
             float skill = passer == null ? 0.5f : Mathf.Clamp01((float)passer.PassSkill);
             float quality = passer == null ? 0.5f :
                 Mathf.Clamp01((float)(passer.PassSkill * 0.6 + passer.BallControl * 0.4));
-            int salt = unchecked((((((((-2128831035 ^ (passer?.Id ?? 0)) * 16777619) ^
+            int hash = unchecked((((((((-2128831035 ^ (passer?.Id ?? 0)) * 16777619) ^
                 target.X) * 16777619) ^ target.Y) * 16777619) ^ (lob ? 7 : 3)) * 16777619);
-            float direction = ((salt & 0xFF) / 255f * 2f - 1f) * Mathf.Lerp(0.12f, 0.8f, quality);
-            float speedUnit = ((salt >> 8) & 0xFF) / 255f;
+            float direction = ((hash & 0xFF) / 255f * 2f - 1f) * Mathf.Lerp(0.12f, 0.8f, quality);
+            float speedUnit = ((hash >> 8) & 0xFF) / 255f;
             // Back spin comes one time in two for lobs and one time in four for ground passes.
-            float speed = ((salt >> 16) & (lob ? 1u : 3u)) == 0
+            float speed = ((hash >> 16) & (lob ? 1u : 3u)) == 0
                 ? -Mathf.Lerp(0.35f, 0.8f, speedUnit)
                 : Mathf.Lerp(0.62f, 1.15f, speedUnit);
             _ball.SetSpinStyle(direction, speed * Mathf.Lerp(0.8f, 1.15f, skill));
@@ -2522,13 +2522,13 @@ namespace TacticsFootball.Game
             var tackler = _state.SelectedPlayer;
             var victim = _state.GetPlayer(victimId);
             // A tackle counts as won for a clean win and for a ball knocked loose.
-            double victory = forecast.CleanWin + forecast.BallLoose;
-            var chanceColor = BoardView.TackleChanceColor((float)victory);
-            _hud.SetConfirm($"Odbiór ({victory * 100.0:0}%)", chanceColor);
+            double winChance = forecast.CleanWin + forecast.BallLoose;
+            var chanceColor = BoardView.TackleChanceColor((float)winChance);
+            _hud.SetConfirm($"Odbiór ({winChance * 100.0:0}%)", chanceColor);
             _hud.ShowDuel(
                 new GameHud.DuelSide(tackler, "Obrona", tackler.DefenseSkill),
                 new GameHud.DuelSide(victim, "Kontrola", victim.BallControl),
-                "Odbiór", (float)victory, chanceColor);
+                "Odbiór", (float)winChance, chanceColor);
             _hud.SetHint($"Czysty {forecast.CleanWin * 100.0:0}%" +
                 $" • luźna {forecast.BallLoose * 100.0:0}%" +
                 $" • {tackler.HeightCm}/{victim.HeightCm} cm. Potwierdź odbiór.");
@@ -2697,8 +2697,8 @@ namespace TacticsFootball.Game
                     _goalTargetOrder.Add(cell);
             _goalTargetOrder.Sort((left, right) =>
             {
-                int byDepth = left.Y.CompareTo(right.Y);
-                return byDepth == 0 ? left.X.CompareTo(right.X) : byDepth;
+                int byLane = left.Y.CompareTo(right.Y);
+                return byLane == 0 ? left.X.CompareTo(right.X) : byLane;
             });
             if (_goalTargetOrder.Count > 0)
                 _targetCycleIndex = _goalTargetOrder.Count / 2;
@@ -3569,11 +3569,11 @@ namespace TacticsFootball.Game
             string selectionHint = BuildSelectingHint(canMove, _state.SelectedHasBall);
             if (_state.TryGetTackleForecast(out var forecast, out int victimId))
             {
-                double victory = forecast.CleanWin + forecast.BallLoose;
-                _hud.SetTackleChance(victory);
+                double winChance = forecast.CleanWin + forecast.BallLoose;
+                _hud.SetTackleChance(winChance);
                 var victim = _state.GetPlayer(victimId);
-                _board.ShowTackleTarget(victim.Coord, (float)victory);
-                selectionHint = $"Odbiór {victory * 100.0:0}% • czysty {forecast.CleanWin * 100.0:0}%" +
+                _board.ShowTackleTarget(victim.Coord, (float)winChance);
+                selectionHint = $"Odbiór {winChance * 100.0:0}% • czysty {forecast.CleanWin * 100.0:0}%" +
                     $" • luźna {forecast.BallLoose * 100.0:0}%" +
                     $" • {_state.SelectedPlayer.HeightCm}/{victim.HeightCm} cm";
             }

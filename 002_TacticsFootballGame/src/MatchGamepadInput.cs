@@ -165,8 +165,7 @@ namespace TacticsFootball.Game
             // Camera controls are independent of focus mode, so they also work while aiming or
             // inside the action menu.
             if (!_controller.AcceptsCameraInput) return;
-            bool cycled = _input.CycleCameraView.WasPerformedThisFrame();
-            if (cycled)
+            if (_input.CycleCameraView.WasPerformedThisFrame())
                 _hud.CycleCameraView();
             if (_input.CameraLeft.WasPerformedThisFrame())
                 _cameraController.RotateCameraStep(-1);
