@@ -220,7 +220,7 @@ namespace TacticsFootball.Game
         // Odtwarzanie zapisanych powtórek goli, klip po klipie.
         private IEnumerator RunGoalReplays()
         {
-            yield return new WaitForSeconds(TechnicalDribbleAnimDuration);
+            yield return new WaitForSeconds(0.4f);
             while (_goalReplay.StartNextClip())
             {
                 var clip = _goalReplay.CurrentClip;
@@ -480,7 +480,7 @@ namespace TacticsFootball.Game
             // A swipe needs at least 72 px, or 5% of the short side on large screens. Example:
             // 2160 px short side gives 108 px.
             float swipeTrigger = Mathf.Max(72f, shortSide * 0.05f);
-            float maximumTapTravel = Mathf.Max(ShotSpeedStrongest, shortSide * 0.02f);
+            float maximumTapTravel = Mathf.Max(24f, shortSide * 0.02f);
 
             if (Mathf.Abs(delta.x) >= swipeTrigger &&
                 Mathf.Abs(delta.x) > Mathf.Abs(delta.y) * 1.15f)
@@ -2095,7 +2095,7 @@ namespace TacticsFootball.Game
                 // 0.5 to 1.4.
                 float closeness = Mathf.InverseLerp(TightAngleGoalDepth, 0f, goalDepth);
                 amount = Mathf.Lerp(0.5f, 1.4f, closeness) * Mathf.Lerp(0.85f, 1.15f, (float)shooter.ShootSkill);
-                amount *= Mathf.Lerp(1f, PointBlankGoalDepth, lateralDistance /
+                amount *= Mathf.Lerp(1f, 1.6f, lateralDistance /
                     Mathf.Max(0.01f, targetDistance));
             }
             else
@@ -2163,7 +2163,7 @@ namespace TacticsFootball.Game
                 ? curveDirection : towardKeeper;
             // Tries growing amounts in steps of 0.03 up to 3, first in the preferred direction and
             // then the opposite. If nothing enters the mouth, the shot flies straight.
-            for (float amount = Mathf.Max(tightAngle ? ShotFlightMinDuration : 0f, 0.03f);
+            for (float amount = Mathf.Max(tightAngle ? 0.18f : 0f, 0.03f);
                  amount <= 3.001f; amount += 0.03f)
             {
                 if (GoalCurveCrossesMouth(

@@ -405,7 +405,7 @@ namespace TacticsFootball.Game
                             shot.NetImpactPosition, shot.NetImpactVelocity);
                     }
                 }
-                if (shot.GoalkeeperDives && !goalkeeperDiveStarted && raw >= AboveHold)
+                if (shot.GoalkeeperDives && !goalkeeperDiveStarted && raw >= 0.7f)
                 {
                     goalkeeperDiveStarted = true;
                     trackingKeeper?.PlayGoalkeeperDive(shot.BallEnd, false);
