@@ -395,9 +395,9 @@ namespace TacticsFootball.Game
         private static double KeepOffGoalLine(BoardConfig config, Team team, double x)
         {
             // Attackers are kept at least 2 cells off the goal line they attack.
-            double enemyPenaltyLine = config.Width - 1 - 2.0;
+            double attackLimitX = config.Width - 1 - 2.0;
             return team == Team.TeamA
-                ? Math.Min(x, enemyPenaltyLine)
+                ? Math.Min(x, attackLimitX)
                 : Math.Max(x, 2.0);
         }
 
@@ -694,10 +694,10 @@ namespace TacticsFootball.Game
                 // The keeper clears to the receiver with the highest chance. Near-ties within 1e-9
                 // go to the receiver further forward.
                 bool stronger = best == null || value > chance + 0.000000001;
-                bool equallyClearerForward = best != null &&
+                bool tiedAndMoreForward = best != null &&
                     Math.Abs(value - chance) <= 0.000000001 &&
                     IsMoreForward(passer.Team, receiver, best);
-                if (!stronger && !equallyClearerForward)
+                if (!stronger && !tiedAndMoreForward)
                 {
                     continue;
                 }

@@ -254,7 +254,7 @@ namespace TacticsFootball.Game
         {
             OptionsLabel(root, label, -240, y);
             // Ten clickable segments stand for levels 1 to 10. Clicking segment i sets level i +
-            // 1. Each lambda copies the level, so every one keeps its own value.
+            // 1. Each lambda captures its own iteration's level.
             Image[] segments = new Image[10];
             for (int index = 0; index < segments.Length; index++)
             {
@@ -270,8 +270,7 @@ namespace TacticsFootball.Game
                 rect.sizeDelta = new Vector2(27, 24);
                 Image image = segment.GetComponent<Image>();
                 Button button = segment.GetComponent<Button>();
-                int captured = level;
-                button.onClick.AddListener(() => SetMusicVolume(captured));
+                button.onClick.AddListener(() => SetMusicVolume(level));
                 segment.AddComponent<GamepadFocusOutline>();
                 segments[index] = image;
             }
@@ -369,7 +368,7 @@ namespace TacticsFootball.Game
                 int level = index + 1;
                 GameObject segment = new GameObject("Haptics " + level, typeof(RectTransform), typeof(Image), typeof(Button));
                 RectTransform rect = (RectTransform)segment.transform; rect.SetParent(root,false); rect.pivot=new Vector2(.5f,.5f); rect.anchorMin=rect.anchorMax=new Vector2(.5f,.5f); rect.anchoredPosition=new Vector2(-88+index*31,y); rect.sizeDelta=new Vector2(27,24);
-                Image image=segment.GetComponent<Image>(); int captured=level; segment.GetComponent<Button>().onClick.AddListener(()=>SetHapticsStrength(captured)); segment.AddComponent<GamepadFocusOutline>(); segments[index]=image;
+                Image image=segment.GetComponent<Image>(); segment.GetComponent<Button>().onClick.AddListener(()=>SetHapticsStrength(level)); segment.AddComponent<GamepadFocusOutline>(); segments[index]=image;
             }
             Text value=UiSupport.CreateText(root,"",18,TextAnchor.MiddleCenter,new Vector2(.5f,.5f),new Vector2(.5f,.5f),new Vector2(.5f,.5f),new Vector2(255,y),new Vector2(90,44),UiSupport.Gold); value.font=UiSupport.MonoFont; _hapticsLevelText=value; _hapticsSegments=segments;
         }
@@ -760,7 +759,7 @@ namespace TacticsFootball.Game
             Image shorts = AddOutlinedPreviewPart(figure.transform, "Shorts", Color.white, new Vector2(0f,-22f), new Vector2(43f,18f), 4f);
 
             Image shirt = AddOutlinedPreviewPart(figure.transform, "Shirt", Color.white, new Vector2(0f,5f), new Vector2(47f,39f), 4f);
-            Image trim = AddPreviewPart(figure.transform, "WaistTrim", Color.red, new Vector2(0f,-11f), new Vector2(43f,5f));
+            Image waistTrim = AddPreviewPart(figure.transform, "WaistTrim", Color.red, new Vector2(0f,-11f), new Vector2(43f,5f));
             Image leftSleeve = AddOutlinedPreviewPart(figure.transform, "LeftSleeve", Color.white, new Vector2(-29f,11f), new Vector2(12f,20f), 3f);
             Image rightSleeve = AddOutlinedPreviewPart(figure.transform, "RightSleeve", Color.white, new Vector2(29f,11f), new Vector2(12f,20f), 3f);
             AddOutlinedPreviewPart(figure.transform, "LeftForearm", skin, new Vector2(-31f,-3f), new Vector2(8f,15f), 3f);
@@ -796,7 +795,7 @@ namespace TacticsFootball.Game
             SkillBar defense = BuildSkillBar(panel.transform, "OBRONA", -41f, 35f, 140f);
             return new TeamPreview {
                 Shirt = shirt, LeftSleeve = leftSleeve, RightSleeve = rightSleeve,
-                Trim = collarTrim, WaistTrim = trim, Shorts = shorts,
+                Trim = collarTrim, WaistTrim = waistTrim, Shorts = shorts,
                 LeftSock = leftSock, RightSock = rightSock, HairTop = hair,
                 LongHairGroup = hairGroup, LongHairBack = longBack, LongHairLeft = longLeft,
                 LongHairRight = longRight, Ponytail = longPonytail,
@@ -874,8 +873,8 @@ namespace TacticsFootball.Game
 
         private static RectTransform BuildFlag(Transform root, Vector2 position)
         {
-            GameObject root_object = new GameObject("TeamFlag", typeof(RectTransform));
-            RectTransform rect=(RectTransform)root_object.transform;rect.SetParent(root,false);rect.pivot=new Vector2(.5f,.5f);rect.anchorMin=rect.anchorMax=new Vector2(.5f,.5f);rect.anchoredPosition=position;rect.sizeDelta=new Vector2(66,44);Image image=root_object.AddComponent<Image>();image.color=new Color(.015f,.025f,.04f,1f);image.raycastTarget=false;
+            GameObject flagObject = new GameObject("TeamFlag", typeof(RectTransform));
+            RectTransform rect=(RectTransform)flagObject.transform;rect.SetParent(root,false);rect.pivot=new Vector2(.5f,.5f);rect.anchorMin=rect.anchorMax=new Vector2(.5f,.5f);rect.anchoredPosition=position;rect.sizeDelta=new Vector2(66,44);Image image=flagObject.AddComponent<Image>();image.color=new Color(.015f,.025f,.04f,1f);image.raycastTarget=false;
             return rect;
         }
 
@@ -917,8 +916,8 @@ namespace TacticsFootball.Game
         {
             // Only the exact surname "Haaland" gets long hair and a fixed colour. Every other
             // surname picks one of five colours from its hash modulo 5.
-            bool longHaired=identity.Surname=="Haaland"; int hair=StableNameHash(identity.Surname);
-            Color color=longHaired?new Color(.88f,.7f,.3f):(hair%5==0?new Color(.07f,.045f,.03f):hair%5==1?new Color(.28f,.13f,.055f):hair%5==2?new Color(.78f,.58f,.22f):hair%5==3?new Color(.48f,.16f,.06f):new Color(.16f,.09f,.055f));
+            bool longHaired=identity.Surname=="Haaland"; int hairHash=StableNameHash(identity.Surname);
+            Color color=longHaired?new Color(.88f,.7f,.3f):(hairHash%5==0?new Color(.07f,.045f,.03f):hairHash%5==1?new Color(.28f,.13f,.055f):hairHash%5==2?new Color(.78f,.58f,.22f):hairHash%5==3?new Color(.48f,.16f,.06f):new Color(.16f,.09f,.055f));
             preview.HairTop.color=color; preview.LongHairGroup.SetActive(longHaired); preview.LongHairBack.color=color; preview.LongHairLeft.color=color; preview.LongHairRight.color=color; preview.Ponytail.color=color;
         }
 

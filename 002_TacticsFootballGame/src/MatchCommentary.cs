@@ -313,11 +313,11 @@ namespace TacticsFootball.Game
             // For the keeper the sign is the reverse of Move: positive means back toward his own
             // goal line and negative means out toward the pitch. Example: Home keeper from X=3 to
             // X=1 gives 2, a retreat.
-            int forward = Progress(player.Team, from) - Progress(player.Team, to);
+            int retreat = Progress(player.Team, from) - Progress(player.Team, to);
             // True when Y grows for Home or falls for Away, that is when the move goes toward the
             // keeper's left. When there is no sideways move the result is false, and the closing
             // branch picks the "right" wording.
-            bool lateral = ((to.Y - from.Y) * (player.Team == Team.TeamA ? 1 : -1)) > 0;
+            bool towardLeft = ((to.Y - from.Y) * (player.Team == Team.TeamA ? 1 : -1)) > 0;
             bool wasInBox = InOwnBox(player.Team, from);
             bool isInBox = InOwnBox(player.Team, to);
             // Progress 0 is the goal-line column, so this means he stepped back onto the line from
@@ -398,7 +398,7 @@ namespace TacticsFootball.Game
                     Name(player) + " robi krok w tył i ponownie ustawia się na linii.");
             }
 
-            if (forward > 0)
+            if (retreat > 0)
             {
                 return Pick(
                     Name(player) + " cofa się w stronę własnej bramki.",
@@ -407,8 +407,8 @@ namespace TacticsFootball.Game
             }
 
             // The big step out comes before the general step out because the smaller condition
-            // forward < 0 also covers it.
-            if (forward <= -2)
+            // retreat < 0 also covers it.
+            if (retreat <= -2)
             {
                 return Pick(
                     Name(player) + " wyskakuje co najmniej dwa pola do przodu! Skraca kąt, ale wystawia się na loba.",
@@ -417,7 +417,7 @@ namespace TacticsFootball.Game
                     Name(player) + " robi duży krok naprzód i zostawia sporo miejsca nad sobą. To zaproszenie do loba!");
             }
 
-            if (forward < 0)
+            if (retreat < 0)
             {
                 return Pick(
                     Name(player) + " wychodzi do przodu i zmniejsza przestrzeń przed bramką.",
@@ -427,7 +427,7 @@ namespace TacticsFootball.Game
 
             // Only sideways or no movement reaches this point. Forward and backward moves returned
             // above.
-            return !lateral
+            return !towardLeft
                 ? Pick(
                     Name(player) + " przesuwa się w prawą stronę bramki i poprawia ustawienie.",
                     Name(player) + " robi ruch w prawo, pilnując bliższego sektora.",
@@ -688,7 +688,7 @@ namespace TacticsFootball.Game
             // Only a complete dangerous pass earns the PassKey moment. Every incomplete pass
             // counts as PassLost. A safe complete pass gets no moment and so no flavour.
             bool dangerPass = InOpponentBox(team, to) || forward >= 2 || distance > 4;
-            CommentaryMoment? passMoment = (CommentaryMoment?)((outcome != PassOutcome.Completed) ? CommentaryMoment.PassLost : (dangerPass ? CommentaryMoment.PassKey : (CommentaryMoment?)null));
+            CommentaryMoment? passMoment = (outcome != PassOutcome.Completed) ? CommentaryMoment.PassLost : (dangerPass ? CommentaryMoment.PassKey : (CommentaryMoment?)null);
             bool successful = outcome == PassOutcome.Completed;
             // On a miscontrol the flavour is about the receiver's bad touch rather than the
             // passer.
@@ -1458,7 +1458,7 @@ namespace TacticsFootball.Game
             // In pools of one or two lines, only the very last line is avoided. Also skipping the
             // second-to-last in a two-line pool would make it return null every time both lines
             // had just been used in turn.
-            bool avoidThird = pool.Length > 2;
+            bool avoidSecondToLast = pool.Length > 2;
             // The scan starts at a random index and wraps, so every line can be picked while
             // repeats are still skipped. Example: 5 lines, start 3 gives the order 3,4,0,1,2.
             int start = UnityEngine.Random.Range(0, pool.Length);
@@ -1469,7 +1469,7 @@ namespace TacticsFootball.Game
                 // the same line, so each blocks the other.
                 if (candidate == _lastFlavour)
                     continue;
-                if (avoidThird && candidate == _previousFlavour)
+                if (avoidSecondToLast && candidate == _previousFlavour)
                     continue;
                 return candidate;
             }

@@ -414,7 +414,7 @@ namespace TacticsFootball.Game
     // A slow, presentation-only aura for the pass preview.
     internal sealed class PassPreviewPulse : MonoBehaviour
     {
-        private readonly Transform[] _glints = new Transform[6];
+        private readonly Transform[] _glints = new Transform[GlintCount];
         private const int GlintCount = 6;
         private LineRenderer _path;
         private LineRenderer _core;
@@ -513,24 +513,24 @@ namespace TacticsFootball.Game
             float time = Time.unscaledTime;
             float breathe = 0.72f + Mathf.Sin(time * 4.8f) * 0.18f;
             float pulse = 0.72f + Mathf.Sin(time * 6.6f + 0.7f) * 0.22f;
-            Color distinctChance = BoardView.SuccessChanceColor(_chance);
-            Color outerGlow = distinctChance * 1.55f;
+            Color chanceColor = BoardView.SuccessChanceColor(_chance);
+            Color outerGlow = chanceColor * 1.55f;
             outerGlow.a = 0.13f + breathe * 0.07f;
-            Color chanceCore = distinctChance * 2.35f;
+            Color chanceCore = chanceColor * 2.35f;
             chanceCore.a = 0.4f;
-            Color chanceRibbon = Color.Lerp(distinctChance, Color.white, 0.28f) * 1.85f;
+            Color chanceRibbon = Color.Lerp(chanceColor, Color.white, 0.28f) * 1.85f;
             chanceRibbon.a = 0.54f;
             // The twist ribbon is nudged toward violet so it stands apart from the other ribbon.
-            Color chanceTwist = Color.Lerp(distinctChance, new Color(0.58f, 0.16f, 1f, 1f), 0.22f) * 1.75f;
+            Color chanceTwist = Color.Lerp(chanceColor, new Color(0.58f, 0.16f, 1f, 1f), 0.22f) * 1.75f;
             chanceTwist.a = 0.48f;
             SetMaterialColor(_pathMaterial, chanceCore);
             // Vertex colours are white so that the material colour alone decides the tint.
             _path.startColor = _path.endColor = Color.white;
-            Color innerCore = Color.Lerp(distinctChance, Color.white, 0.62f) * 1.2f;
+            Color innerCore = Color.Lerp(chanceColor, Color.white, 0.62f) * 1.2f;
             innerCore.a = 0.18f + pulse * 0.12f;
             SetMaterialColor(_coreMaterial, innerCore);
             _core.startColor = _core.endColor = Color.white;
-            Color arrowColor = Color.Lerp(distinctChance, Color.white, 0.2f) * 1.75f;
+            Color arrowColor = Color.Lerp(chanceColor, Color.white, 0.2f) * 1.75f;
             arrowColor.a = 0.76f;
             SetMaterialColor(_arrowMaterial, arrowColor);
             _arrow.startColor = _arrow.endColor = Color.white;
@@ -538,7 +538,7 @@ namespace TacticsFootball.Game
             SetMaterialColor(_helixBMaterial, chanceTwist);
             SetMaterialColor(_outerTubeMaterial, outerGlow);
             SetMaterialColor(_innerTubeMaterial, innerCore);
-            Color impactColor = Color.Lerp(distinctChance, Color.white, 0.42f) * 1.55f;
+            Color impactColor = Color.Lerp(chanceColor, Color.white, 0.42f) * 1.55f;
             impactColor.a = 0.8f;
             SetMaterialColor(_impactOrbMaterial, impactColor);
             _helixA.startColor = _helixA.endColor = Color.white;
@@ -552,13 +552,13 @@ namespace TacticsFootball.Game
             float ringAlpha = 0.68f + Mathf.Sin(time * 5.2f) * 0.24f;
             _startRing.startColor = _startRing.endColor =
                 new Color(1f, 0.65f, 0.12f, ringAlpha);
-            Color endAlpha = impactColor;
-            endAlpha.a = ringAlpha;
-            _endRing.startColor = _endRing.endColor = endAlpha;
+            Color endRingColor = impactColor;
+            endRingColor.a = ringAlpha;
+            _endRing.startColor = _endRing.endColor = endRingColor;
             // The orb scale swings between 0.075 and 0.14 in step with a sine wave.
             float impactScale = Mathf.Lerp(0.075f, 0.14f, 0.5f + Mathf.Sin(time * 6.6f) * 0.5f);
             _impactOrb.localScale = Vector3.one * impactScale;
-            _impactLight.color = Color.Lerp(distinctChance, Color.white, 0.28f);
+            _impactLight.color = Color.Lerp(chanceColor, Color.white, 0.28f);
             _impactLight.intensity = Mathf.Lerp(0.5f, 1.35f, breathe);
             for (int glint = 0; glint < GlintCount; glint++)
             {

@@ -372,17 +372,17 @@ namespace TacticsFootball.Game
             cardOutline.effectDistance = new Vector2(1f, -1f);
 
             // Clipping window for the star portrait.
-            var portraitMat = CreateImage(
+            var portraitWindow = CreateImage(
                 card.transform,
                 "PortraitWindow",
                 new Color(0.014f, 0.022f, 0.046f, 0.66f),
                 new Vector2(0f, 135f),
                 new Vector2(390f, 220f));
-            portraitMat.raycastTarget = false;
+            portraitWindow.raycastTarget = false;
             // RectMask2D clips the taller portrait to this 390x220 window.
-            portraitMat.gameObject.AddComponent<RectMask2D>();
+            portraitWindow.gameObject.AddComponent<RectMask2D>();
             var portrait = CreateRawImage(
-                portraitMat.transform,
+                portraitWindow.transform,
                 "StarPortrait",
                 new Vector2(0f, 110f),
                 new Vector2(390f, 458.82f));
