@@ -231,7 +231,7 @@ namespace TacticsFootball.Game
             if (meshRenderer == null) meshRenderer = target.AddComponent<MeshRenderer>();
             var ivory = MaterialFactory.Lit(new Color(0.91f, 0.92f, 0.9f));
             var dark = MaterialFactory.Lit(new Color(0.018f, 0.02f, 0.022f));
-            SetBallMaterialSurface(ivory, NetImpactPaceRetained);
+            SetBallMaterialSurface(ivory, 0.18f);
             SetBallMaterialSurface(dark, 0.12f);
             meshRenderer.sharedMaterials = new[] { ivory, dark };
             meshRenderer.shadowCastingMode = ShadowCastingMode.On;
@@ -829,15 +829,15 @@ namespace TacticsFootball.Game
         {
             // The flight takes the first 0.78 of t and the settle roll takes the rest. Both curves
             // meet at `landing`.
-            if (t <= GoalWoodworkImpactT)
+            if (t <= 0.78f)
             {
-                var flightT = Mathf.Clamp01(t / GoalWoodworkImpactT);
+                var flightT = Mathf.Clamp01(t / 0.78f);
                 var flight = Vector3.Lerp(start, landing, flightT);
                 flight.y += Mathf.Sin(flightT * Mathf.PI) * ShotLobArcHeight;
                 return flight;
             }
 
-            var settleT = Mathf.InverseLerp(GoalWoodworkImpactT, 1f, t);
+            var settleT = Mathf.InverseLerp(0.78f, 1f, t);
             var settle = Vector3.Lerp(landing, final, Mathf.SmoothStep(0f, 1f, settleT));
             // A damped hop of under 0.055 that is zero at both ends of the settle.
             settle.y += Mathf.Sin(settleT * Mathf.PI) * 0.055f * (1f - settleT);
@@ -1008,7 +1008,7 @@ namespace TacticsFootball.Game
             _heldByGoalkeeper = false;
             _controlledUnderFoot = false;
             EnsureVisible();
-            StartCoroutine(RicochetRoutine(groundPosition + Vector3.up * 0.16f, duration, onComplete));
+            StartCoroutine(RicochetRoutine(groundPosition + Vector3.up * BallHeight, duration, onComplete));
         }
 
         public static Vector3 EvaluateRicochetPosition(Vector3 start, Vector3 target, float t)
@@ -1106,7 +1106,7 @@ namespace TacticsFootball.Game
             _heldByGoalkeeper = false;
             _controlledUnderFoot = false;
             EnsureVisible();
-            StartCoroutine(GlideRoutine(groundPosition + Vector3.up * 0.16f, duration, lob, TrailStyle.Pass, onComplete, curveDirection, curveAmount, dynamicTarget: null, lobArcScale: arcScale));
+            StartCoroutine(GlideRoutine(groundPosition + Vector3.up * BallHeight, duration, lob, TrailStyle.Pass, onComplete, curveDirection, curveAmount, dynamicTarget: null, lobArcScale: arcScale));
         }
 
         private IEnumerator GoalFlightRoutine(float duration, float goalLineX,
@@ -1402,14 +1402,14 @@ namespace TacticsFootball.Game
         {
             // Height profile in three phases over t: a fall from 1 to 0 up to 0.52, a rebound
             // peaking at 0.2 up to 0.82, then a last hop peaking at 0.06.
-            if (t < OwnerOffset)
+            if (t < 0.52f)
             {
-                var downward = t / OwnerOffset;
+                var downward = t / 0.52f;
                 return 1f - downward * downward;
             }
             if (t < 0.82f)
             {
-                var rebound = Mathf.InverseLerp(OwnerOffset, 0.82f, t);
+                var rebound = Mathf.InverseLerp(0.52f, 0.82f, t);
                 return 0.2f * Mathf.Sin(rebound * Mathf.PI);
             }
             var settle = Mathf.InverseLerp(0.82f, 1f, t);
@@ -1425,7 +1425,7 @@ namespace TacticsFootball.Game
             var dropHeight = Mathf.Max(0f, start.y - ground.y);
             // Duration scales with height. Drops of 0.1 or less take 0.42 s, drops of 2.2 or more
             // take 0.78 s, and a 1.15 drop takes about 0.6 s.
-            var duration = Mathf.Lerp(0.42f, GoalWoodworkImpactT,
+            var duration = Mathf.Lerp(0.42f, 0.78f,
                 Mathf.InverseLerp(0.1f, 2.2f, dropHeight));
             var elapsed = 0f;
             while (elapsed < duration)
@@ -1542,9 +1542,9 @@ namespace TacticsFootball.Game
             // Last frame's velocity and spin are kept for HandoverGoalToPhysics, so the physics
             // ball leaves with the animated motion.
             _lastFlightVelocity = (to - from) / deltaTime;
-            var spinDegreesPerSecond = axis * (angle * Mathf.Deg2Rad)
+            var spinRadians = axis * (angle * Mathf.Deg2Rad)
                                        + Vector3.up * (curveTurn * Mathf.Abs(angle) * Mathf.Deg2Rad);
-            _lastFlightSpin = spinDegreesPerSecond / deltaTime;
+            _lastFlightSpin = spinRadians / deltaTime;
         }
 
         private static Vector3 FeetOf(Transform target)

@@ -749,10 +749,9 @@ namespace TacticsFootball.Game
             float post = Mathf.Max(0.09f, 0.12f * UnitsPerMeter);
 
             // The goals stand on the two backlines, extending outward by the goal depth.
-            float floorBackX = goalDepth;
-            BuildGoalFrame(root, mat, 0f, centerZ, goalWidth, goalHeight, floorBackX,
+            BuildGoalFrame(root, mat, 0f, centerZ, goalWidth, goalHeight, goalDepth,
                           post, -1f, _leftGoalBandColor);
-            BuildGoalFrame(root, mat, _config.Width, centerZ, goalWidth, goalHeight, floorBackX,
+            BuildGoalFrame(root, mat, _config.Width, centerZ, goalWidth, goalHeight, goalDepth,
                           post, +1f, _rightGoalBandColor);
         }
 
@@ -1240,10 +1239,9 @@ namespace TacticsFootball.Game
             // aimHeight.
             float plateHeight = aimHeight / (GoalAimRows + GoalAimGap);
             float plateGap = plateHeight * GoalAimGap;
-            int rows = GoalAimRows;
             float fillMargin = plateGap * 0.5f;
             // Centres the stacked plates vertically inside the full goal-height hitbox.
-            float pitchStartY = (frameHeight - aimHeight) * 0.5f;
+            float stackStartY = (frameHeight - aimHeight) * 0.5f;
             Texture2D crosshair = CrosshairTexture();
             for (int i = 0; i < cols; i++)
             {
@@ -1253,9 +1251,9 @@ namespace TacticsFootball.Game
                 collider.size = new Vector3(0.14f, frameHeight, stride);
                 collider.center = new Vector3(0f, GoalAimLabelHeight, 0f);
                 var boards = new GoalAimBoard[GoalAimRows];
-                for (int row = 0; row < rows; row++)
+                for (int row = 0; row < GoalAimRows; row++)
                 {
-                    float centreY = pitchStartY + plateHeight * 0.5f + row * (plateHeight + plateGap);
+                    float centreY = stackStartY + plateHeight * 0.5f + row * (plateHeight + plateGap);
                     Material rim = MaterialFactory.UnlitTransparent(Color.white);
                     Material face = MaterialFactory.EmissiveTransparent(Color.white, 1.6f);
                     Material mark = MaterialFactory.TexturedEmissiveTransparent(
@@ -1302,17 +1300,14 @@ namespace TacticsFootball.Game
                     float u = (x + 0.5f) / size - 0.5f;
                     float v = (y + 0.5f) / size - 0.5f;
                     float radius = Mathf.Sqrt(u * u + v * v);
-                    // The ring's outer radius reuses the upper-corner clearance constant, so
-                    // changing that constant also resizes the crosshair ring.
-                    const float upperCornerClearanceRadius = UpperCornerFrameClearance;
-                    bool ring = radius >= 0.30f && radius <= upperCornerClearanceRadius;
-                    const float cornerClearanceMin = 0.10f, cornerClearanceMax = 0.46f;
+                    bool ring = radius >= 0.30f && radius <= 0.36f;
+                    const float armInner = 0.10f, armOuter = 0.46f;
                     bool horizontal = Mathf.Abs(v) <= 0.035f &&
-                                      Mathf.Abs(u) >= cornerClearanceMin &&
-                                      Mathf.Abs(u) <= cornerClearanceMax;
+                                      Mathf.Abs(u) >= armInner &&
+                                      Mathf.Abs(u) <= armOuter;
                     bool vertical = Mathf.Abs(u) <= 0.035f &&
-                                    Mathf.Abs(v) >= cornerClearanceMin &&
-                                    Mathf.Abs(v) <= cornerClearanceMax;
+                                    Mathf.Abs(v) >= armInner &&
+                                    Mathf.Abs(v) <= armOuter;
                     bool centerDot = radius <= 0.045f;
                     byte alpha = (byte)((ring || horizontal || vertical || centerDot) ? 255 : 0);
                     pixels[y * size + x] = new Color32(255, 255, 255, alpha);
@@ -1357,7 +1352,7 @@ namespace TacticsFootball.Game
             Material filament = MaterialFactory.TexturedAdditive(VolumeTexture, Color.white);
             Material arrow = MaterialFactory.TexturedAdditive(null, Color.white);
             Material helix = MaterialFactory.TexturedAdditive(VolumeTexture, Color.white);
-            Material ring = MaterialFactory.TexturedAdditive(VolumeTexture, Color.white);
+            Material helixB = MaterialFactory.TexturedAdditive(VolumeTexture, Color.white);
             Material outerTube = MaterialFactory.TexturedAdditive(null, Color.white);
             Material innerTube = MaterialFactory.TexturedAdditive(null, Color.white);
             Material impact = MaterialFactory.TexturedAdditive(null, Color.white);
@@ -1383,7 +1378,7 @@ namespace TacticsFootball.Game
             _passStartRing.enabled = false;
             _passEndRing.enabled = true;
             _passHelixA = CreatePreviewLine(_passLine.transform, "OrbitA", helix, 0.027f);
-            _passHelixB = CreatePreviewLine(_passLine.transform, "OrbitB", ring, 0.020f);
+            _passHelixB = CreatePreviewLine(_passLine.transform, "OrbitB", helixB, 0.020f);
             _passHelixA.textureMode = _passHelixB.textureMode = LineTextureMode.Tile;
             _passOuterTube = CreateShotTube(_passLine.transform, "EnergyVolume", outerTube);
             _passInnerTube = CreateShotTube(_passLine.transform, "EnergyCore", innerTube);
@@ -2091,15 +2086,15 @@ namespace TacticsFootball.Game
             for (int i = 0; i < samples; i++)
             {
                 float t = i / (float)(samples - 1);
-                Vector3 pw = BallView.EvaluatePassPosition(a, b, t, curveDirection, curveAmount);
-                Vector3 point = pw; point.y += Mathf.Sin(t * Mathf.PI) * arcHeight;
+                Vector3 flatPoint = BallView.EvaluatePassPosition(a, b, t, curveDirection, curveAmount);
+                Vector3 point = flatPoint; point.y += Mathf.Sin(t * Mathf.PI) * arcHeight;
                 points[i] = point;
                 _passPath.SetPosition(i, point);
                 _passCore.SetPosition(i, point + Vector3.up * 0.006f);
                 // The last sample has no successor, so it reuses the direction from the previous
                 // sample.
                 Vector3 dir = i == samples - 1 ? (points[i] - points[i - 1]).normalized
-                    : (BallView.EvaluatePassPosition(a, b, (i + 1f) / (samples - 1), curveDirection, curveAmount) - pw).normalized;
+                    : (BallView.EvaluatePassPosition(a, b, (i + 1f) / (samples - 1), curveDirection, curveAmount) - flatPoint).normalized;
                 Vector3 side = Vector3.Cross(Vector3.up, dir).normalized;
                 float phase = t * Mathf.PI * 6f;
                 // The helix radius is zero at both ends and widest mid-path, so the orbits meet
@@ -2158,9 +2153,8 @@ namespace TacticsFootball.Game
             if (insideNet)
             {
                 const float behindGoalLine = 0.18f;
-                // Past the line by the collision thickness on the right goal, or by a fixed 0.18
-                // on the left, so the point lies beyond the goal line on either side.
-                point.x += left ? -behindGoalLine : NetCollisionThickness;
+                // Past the goal line by 0.18 on either side.
+                point.x += left ? -behindGoalLine : behindGoalLine;
             }
             return point;
         }
@@ -2174,7 +2168,7 @@ namespace TacticsFootball.Game
             if (insideNet)
             {
                 const float behindGoalLine = 0.18f;
-                point.x += left ? -behindGoalLine : NetCollisionThickness;
+                point.x += left ? -behindGoalLine : behindGoalLine;
             }
             return point;
         }
