@@ -505,9 +505,7 @@ namespace TacticsFootball.Game
             Material skinMaterial = MaterialFactory.Lit(skin);
             Material hairMaterial = MaterialFactory.Lit(hair);
             Material darkMaterial = MaterialFactory.Lit(new Color(0.035f, 0.04f, 0.045f));
-            Material shortsMaterial = _shortsMaterial;
-            Material trimMaterial = _trimMaterial;
-            Material socksMaterial = MaterialFactory.Lit(new Color(0.012f, 0.014f, 0.017f));
+            Material soleMaterial = MaterialFactory.Lit(new Color(0.012f, 0.014f, 0.017f));
             Material laceMaterial = MaterialFactory.Lit(new Color(0.78f, 0.8f, 0.76f));
             Material whiteMaterial = MaterialFactory.Unlit(new Color(0.98f, 0.98f, 0.94f));
             Material eyeMaterial = MaterialFactory.Unlit((player.Id % 4) switch
@@ -523,7 +521,7 @@ namespace TacticsFootball.Game
             AddPart("UpperTorso", PrimitiveType.Cube, new Vector3(0f, 0.35f, 0f), new Vector3(0.78f, 0.38f, 0.4f), _jerseyMaterial);
             AddPart("LowerTorso", PrimitiveType.Cube, new Vector3(0f, 0.11f, 0f), new Vector3(0.68f, 0.3f, 0.37f), _jerseyMaterial);
             BuildDetailedShirt(player, kit);
-            AddPart("Shorts", PrimitiveType.Cube, new Vector3(0f, -0.13f, 0f), new Vector3(0.66f, 0.24f, 0.4f), shortsMaterial);
+            AddPart("Shorts", PrimitiveType.Cube, new Vector3(0f, -0.13f, 0f), new Vector3(0.66f, 0.24f, 0.4f), _shortsMaterial);
             BuildDetailedShorts();
             AddPart("Neck", PrimitiveType.Cylinder, new Vector3(0f, 0.56f, 0f), new Vector3(0.22f, 0.12f, 0.22f), skinMaterial);
 
@@ -578,8 +576,8 @@ namespace TacticsFootball.Game
             }
             else
             {
-                AddPart("LeftShortLeg", PrimitiveType.Cube, new Vector3(-0.18f, -0.34f, 0f), new Vector3(0.27f, 0.25f, 0.28f), shortsMaterial);
-                AddPart("RightShortLeg", PrimitiveType.Cube, new Vector3(0.18f, -0.34f, 0f), new Vector3(0.27f, 0.25f, 0.28f), shortsMaterial);
+                AddPart("LeftShortLeg", PrimitiveType.Cube, new Vector3(-0.18f, -0.34f, 0f), new Vector3(0.27f, 0.25f, 0.28f), _shortsMaterial);
+                AddPart("RightShortLeg", PrimitiveType.Cube, new Vector3(0.18f, -0.34f, 0f), new Vector3(0.27f, 0.25f, 0.28f), _shortsMaterial);
                 AddPart("LeftKnee", PrimitiveType.Cube, new Vector3(-0.18f, -0.50f, 0f), new Vector3(0.16f, 0.12f, 0.18f), skinMaterial);
                 AddPart("RightKnee", PrimitiveType.Cube, new Vector3(0.18f, -0.50f, 0f), new Vector3(0.16f, 0.12f, 0.18f), skinMaterial);
                 _leftLeg = AddPart("LeftSock", PrimitiveType.Cube, new Vector3(-0.18f, -0.67f, 0f), new Vector3(0.18f, 0.22f, 0.2f), _socksMaterial).transform;
@@ -587,8 +585,8 @@ namespace TacticsFootball.Game
             }
             _leftBoot = AddPart("LeftBoot", PrimitiveType.Cube, new Vector3(-0.18f, -0.88f, 0.08f), new Vector3(0.25f, 0.16f, 0.39f), darkMaterial).transform;
             _rightBoot = AddPart("RightBoot", PrimitiveType.Cube, new Vector3(0.18f, -0.88f, 0.08f), new Vector3(0.25f, 0.16f, 0.39f), darkMaterial).transform;
-            GameObject leftBootSole = AddPart("LeftBootSole", PrimitiveType.Cube, new Vector3(-0.18f, -0.965f, 0.08f), new Vector3(0.27f, 0.045f, 0.42f), socksMaterial);
-            GameObject rightBootSole = AddPart("RightBootSole", PrimitiveType.Cube, new Vector3(0.18f, -0.965f, 0.08f), new Vector3(0.27f, 0.045f, 0.42f), socksMaterial);
+            GameObject leftBootSole = AddPart("LeftBootSole", PrimitiveType.Cube, new Vector3(-0.18f, -0.965f, 0.08f), new Vector3(0.27f, 0.045f, 0.42f), soleMaterial);
+            GameObject rightBootSole = AddPart("RightBootSole", PrimitiveType.Cube, new Vector3(0.18f, -0.965f, 0.08f), new Vector3(0.27f, 0.045f, 0.42f), soleMaterial);
             GameObject leftBootLaces = AddPart("LeftBootLaces", PrimitiveType.Cube, new Vector3(-0.18f, -0.835f, 0.282f), new Vector3(0.13f, 0.035f, 0.018f), laceMaterial);
             GameObject rightBootLaces = AddPart("RightBootLaces", PrimitiveType.Cube, new Vector3(0.18f, -0.835f, 0.282f), new Vector3(0.13f, 0.035f, 0.018f), laceMaterial);
             leftBootSole.transform.SetParent(_leftBoot, true);
@@ -907,7 +905,6 @@ namespace TacticsFootball.Game
             GameObject ring = new(name);
             ring.name = name;
             ring.transform.SetParent(transform, false);
-            float localDiameter = diameter;
             // Rings sit at the feet. Humanoid rigs have their root at ground level, while retro
             // parts extend about one unit below the root.
             float ringY = _usesHumanoidRig ? 0.02f : -1f;
@@ -922,14 +919,14 @@ namespace TacticsFootball.Game
             Material auraMaterial = MaterialFactory.TexturedMarkerTransparent(
                 glyphTexture, new Color(color.r, color.g, color.b, 0.13f));
 
-            CreateTexturedRingLayer(ring.transform, "SoftAura", localDiameter * 1.16f, auraMaterial, 0f);
+            CreateTexturedRingLayer(ring.transform, "SoftAura", diameter * 1.16f, auraMaterial, 0f);
             Transform glyphLayer = CreateTexturedRingLayer(
-                ring.transform, "TacticalGlyph", localDiameter, glyphMaterial, 0.012f);
+                ring.transform, "TacticalGlyph", diameter, glyphMaterial, 0.012f);
 
             Light ringLight = ring.AddComponent<Light>();
             ringLight.type = LightType.Point;
             ringLight.color = color;
-            ringLight.range = localDiameter * 1.15f;
+            ringLight.range = diameter * 1.15f;
             ringLight.intensity = name == "SelectionRing" ? 0.34f : 0.28f;
             ringLight.shadows = LightShadows.None;
 
@@ -1121,8 +1118,7 @@ namespace TacticsFootball.Game
             {
                 // The result is a V shape over the 0.14 second blink. Openness falls 1 to 0 at the
                 // midpoint and returns to 1.
-                float blinkProgress = Mathf.Abs(Mathf.InverseLerp(_nextBlinkTime, _blinkEndTime, Time.time) * 2f - 1f);
-                openness = blinkProgress;
+                openness = Mathf.Abs(Mathf.InverseLerp(_nextBlinkTime, _blinkEndTime, Time.time) * 2f - 1f);
             }
             else if (_blinkEndTime > _nextBlinkTime)
             {
@@ -1444,9 +1440,9 @@ namespace TacticsFootball.Game
                 _leftBoot.localPosition = _leftBootBase;
                 _rightBoot.localPosition = _rightBootBase;
 
-                float latticeSpread = 7f + weightShift * 5f;
-                SwingAroundFacing(_leftLeg, _leftLegRestRotation, -latticeSpread);
-                SwingAroundFacing(_rightLeg, _rightLegRestRotation, latticeSpread);
+                float legSpread = 7f + weightShift * 5f;
+                SwingAroundFacing(_leftLeg, _leftLegRestRotation, -legSpread);
+                SwingAroundFacing(_rightLeg, _rightLegRestRotation, legSpread);
                 SwingAroundFacing(_leftBoot, _leftBootRestRotation, weightShift * 2.5f);
                 SwingAroundFacing(_rightBoot, _rightBootRestRotation, weightShift * 2.5f);
 
@@ -1633,9 +1629,9 @@ namespace TacticsFootball.Game
             }
             else
             {
-                Vector3 activeLeanBase = leftFooted ? _leftLegBase : _rightLegBase;
+                Vector3 activeLegBase = leftFooted ? _leftLegBase : _rightLegBase;
                 Vector3 activeBootBase = leftFooted ? _leftBootBase : _rightBootBase;
-                activeLeg.localPosition = activeLeanBase + new Vector3(0f, 0.15f, 0.16f);
+                activeLeg.localPosition = activeLegBase + new Vector3(0f, 0.15f, 0.16f);
                 activeBoot.localPosition = activeBootBase + new Vector3(0f, 0.25f, 0.25f);
             }
             if (_leftArm != null && _rightArm != null)
@@ -1780,17 +1776,17 @@ namespace TacticsFootball.Game
             Vector3 direction = delta.normalized;
             // The elbow is biased down, outward by side and slightly back, which gives a cradling
             // hold.
-            Vector3 driftHint = Vector3.ProjectOnPlane(
+            Vector3 bendHint = Vector3.ProjectOnPlane(
                 Vector3.down * 0.62f + transform.right * side * 0.42f - transform.forward * 0.12f,
                 direction).normalized;
-            if (driftHint.sqrMagnitude < 0.001f)
+            if (bendHint.sqrMagnitude < 0.001f)
             {
-                driftHint = transform.right * side;
+                bendHint = transform.right * side;
             }
-            float sideOffset = (upperLength * upperLength - lowerLength * lowerLength + distance * distance) /
+            float shoulderOffset = (upperLength * upperLength - lowerLength * lowerLength + distance * distance) /
                 (2f * distance);
-            float bendHeight = Mathf.Sqrt(Mathf.Max(0f, upperLength * upperLength - sideOffset * sideOffset));
-            Vector3 targetElbow = upperArm.position + direction * sideOffset + driftHint * bendHeight;
+            float bendHeight = Mathf.Sqrt(Mathf.Max(0f, upperLength * upperLength - shoulderOffset * shoulderOffset));
+            Vector3 targetElbow = upperArm.position + direction * shoulderOffset + bendHint * bendHeight;
 
             Vector3 currentUpper = (lowerArm.position - upperArm.position).normalized;
             Vector3 wantedUpper = (targetElbow - upperArm.position).normalized;
@@ -2600,7 +2596,7 @@ namespace TacticsFootball.Game
                 released = true;
                 onKickStarted?.Invoke();
             }
-            const float duration = 0.34f;
+            const float duration = KickDuration;
             float elapsed = 0f;
             while (elapsed < duration)
             {
@@ -2844,16 +2840,16 @@ namespace TacticsFootball.Game
                     activeBoot.localPosition = (leftFooted ? _leftBootBase : _rightBootBase) + pose * 1.15f;
                 }
                 // Both arms drop and reach forward behind the ball.
-                Vector3 arm = transform.right;
+                Vector3 armAxis = transform.right;
                 RotateAroundWorldAxis(
                     _leftArm,
                     _leftArmRestRotation,
-                    arm,
+                    armAxis,
                     Mathf.Lerp(-58f, 18f, preDrop));
                 RotateAroundWorldAxis(
                     _rightArm,
                     _rightArmRestRotation,
-                    arm,
+                    armAxis,
                     Mathf.Lerp(-58f, 18f, preDrop));
                 if (_modelRoot != null)
                 {
@@ -2897,7 +2893,7 @@ namespace TacticsFootball.Game
             _keeperClipPlaying = true;
             bool contacted = false;
             const float duration = 0.48f;
-            const float contactTime = 0.19f;
+            const float contactTime = GoalkeeperGroundPassContactTime;
             float elapsed = 0f;
             while (elapsed < duration)
             {
@@ -2931,7 +2927,7 @@ namespace TacticsFootball.Game
             ResetLegPose();
             bool placed = false;
             const float duration = 1.02f;
-            const float contactTime = 0.62f;
+            const float contactTime = GoalkeeperPlaceBallContactTime;
             float elapsed = 0f;
             while (elapsed < duration)
             {
@@ -3209,10 +3205,10 @@ namespace TacticsFootball.Game
             float lowestY = float.PositiveInfinity;
             for (int i = 0; i < _modelRenderers.Length; i++)
             {
-                Renderer rendererBounds = _modelRenderers[i];
-                if (rendererBounds != null && rendererBounds.enabled)
+                Renderer modelRenderer = _modelRenderers[i];
+                if (modelRenderer != null && modelRenderer.enabled)
                 {
-                    lowestY = Mathf.Min(lowestY, rendererBounds.bounds.min.y);
+                    lowestY = Mathf.Min(lowestY, modelRenderer.bounds.min.y);
                 }
             }
             if (float.IsPositiveInfinity(lowestY))
@@ -3532,8 +3528,8 @@ namespace TacticsFootball.Game
             // of replacing the base colour.
             if (_usesBakedKit)
             {
-                Color white = dim ? new Color(0.55f, 0.55f, 0.55f) : Color.white;
-                SetMaterialColor(_jerseyMaterial, white);
+                Color tint = dim ? new Color(0.55f, 0.55f, 0.55f) : Color.white;
+                SetMaterialColor(_jerseyMaterial, tint);
                 SetMaterialColor(_trimMaterial, dim
                     ? Color.Lerp(_trimColor, Color.black, 0.45f)
                     : _trimColor);
