@@ -231,12 +231,10 @@ namespace TacticsFootball.Game
             int target = LevelMinPixels.Length;
             for (int level = 0; level < LevelMinPixels.Length; level++)
             {
-                // A level finer than or equal to the current one must be reached at 85% of its
-                // threshold...
-                float threshold = LevelMinPixels[level] * (current <= level ? climb : descend);
-                // ...wait: levels at or coarser than current use the lower bar, so staying costs
+                // Levels at or coarser than the current one use the lower bar, so staying costs
                 // less. For a figure at level 1, keeping it needs 38.25 px, while reaching level 0
                 // needs 103.5 px.
+                float threshold = LevelMinPixels[level] * (current <= level ? climb : descend);
                 if (heightPixels >= threshold) { target = level; break; }
             }
             // The coarsest level has no coarser step to move to.

@@ -351,17 +351,17 @@ namespace TacticsFootball.Game
                 // Each original vertex moves to its point's root. Among the root's copies it takes
                 // the one whose UV best matches its own, so texturing on each side of a seam is
                 // kept.
-                int source_ = SurvivingCopy(uv, normals, hasUv, hasNormals,
+                int survivor = SurvivingCopy(uv, normals, hasUv, hasNormals,
                     members, Root(collapsedInto, pointOf[v]), v);
-                if (!remap.TryGetValue(source_, out int mapped))
+                if (!remap.TryGetValue(survivor, out int mapped))
                 {
                     mapped = outPositions.Count;
-                    remap.Add(source_, mapped);
-                    outPositions.Add(positions[source_]);
-                    outNormals?.Add(normals[source_]);
-                    outUvs?.Add(uv[source_]);
-                    outTangents?.Add(tangents[source_]);
-                    outWeights?.Add(boneWeights[source_]);
+                    remap.Add(survivor, mapped);
+                    outPositions.Add(positions[survivor]);
+                    outNormals?.Add(normals[survivor]);
+                    outUvs?.Add(uv[survivor]);
+                    outTangents?.Add(tangents[survivor]);
+                    outWeights?.Add(boneWeights[survivor]);
                 }
 
                 keep[v] = mapped;
@@ -432,7 +432,7 @@ namespace TacticsFootball.Game
             // A single copy cannot disagree, so the cost loop is skipped.
             if (group.Count == 1) return group[0];
 
-            int first = group[0];
+            int closest = group[0];
             float best = float.PositiveInfinity;
             foreach (int copy in group)
             {
@@ -443,9 +443,9 @@ namespace TacticsFootball.Game
                 // Strict < keeps the earliest copy on exact ties, so the result is deterministic.
                 if (cost >= best) continue;
                 best = cost;
-                first = copy;
+                closest = copy;
             }
-            return first;
+            return closest;
         }
     }
 

@@ -78,9 +78,9 @@ namespace TacticsFootball.Game
                 foreach (var renderer in animator.GetComponentsInChildren<SkinnedMeshRenderer>())
                 {
                     var bones = renderer.bones;
-                    var poses2 = renderer.sharedMesh.bindposes;
-                    for (var i = 0; i < bones.Length && i < poses2.Length; i++)
-                        if (bones[i] != null) poses[bones[i]] = poses2[i];
+                    var bindPoses = renderer.sharedMesh.bindposes;
+                    for (var i = 0; i < bones.Length && i < bindPoses.Length; i++)
+                        if (bones[i] != null) poses[bones[i]] = bindPoses[i];
                 }
                 foreach (var bone in upper.GetComponentsInChildren<Transform>(true))
                 {
@@ -220,16 +220,16 @@ namespace TacticsFootball.Game
             var forward = Vector3.ProjectOnPlane(_chest.TransformDirection(_chestForward), up).normalized;
             // The shorter arm's reach sets the scale, so both hands can reach their ends of the
             // same scarf.
-            var palm = Mathf.Min(_left.Reach, _right.Reach);
+            var reach = Mathf.Min(_left.Reach, _right.Reach);
             var shoulders = (_left.Shoulder + _right.Shoulder) * 0.5f;
             // Length is at least 60% of height, otherwise shoulder width plus 60% of that reach.
-            var length = Mathf.Max(_height * 0.6f, Vector3.Distance(_left.Shoulder, _right.Shoulder) + palm * 0.6f);
+            var length = Mathf.Max(_height * 0.6f, Vector3.Distance(_left.Shoulder, _right.Shoulder) + reach * 0.6f);
             var side = Vector3.ProjectOnPlane(_right.Shoulder - _left.Shoulder, up).normalized;
             if (side.sqrMagnitude < 0.001f) return; // no horizontal argument for which way mirrored in-row avatars face
 
-            var heightBasis = Quaternion.LookRotation(Vector3.Cross(side, up), up) * Quaternion.Euler(0, 0, _angle);
-            var across = heightBasis * Vector3.right;
-            var notch = shoulders + forward * (palm * 0.10f);
+            var scarfRotation = Quaternion.LookRotation(Vector3.Cross(side, up), up) * Quaternion.Euler(0, 0, _angle);
+            var across = scarfRotation * Vector3.right;
+            var notch = shoulders + forward * (reach * 0.10f);
             var thickness = _height * 0.065f;
             var scarfPoint = notch;
             var headClear = Vector3.Dot(_head.position - notch, up) + _headClearance;
@@ -237,16 +237,16 @@ namespace TacticsFootball.Game
             // vertical part of the span.
             var profile = Mathf.Abs(Vector3.Dot(across, up)) * length / 1.52f;
             scarfPoint += up * (headClear + thickness * 0.5f + profile + _lift);
-            var pln = -across * (length * 0.5f);
-            var paln = -pln;
-            _scarf.SetPositionAndRotation(scarfPoint + _pitchOffset, heightBasis);
+            var leftGripOffset = -across * (length * 0.5f);
+            var rightGripOffset = -leftGripOffset;
+            _scarf.SetPositionAndRotation(scarfPoint + _pitchOffset, scarfRotation);
             // The stripes span 1.0 on x (-0.5 to 0.5, fringes beyond), so scaling x by length
             // makes their width match it.
             _scarf.localScale = new Vector3(length, thickness, _height * 0.009f);
             // Grips sit at the scarf ends without the pitch offset, so hands hold the ends while
             // the cloth leans slightly towards the pitch.
-            _left.Solve(scarfPoint + pln);
-            _right.Solve(scarfPoint + paln);
+            _left.Solve(scarfPoint + leftGripOffset);
+            _right.Solve(scarfPoint + rightGripOffset);
         }
 
         public static Mesh BuildMesh()

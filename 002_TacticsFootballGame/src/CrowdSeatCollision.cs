@@ -24,8 +24,7 @@ namespace TacticsFootball.Game
                 }
 
             // 32-bit indices allow the combined stand to exceed 65535 vertices.
-            var mesh = new Mesh { name = "CrowdSeatQueryMesh", indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
-            _mesh = mesh;
+            _mesh = new Mesh { name = "CrowdSeatQueryMesh", indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
             _mesh.CombineMeshes(instances.ToArray(), mergeSubMeshes: true, useMatrices: true);
             _bounds = _mesh.bounds;
             var root = new GameObject("CrowdSeatQueries") { hideFlags = HideFlags.HideAndDontSave };

@@ -297,7 +297,7 @@ namespace TacticsFootball.Game
             float sway = Mathf.Sin(Time.time * _speed + _phase);
             Vector3 focus = _ball != null ? _ball.position : _fallbackFocus;
             // Sway in [-1, 1] turns the body by up to 0.65° and rolls it by up to 0.18°.
-            Face(focus, 0.65f * sway, BlendDuration * sway);
+            Face(focus, 0.65f * sway, 0.18f * sway);
             UpdateAnimation();
             // Zero delta because clip times are set explicitly from Time.time in
             // UpdatePlayableTime.
@@ -372,7 +372,7 @@ namespace TacticsFootball.Game
             {
                 PlayClip(_animations.Cheer, false, false);
             }
-            else if (roll < ImmediateReactionBlend)
+            else if (roll < 0.28f)
             {
                 PlayClip(_animations.LookAround, false, false);
             }
@@ -410,7 +410,7 @@ namespace TacticsFootball.Game
             }
             // The deterministic reaction state offsets the start by up to 18% of the clip, so a
             // crowd sharing a seed does not move in lockstep.
-            PlayClip(clip, loop, false, NextFloat(ref state) * BlendDuration);
+            PlayClip(clip, loop, false, NextFloat(ref state) * 0.18f);
             // When not visible, the next LateUpdate performs the update instead of waiting out the
             // interval.
             _nextPoseAt = Time.time;

@@ -139,8 +139,8 @@ namespace TacticsFootball.Game
                 }
             }
 
-            var white13 = new List<int>((_columns * _rows) * 6);
-            var yellow13 = new List<int>(_columns * _rows * 3);
+            var whiteTriangles = new List<int>((_columns * _rows) * 6);
+            var bandTriangles = new List<int>(_columns * _rows * 3);
             for (var row = 0; row < _rows; row++)
             for (var column = 0; column < _columns; column++)
             {
@@ -151,7 +151,7 @@ namespace TacticsFootball.Game
                 var centreZ = (_rest[topA].z + _rest[topB].z + _rest[bottomB].z + _rest[bottomA].z) * 0.25f;
                 // A quad goes to the second submesh (band material) when its mean rest z falls
                 // inside [bandMinZ, bandMaxZ], inclusive at both ends.
-                var target = centreZ >= bandMinZ && centreZ <= bandMaxZ ? yellow13 : white13;
+                var target = centreZ >= bandMinZ && centreZ <= bandMaxZ ? bandTriangles : whiteTriangles;
                 target.Add(topA); target.Add(topB); target.Add(bottomB);
                 target.Add(topA); target.Add(bottomB); target.Add(bottomA);
             }
@@ -161,8 +161,8 @@ namespace TacticsFootball.Game
             _mesh.vertices = _vertices;
             _mesh.uv = uvs;
             _mesh.subMeshCount = 2;
-            _mesh.SetTriangles(white13, 0);
-            _mesh.SetTriangles(yellow13, 1);
+            _mesh.SetTriangles(whiteTriangles, 0);
+            _mesh.SetTriangles(bandTriangles, 1);
             _mesh.RecalculateNormals();
             _mesh.RecalculateBounds();
             _restBounds = _mesh.bounds;

@@ -126,7 +126,7 @@ namespace TacticsFootball.Game
             var mat = new Material(RuntimeTransparentShader);
             // Only RGB is scaled, giving HDR values above 1 for bloom; alpha is restored so
             // transparency stays unchanged.
-            Color scaled = new Color(color.r, color.g, color.b, color.a) * emissionIntensity;
+            Color scaled = color * emissionIntensity;
             scaled.a = color.a;
             SetColor(mat, scaled);
             return mat;

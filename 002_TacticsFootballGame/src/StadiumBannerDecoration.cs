@@ -18,7 +18,6 @@ namespace TacticsFootball.Game
         private const int BannersPerStand = 3;
         private const float BannerHeight = 0.78f;
         private const float ApronClearance = 0.012f;
-        private const float WallEmbed = 0.07f;
 
         private readonly List<Material> _materials = new List<Material>();
         private readonly List<Mesh> _meshes = new List<Mesh>();
@@ -61,7 +60,7 @@ namespace TacticsFootball.Game
             foreach (Transform banner in _root)
             {
                 Vector3 position = banner.position;
-                position.y = pitchApron.max.y + (0.78f * 0.5f + ApronClearance) * cellSize;
+                position.y = pitchApron.max.y + (BannerHeight * 0.5f + ApronClearance) * cellSize;
                 Quaternion rotation;
                 // Goal banners face along x and stand banners along z; the 0.5 threshold separates
                 // the two. The side is picked relative to the wall's centre, and the rotation is
@@ -213,9 +212,9 @@ namespace TacticsFootball.Game
             // of a quarter round. Its normal uses the matching -0.7071 z component.
             float[] insets = { bevel, 0f, 0f, bevel * 0.293f, bevel };
             float[] depths = { 0f, -bevel, -depth + bevel, -depth + bevel * 0.293f, -depth };
-            // Despite the name, these values are the z component of each ring's normal; the
-            // remaining length goes to the outward xy direction.
-            float[] normalY = { 1f, 0f, 0f, -0.7071f, -1f };
+            // The z component of each ring's normal; the remaining length goes to the outward xy
+            // direction.
+            float[] normalZ = { 1f, 0f, 0f, -0.7071f, -1f };
             Vector3[] vertices = new Vector3[16 * insets.Length + 2];
             Vector3[] normals = new Vector3[vertices.Length];
             Vector2[] uvs = new Vector2[vertices.Length];
@@ -237,8 +236,8 @@ namespace TacticsFootball.Game
                         Vector2 point = new Vector2(signX * (size.x * 0.5f - corner), signZ * (size.y * 0.5f - corner)) + dir * (corner - insets[ring]);
                         int index = ring * 16 + quadrant * 4 + step;
                         vertices[index] = new Vector3(point.x, point.y, depths[ring]);
-                        float sideMagnitude = Mathf.Sqrt(1f - normalY[ring] * normalY[ring]);
-                        normals[index] = new Vector3(dir.x * sideMagnitude, dir.y * sideMagnitude, normalY[ring]);
+                        float sideMagnitude = Mathf.Sqrt(1f - normalZ[ring] * normalZ[ring]);
+                        normals[index] = new Vector3(dir.x * sideMagnitude, dir.y * sideMagnitude, normalZ[ring]);
                         uvs[index] = new Vector2(point.x / size.x + 0.5f, point.y / size.y + 0.5f);
                     }
                 }
@@ -368,7 +367,7 @@ namespace TacticsFootball.Game
             // used unless it is itself too light (0.42 or more), in which case a near-black ink is
             // used instead.
             if (Luminance(background) < 0.52f) { return Color.white; }
-            return Luminance(nationalAccent) >= 0.42f ? new Color(0.035f, 0.045f, WallEmbed) : nationalAccent;
+            return Luminance(nationalAccent) >= 0.42f ? new Color(0.035f, 0.045f, 0.07f) : nationalAccent;
         }
 
         /// <summary>

@@ -289,21 +289,21 @@ namespace TacticsFootball.Game
                 ? _homeScarfMaterial
                 : affiliation == CrowdAffiliation.Guest ? _guestScarfMaterial : null;
             CrowdScarf scarf = null;
-            float scarfAlong = 0f, scarfOutward = 0f, scarfOffset = 0f;
+            float scarfLift = 0f, scarfAngle = 0f, scarfHeadClearance = 0f;
             // The dice is drawn even when no scarf material exists, so the scarf stream stays
             // aligned.
             if (ShouldWearScarf(affiliation, _scarfProbability, NextFloat(ref scarfSeed)) &&
                 scarfMaterial != null)
             {
-                scarfAlong = NextFloat(ref scarfSeed);
-                scarfOutward = Mathf.Lerp(-4f, 4f, NextFloat(ref scarfSeed));
+                scarfLift = NextFloat(ref scarfSeed);
+                scarfAngle = Mathf.Lerp(-4f, 4f, NextFloat(ref scarfSeed));
                 Transform head = animator.GetBoneTransform(HumanBodyBones.Head);
                 // Offset between the top of the target height and the head bone after scaling. It
                 // is 0 when the model has no head bone.
-                scarfOffset = head != null ? feet.y + targetHeight - head.position.y : 0f;
+                scarfHeadClearance = head != null ? feet.y + targetHeight - head.position.y : 0f;
                 scarf = CrowdScarf.Create(
                     animator, spectator.transform, _scarfMesh, scarfMaterial,
-                    targetHeight, scarfAlong, scarfOutward, feet.y + targetHeight, fallbackFocus);
+                    targetHeight, scarfLift, scarfAngle, feet.y + targetHeight, fallbackFocus);
             }
             SkinnedMeshRenderer[] renderers = clone.GetComponentsInChildren<SkinnedMeshRenderer>(true);
             _lod.Register(spectator.transform, renderers, ResolveLodVariants(prefab), targetHeight,
@@ -313,7 +313,7 @@ namespace TacticsFootball.Game
                 casual, appearanceSeed, female,
                 NextFloat(ref seed) * Mathf.PI * 2f,
                 Mathf.Lerp(0.72f, 1.08f, NextFloat(ref seed)), poseRate, seed, targetHeight, frontRow,
-                scarf != null, scarfAlong, scarfOutward, scarfOffset);
+                scarf != null, scarfLift, scarfAngle, scarfHeadClearance);
             motion.SetScarf(scarf);
         }
 
@@ -447,7 +447,7 @@ namespace TacticsFootball.Game
             if (_crowdRoot != null || transform.Find(CrowdRootName) != null)
                 yield break;
 
-            ResourceRequest request = Resources.LoadAsync<GameObject>("Generated/PreparedCrowd");
+            ResourceRequest request = Resources.LoadAsync<GameObject>(PreparedCrowdBake.ResourcePath);
             yield return request;
             GameObject prefab = request.asset as GameObject;
             PreparedCrowdBake bake = prefab != null ? prefab.GetComponent<PreparedCrowdBake>() : null;

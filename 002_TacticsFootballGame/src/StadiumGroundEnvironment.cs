@@ -95,7 +95,7 @@ namespace TacticsFootball.Game
             }
             UpdateMesh(ref _grassMesh, "StadiumGround_Grass", vertices, angleCount, 1);
 
-            var grass = (Renderer)transform.Find("StadiumGround/Grass").GetComponent<MeshRenderer>();
+            var grass = transform.Find("StadiumGround/Grass").GetComponent<MeshRenderer>();
             _horizonProperties ??= new MaterialPropertyBlock();
             grass.GetPropertyBlock(_horizonProperties);
             _horizonProperties.SetVector("_HorizonCenter", new Vector4(center.x, 0f, center.y, 0f));
@@ -177,7 +177,7 @@ namespace TacticsFootball.Game
                 edge += walkwayWidth * (0.38f + 0.15f * Mathf.Sin(theta + 0.7f) + 0.1f * Mathf.Sin(3f * theta + 1.4f));
                 // This is an ellipse radius with semi-axes grassOuterRadius. For example, with
                 // semi-axes (20, 30), the radius along +x is 20 and along +y is 30.
-                float rectangle = 1f / Mathf.Sqrt(
+                float ellipseRadius = 1f / Mathf.Sqrt(
                     direction.x * direction.x / (grassOuterRadius.x * grassOuterRadius.x) +
                     direction.y * direction.y / (grassOuterRadius.y * grassOuterRadius.y));
                 float variation = grassWidth * (0.42f * Mathf.Sin(theta + 0.55f) +
@@ -185,7 +185,7 @@ namespace TacticsFootball.Game
                                                 0.11f * Mathf.Cos(5f * theta - 0.4f));
                 // The outer edge of the near grass is never closer than 0.65 grass widths past the
                 // walkway.
-                float outer = SmoothMaximum(edge + grassWidth * 0.65f, rectangle + variation, grassWidth * 0.25f);
+                float outer = SmoothMaximum(edge + grassWidth * 0.65f, ellipseRadius + variation, grassWidth * 0.25f);
                 float slopeRange = robustOuterRadius * (0.98f + 0.16f * Mathf.Sin(theta + 2.4f)
                     + 0.08f * Mathf.Sin(3f * theta + 0.1f));
                 float edgeTerrain = amplitude * 0.08f * TerrainField(direction * (edge / _cellSize));
@@ -630,7 +630,7 @@ namespace TacticsFootball.Game
             surface.localRotation = Quaternion.identity;
             surface.localScale = Vector3.one;
             surface.GetComponent<MeshFilter>().sharedMesh = mesh;
-            var renderer = (Renderer)surface.GetComponent<MeshRenderer>();
+            var renderer = surface.GetComponent<MeshRenderer>();
             renderer.sharedMaterial = material;
             renderer.shadowCastingMode = ShadowCastingMode.Off;
             renderer.receiveShadows = true;

@@ -65,7 +65,7 @@ namespace TacticsFootball.Game
             // The board itself is excluded first, so no path is laid across the playing area.
             _paths.Exclude(_board, 0.02f * _cell);
             EnsureMaterials();
-            StadiumPathSurface.MatchGrass(_materials[2], _ground.Find("Grass")?.GetComponent<Renderer>()?.sharedMaterial);
+            StadiumPathSurface.MatchGrass(_materials[matPath], _ground.Find("Grass")?.GetComponent<Renderer>()?.sharedMaterial);
             _root = new GameObject(RootName).transform;
             _root.SetParent(transform, false);
             _root.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
@@ -108,24 +108,24 @@ namespace TacticsFootball.Game
             _paths.Add(corner, portal, _pathWidth * _cell, halfRun * 2f, true, true);
             // Branches toward the apron tips leave from 38% of the way from the board corner to
             // the gate.
-            Vector3 left = Vector3.Lerp(corner, portal, 0.38f);
+            Vector3 branchPoint = Vector3.Lerp(corner, portal, 0.38f);
             foreach (var tip in new[] { farTip, nearTip })
             {
-                float z = Mathf.Sign(tip.z - _board.center.z);
-                Vector3 node = left + Vector3.forward * (z * _pathWidth * _cell * 0.5f);
+                float zSign = Mathf.Sign(tip.z - _board.center.z);
+                Vector3 node = branchPoint + Vector3.forward * (zSign * _pathWidth * _cell * 0.5f);
                 _paths.Add(node, tip + Vector3.up * (0.015f * _cell), _pathWidth * _cell, _pathWidth * _cell, false, true);
                 Vector3 junction = tip + Vector3.up * (0.015f * _cell);
-                Vector3 side2 = junction - node;
+                Vector3 across = junction - node;
                 // The cross product with up gives a horizontal perpendicular, so the rail follows
                 // the outer edge of the branch at half the path width.
-                side2 = Vector3.Cross(side2.normalized, Vector3.up);
-                Vector3 off = side2.normalized * (_pathWidth * _cell * 0.5f);
+                across = Vector3.Cross(across.normalized, Vector3.up);
+                Vector3 off = across.normalized * (_pathWidth * _cell * 0.5f);
                 Rail(roads, node + off, junction + off);
             }
             Portal(roads, portal, Quaternion.Euler(0f, 90f, 0f), _pathWidth * _cell * 1.5f);
-            Vector3 get = portal + Vector3.right * (side * 1.3f * _cell);
-            get.y = GroundY(get);
-            _paths.Add(portal, get, _pathWidth * _cell * 1.5f, _pathWidth * _cell * 1.5f, false, side < 0);
+            Vector3 approach = portal + Vector3.right * (side * 1.3f * _cell);
+            approach.y = GroundY(approach);
+            _paths.Add(portal, approach, _pathWidth * _cell * 1.5f, _pathWidth * _cell * 1.5f, false, side < 0);
             foreach (var sign in new[] { -1f, 1f })
             {
                 // Gate railings start 0.9 widths out, just beyond the 1.5-width gate opening, so
@@ -137,7 +137,7 @@ namespace TacticsFootball.Game
             Publish(side < 0 ? "WestAccess" : "EastAccess", roads);
             // The service bay is built only on the positive-X end and hangs off that end's outside
             // approach.
-            if (side > 0) BuildServiceBay(get, outer);
+            if (side > 0) BuildServiceBay(approach, outer);
         }
 
         private void BuildRear(Transform stand, int side, float along)
@@ -173,21 +173,21 @@ namespace TacticsFootball.Game
             {
                 Vector3 from = Vector3.Lerp(bottom, platformEnd, i / (float)steps);
                 Vector3 to = Vector3.Lerp(bottom, platformEnd, (i + 1f) / steps);
-                float mesh = Mathf.Max(surface.Height(from, from.y), surface.Height(to, to.y));
+                float surfaceY = Mathf.Max(surface.Height(from, from.y), surface.Height(to, to.y));
                 // Each tread rises at least slightly above the one before, stays on or above the
                 // mound, and never passes the landing height.
                 float tread = Mathf.Min(platformEnd.y, Mathf.Max(previousTop + 0.002f * _cell,
-                    Mathf.Max(to.y, mesh + 0.025f * _cell)));
+                    Mathf.Max(to.y, surfaceY + 0.025f * _cell)));
                 // Anchor the stair body just below the mound surface so the steps
                 // never leave a visible face beside it.
-                float bottomY = Mathf.Max(tread - 0.12f * _cell, Mathf.Min(tread - 0.04f * _cell, mesh - 0.01f * _cell));
+                float bottomY = Mathf.Max(tread - 0.12f * _cell, Mathf.Min(tread - 0.04f * _cell, surfaceY - 0.01f * _cell));
                 builder.Block(new Vector3(x, (bottomY + tread) * 0.5f, (from.z + to.z) * 0.5f), new Vector3(width, tread - bottomY, depth), Quaternion.identity, matInfra, 0f);
                 edges.Add(new Vector3(x, tread, to.z));
                 previousTop = tread;
             }
-            foreach (float z in new[] { -1f, 1f })
+            foreach (float sign in new[] { -1f, 1f })
             {
-                Vector3 lateral = Vector3.right * (z * width * 0.5f);
+                Vector3 lateral = Vector3.right * (sign * width * 0.5f);
                 // The side railing is split into thirds so each segment follows the slope of its
                 // own part of the flight; third and two are clamped so the segments stay in order
                 // inside the edges list.
@@ -202,9 +202,9 @@ namespace TacticsFootball.Game
                 // mound instead of drawing mid-air top rails beside the platform.
                 Rail(builder, platformEnd + lateral, crown + lateral);
             }
-            Vector3 get = bottom + Vector3.forward * (side * 0.65f * _cell);
-            get.y = GroundY(get);
-            _paths.Add(bottom, get, width, width * 1.5f, true, true);
+            Vector3 approach = bottom + Vector3.forward * (side * 0.65f * _cell);
+            approach.y = GroundY(approach);
+            _paths.Add(bottom, approach, width, width * 1.5f, true, true);
             Publish(side > 0 ? "FarRearStairs" : "NearRearStairs", builder);
         }
 
@@ -341,24 +341,24 @@ namespace TacticsFootball.Game
 
         private static bool PartBounds(Transform stand, string prefix, out Bounds bounds)
         {
-            // Here "first" means "found one": it starts false, so the first matching renderer
-            // replaces the default bounds instead of growing from the origin.
-            bounds = default(Bounds); bool first = false;
+            // The first matching renderer replaces the default bounds instead of growing from the
+            // origin.
+            bounds = default(Bounds); bool found = false;
             foreach (var renderer in stand.GetComponentsInChildren<MeshRenderer>(true))
             {
                 if (!renderer.name.StartsWith(prefix)) continue;
                 // Returns false when no renderer name starts with the prefix, and callers then
                 // skip building that part.
-                if (!first) bounds = renderer.bounds; else bounds.Encapsulate(renderer.bounds); first = true;
+                if (!found) bounds = renderer.bounds; else bounds.Encapsulate(renderer.bounds); found = true;
             }
-            return first;
+            return found;
         }
 
         private void EnsureMaterials()
         {
             // On rebuilds the materials are reused and only the path texture scale is updated for
             // the current cell size.
-            if (_materials != null) { StadiumPathSurface.SetScale(_materials[2], _cell); return; }
+            if (_materials != null) { StadiumPathSurface.SetScale(_materials[matPath], _cell); return; }
             var colors = new[] { new Color(0.73f, 0.72f, 0.65f), new Color(0.24f, 0.34f, 0.35f) };
             _materials = new Material[colors.Length + 1];
             for (int i = 0; i < colors.Length; i++)
@@ -367,7 +367,7 @@ namespace TacticsFootball.Game
                 _materials[i].name = "Stadium Infrastructure " + i;
                 _materials[i].SetFloat("_Smoothness", 0.06f);
             }
-            _materials[2] = StadiumPathSurface.Create(_cell, true);
+            _materials[matPath] = StadiumPathSurface.Create(_cell, true);
         }
 
         private Transform PublishPaths()

@@ -126,10 +126,10 @@ namespace TacticsFootball.Game
 
             // Clips one grid triangle against the zero contour, leaving a polygon of three to five
             // vertices that is fan-triangulated from its first vertex.
-            void Cut(int a, int id, int @if)
+            void Cut(int first, int second, int third)
             {
                 polygon.Clear();
-                Edge(@if, a); Edge(a, id); Edge(id, @if);
+                Edge(third, first); Edge(first, second); Edge(second, third);
                 for (int i = 1; i + 1 < polygon.Count; i++)
                 {
                     int o = polygon[0], c = polygon[i], b = polygon[i + 1];
@@ -140,13 +140,13 @@ namespace TacticsFootball.Game
                 }
             }
 
-            void Edge(int a, int @or)
+            void Edge(int a, int b)
             {
-                bool inside = field[a] >= 0, next = field[@or] >= 0;
-                if (inside != next) polygon.Add(Vertex(a, @or));
+                bool inside = field[a] >= 0, next = field[b] >= 0;
+                if (inside != next) polygon.Add(Vertex(a, b));
                 // An inside corner is keyed as (index, index), so it shares the cache with
                 // crossing points without ever colliding with an edge key.
-                if (next) polygon.Add(Vertex(@or, @or));
+                if (next) polygon.Add(Vertex(b, b));
             }
 
             int Vertex(int a, int to)

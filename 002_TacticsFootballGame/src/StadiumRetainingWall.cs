@@ -179,9 +179,9 @@ namespace TacticsFootball.Game
             if (!drawn || _levels == null) return;
             Vector3 footprint = new Vector3(_bounds.center.x, _bounds.min.y, _bounds.center.z);
             CrowdLodController.Measure(camera, camera.pixelRect, footprint, footprint + Vector3.up * _bounds.size.y,
-                _nearEdge, out float distance, out bool near);
+                _nearEdge, out float heightPixels, out bool near);
             _nearEdge = near;
-            int level = CrowdLodController.ResolveLevel(_level, distance, near, false);
+            int level = CrowdLodController.ResolveLevel(_level, heightPixels, near, false);
             if (level == _level) return;
             _level = level;
             ApplyLevel(level);

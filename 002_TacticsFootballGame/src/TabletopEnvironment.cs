@@ -232,7 +232,7 @@ namespace TacticsFootball.Game
             }
         }
 
-        private void BuildFrame(Transform frameRoot, Bounds grassBounds, float boardTop, float cellSize)
+        private void BuildFrame(Transform frameRoot, Bounds apronBounds, float boardTop, float cellSize)
         {
             frameRoot.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
             frameRoot.localScale = Vector3.one;
@@ -244,9 +244,8 @@ namespace TacticsFootball.Game
 
             // The inset never falls below 0.05 cells, even if _frameWidth is set lower from code.
             float inset = Mathf.Max(0.05f, _frameWidth) * cellSize;
-            // The wall top is measured from the top of the bounds passed in, which is the apron,
-            // not the slab top.
-            float wallTop = grassBounds.max.y + _pitchWallHeight * cellSize;
+            // The wall top is measured from the top of the apron, not the slab top.
+            float wallTop = apronBounds.max.y + _pitchWallHeight * cellSize;
 
             // Old per-side wall objects are removed so they do not overlap the single generated
             // stone wall.
@@ -271,7 +270,7 @@ namespace TacticsFootball.Game
 
             // The mesh is passed by ref so it can be created on first call and reused after; this
             // component owns it and frees it in OnDestroy.
-            StadiumRetainingWall.BuildPitch(ref _pitchWallMesh, grassBounds, boardTop, wallTop, inset, cellSize, _pitchWallTiling);
+            StadiumRetainingWall.BuildPitch(ref _pitchWallMesh, apronBounds, boardTop, wallTop, inset, cellSize, _pitchWallTiling);
             Transform wallTransform = frameRoot.Find("PitchStoneWall");
             if (wallTransform == null)
             {
@@ -400,8 +399,7 @@ namespace TacticsFootball.Game
                 return child;
             }
 
-            GameObject result = new GameObject(objectName);
-            Transform created = result.transform;
+            Transform created = new GameObject(objectName).transform;
             created.SetParent(parent, false);
             return created;
         }
