@@ -276,13 +276,13 @@ namespace TacticsFootball.Game
             // Then Right / Left / Up, preserving the field's explicit graph.
             var nav = source.navigation;
             var lateral = new[] { nav.selectOnRight, nav.selectOnLeft, nav.selectOnUp };
-            foreach (var candidate2 in lateral)
+            foreach (var lateralCandidate in lateral)
             {
-                if (candidate2 != null
-                    && candidate2.IsInteractable()
-                    && candidate2.gameObject.activeInHierarchy
-                    && candidate2.GetComponent<InputField>() == null)
-                    return candidate2;
+                if (lateralCandidate != null
+                    && lateralCandidate.IsInteractable()
+                    && lateralCandidate.gameObject.activeInHierarchy
+                    && lateralCandidate.GetComponent<InputField>() == null)
+                    return lateralCandidate;
             }
             return null;
         }

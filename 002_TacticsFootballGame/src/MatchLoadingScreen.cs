@@ -12,7 +12,7 @@ namespace TacticsFootball.Game
         /// Name of the match scene; OnSceneLoaded destroys this screen for any other scene, so both
         /// uses must stay in step.
         /// </summary>
-        const string ManagerSceneName = "Game";
+        const string MatchSceneName = "Game";
 
         /// <summary>
         /// Single live instance; Show reuses it and OnDestroy clears it only when it still points
@@ -184,7 +184,7 @@ namespace TacticsFootball.Game
             // One frame of delay lets the screen and listener setup take effect before the load
             // starts.
             yield return null;
-            yield return SceneManager.LoadSceneAsync(ManagerSceneName);
+            yield return SceneManager.LoadSceneAsync(MatchSceneName);
         }
 
         string _stage = "Wczytywanie meczu";
@@ -250,7 +250,7 @@ namespace TacticsFootball.Game
         {
             // Any scene other than the match scene, such as returning to the menu after failure,
             // removes the screen.
-            if (scene.name != ManagerSceneName)
+            if (scene.name != MatchSceneName)
             {
                 Destroy(gameObject);
             }

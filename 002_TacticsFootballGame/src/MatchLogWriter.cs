@@ -181,7 +181,7 @@ namespace TacticsFootball.Game
                 case MatchCommandType.Lob:
                     ShotAttempt shot = result.ShotAttempt;
                     string kind = command.Type == MatchCommandType.Lob ? "LOB   " : "STRZAŁ";
-                    string sv = shot.LooseBallCoord.HasValue ? " → luźna " + Cell(shot.LooseBallCoord.Value) : string.Empty;
+                    string shotLoose = shot.LooseBallCoord.HasValue ? " → luźna " + Cell(shot.LooseBallCoord.Value) : string.Empty;
                     string info = shot.Outcome == ShotOutcome.OffTarget
                         ? $" miss={shot.Miss.Kind}" + (shot.Miss.Kind == ShotMissKind.None
                             ? string.Empty
@@ -189,7 +189,7 @@ namespace TacticsFootball.Game
                               $" odbicie={shot.Miss.RicochetOffset:+0;-0;0}")
                         : shot.Outcome == ShotOutcome.Goal ? $" goal={shot.GoalKind}" : string.Empty;
                     return $"{kind}  {Cell(context.ActorFrom)}→{Cell(command.TargetCoord)}" +
-                           $" ({Pct(shot.Forecast.Goal)}) = {shot.Outcome}{info}{sv}";
+                           $" ({Pct(shot.Forecast.Goal)}) = {shot.Outcome}{info}{shotLoose}";
                 case MatchCommandType.EndActivation:
                     return "KONIEC AKTYWACJI";
                 case MatchCommandType.UndoMove:
@@ -229,13 +229,13 @@ namespace TacticsFootball.Game
                     ? "bramkarz=brak"
                     : $"bramkarz=#{keeper.ShirtNumber} model={Cell(keeper.Coord)} widok=" +
                       (keeperVisualCell.HasValue ? Cell(keeperVisualCell.Value) : "?");
-                string rage = initialGloveContact.HasValue
+                string gloveContact = initialGloveContact.HasValue
                     ? " rękawica0=" + World(initialGloveContact.Value)
                     : string.Empty;
                 Line($"      ~ TOR {Cell(from)}→{Cell(target)} wynik={shot.Outcome}" +
                      $" animacja={saveAnimation} parada={(goalkeeperDives ? "tak" : "nie")} " +
                      $"{goalkeeper} start={World(ballStart)} rama={World(frameTarget)} " +
-                     $"koniec={World(finalTarget)}{rage} krzywa={Float(curveDirection)}/{Float(curveAmount)}");
+                     $"koniec={World(finalTarget)}{gloveContact} krzywa={Float(curveDirection)}/{Float(curveAmount)}");
             }
             catch (Exception ex)
             {

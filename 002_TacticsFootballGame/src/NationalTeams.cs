@@ -168,8 +168,8 @@ namespace TacticsFootball.Game
             // Only the guest ever changes kit; the home side always wears its home kit. For
             // example, Poland (White) hosting Argentina (White) puts Argentina in its Dark away
             // kit, while Poland (White) hosting Italy (Blue) leaves both teams in home kits.
-            var awayTeam = guestReplacement ? AwayKit(guestTeam) : guest;
-            return new MatchKits(home, awayTeam);
+            var guestKit = guestReplacement ? AwayKit(guestTeam) : guest;
+            return new MatchKits(home, guestKit);
         }
 
         /// <summary>

@@ -162,13 +162,13 @@ namespace TacticsFootball.Game
             get
             {
                 var owner = (name ?? string.Empty).Trim();
-                var number = (player ?? string.Empty).Trim();
+                var playerName = (player ?? string.Empty).Trim();
                 // Without a name there is nothing to show, even if a player value exists.
                 if (owner.Length == 0) return string.Empty;
                 // When the player text is empty or repeats the name, ignoring case, only the name
                 // is shown. Otherwise the result is "name (player)".
-                if (number.Length == 0 || string.Equals(number, owner, StringComparison.OrdinalIgnoreCase)) return owner;
-                return owner + " (" + number + ")";
+                if (playerName.Length == 0 || string.Equals(playerName, owner, StringComparison.OrdinalIgnoreCase)) return owner;
+                return owner + " (" + playerName + ")";
             }
         }
     }

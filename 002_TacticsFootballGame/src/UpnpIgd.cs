@@ -12,7 +12,7 @@ namespace TacticsFootball.Game
         public static string BuildSearchRequest(string searchTarget)
         {
             return "M-SEARCH * HTTP/1.1\r\n" +
-                   $"HOST: {"239.255.255.250"}:{1900}\r\n" +
+                   "HOST: 239.255.255.250:1900\r\n" +
                    "MAN: \"ssdp:discover\"\r\n" +
                    "MX: 2\r\n" +
                    "ST: " + searchTarget + "\r\n" +

@@ -317,25 +317,25 @@ namespace TacticsFootball.Game.Relay
                 // dropped.
                 while (_state != null && _results.Count > 0)
                 {
-                    var envb = _results.Dequeue();
-                    var payload = envb.payload;
-                    var evb = payload.@event;
+                    var ev = _results.Dequeue();
+                    var payload = ev.payload;
+                    var resultEvent = payload.@event;
                     ClearInFlight(payload.revision);
-                    if (evb != null && evb.fromPeerId == _session.PeerId)
+                    if (resultEvent != null && resultEvent.fromPeerId == _session.PeerId)
                     {
                         _outstanding = null;
                     }
-                    if (evb == null || string.IsNullOrEmpty(evb.kind) || evb.kind == "kickoff")
+                    if (resultEvent == null || string.IsNullOrEmpty(resultEvent.kind) || resultEvent.kind == "kickoff")
                     {
                         RestoreLive(payload.state);
                         continue;
                     }
-                    if (evb.kind == "rejected")
+                    if (resultEvent.kind == "rejected")
                     {
                         RestoreLive(payload.state);
-                        if (evb.fromPeerId == _session.PeerId)
+                        if (resultEvent.fromPeerId == _session.PeerId)
                         {
-                            LocalCommandRejected?.Invoke((CommandRejection)evb.rejection);
+                            LocalCommandRejected?.Invoke((CommandRejection)resultEvent.rejection);
                         }
                         continue;
                     }
@@ -343,13 +343,13 @@ namespace TacticsFootball.Game.Relay
                     {
                         _presentationToAck = payload.presentationId;
                     }
-                    command = new MatchCommand((MatchCommandType)evb.commandType, (Team)evb.issuerTeam, evb.targetPlayerId, evb.targetX, evb.targetY);
+                    command = new MatchCommand((MatchCommandType)resultEvent.commandType, (Team)resultEvent.issuerTeam, resultEvent.targetPlayerId, resultEvent.targetX, resultEvent.targetY);
                     context = new CommandContext(
-                        evb.actorId,
-                        new GridCoord(evb.actorFromX, evb.actorFromY),
-                        new GridCoord(evb.receiverX, evb.receiverY),
-                        evb.actorHadBall,
-                        evb.actorWasUnderPressure);
+                        resultEvent.actorId,
+                        new GridCoord(resultEvent.actorFromX, resultEvent.actorFromY),
+                        new GridCoord(resultEvent.receiverX, resultEvent.receiverY),
+                        resultEvent.actorHadBall,
+                        resultEvent.actorWasUnderPressure);
                     _recorder?.BeforeCommand(_state, command);
                     // The live state has no reaction, tackle or weakened flags, which the checksum
                     // covers: a peer that did not simulate gets them by applying the command too.
@@ -364,11 +364,11 @@ namespace TacticsFootball.Game.Relay
                         _recorder?.AfterCommand(_state, _statistics);
                         // Checksum 0 means the sender supplied none; a mismatch is only logged,
                         // the authority's state is kept.
-                        if (evb.checksum != 0 && evb.checksum != NetworkRules.ComputeChecksum(_state))
+                        if (resultEvent.checksum != 0 && resultEvent.checksum != NetworkRules.ComputeChecksum(_state))
                         {
                             Debug.LogError("[Relay] Desynchronizacja: suma kontrolna stanu nie zgadza się z authority.");
                         }
-                        result = ResultFrom(evb);
+                        result = ResultFrom(resultEvent);
                         return true;
                     }
                 }

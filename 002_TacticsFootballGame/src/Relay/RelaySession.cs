@@ -334,7 +334,7 @@ namespace TacticsFootball.Game.Relay
             });
         }
 
-        // Commands received before the authority slice consumes them would otherwise be lost.
+        // Commands received before a RelayMatchLink subscribes would otherwise be lost.
         public void DrainPendingCommands(Action<RelayEventDto> consumer)
         {
             if (_pendingCommands.Count == 0) return;
@@ -378,7 +378,7 @@ namespace TacticsFootball.Game.Relay
                 }));
         }
 
-        // ---- Commands & results (RelayCommandSender) --------------------------------------
+        // ---- Commands & results ------------------------------------------------------------
 
         public Team TeamOf(string peerId)
         {
