@@ -445,8 +445,7 @@ namespace UnityEngine
                 if (!c.m_Started && c.m_Awoken && IsLive(c))
                 {
                     c.m_Started = true;
-                    object result = Send(c, c.m_Messages.Start);
-                    IEnumerator routine = result as IEnumerator;
+                    IEnumerator routine = Send(c, c.m_Messages.Start) as IEnumerator;
                     MonoBehaviour mono = c as MonoBehaviour;
                     if (routine != null && mono != null)
                     {
