@@ -98,7 +98,7 @@ namespace TacticsFootball.Tests.Game
             PlayerLoopDriver.RunFrame();
         }
 
-        private static void Click(Transform root, string label)
+        internal static void Click(Transform root, string label)
         {
             root.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>()?.text == label).onClick.Invoke();
         }

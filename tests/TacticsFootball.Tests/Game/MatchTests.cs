@@ -4,7 +4,6 @@ using TacticsFootball.Core;
 using TacticsFootball.Game;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -96,7 +95,7 @@ namespace TacticsFootball.Tests.Game
             MatchScene.Frames(300);
             foreach (string card in new[] { "PlayerTeamCard", "ComputerTeamCard" })
             {
-                GameObject.Find(card).GetComponentsInChildren<Button>().First(button => button.GetComponentInChildren<Text>().text == "▶").onClick.Invoke();
+                MainMenuTests.Click(GameObject.Find(card).transform, "▶");
                 MatchScene.Frames(1);
             }
             MatchScene.Click("ROZPOCZNIJ MECZ");
