@@ -39,12 +39,12 @@ namespace TacticsFootball.Game
         // Set around a board tile press issued from the pad, so the presentation-completed
         // callback knows the move was gamepad-driven.
         private bool _padIssuedMove;
-        // What the controller showed us last frame, so a turn change or a new selection
+        // What the controller showed us last frame, so a turn change or a released selection
         // can be told apart from ordinary frames without any event plumbing.
         private Team? _lastActiveTeam;
         /// <summary>
-        /// Compared against the controller each frame in UpdateSuggestedCursorAnchor; a change
-        /// while the local team is active counts as a turn transition.
+        /// Compared against the controller each frame in UpdateSuggestedCursorAnchor; a selection
+        /// released after its player acted counts as a turn transition.
         /// </summary>
         private int? _lastSelectedPlayerId;
         // Set when the cursor was just placed on the turn's suggested player, so the next
@@ -190,12 +190,10 @@ namespace TacticsFootball.Game
             // A previous selection that is gone and whose player has already acted.
             bool released = _lastSelectedPlayerId.HasValue && !selectedId.HasValue
                 && (state.GetPlayer(_lastSelectedPlayerId.Value)?.HasActivated ?? false);
-            // A transition is a team change, a selection change during the local team's turn, or a
-            // released selection whose player has acted. Hand-offs to the opponent count too, but
+            // A transition is a team change or a released selection whose player has acted; a new
+            // selection keeps the cursor on its player. Hand-offs to the opponent count too, but
             // the anchor query decides whether anything moves.
-            bool transition = team != _lastActiveTeam
-                || (selectedId != _lastSelectedPlayerId && team == _controller.LocalTeam)
-                || released;
+            bool transition = team != _lastActiveTeam || released;
             // Recorded before the gamepad check so a change seen under mouse input is not replayed
             // later when the pad takes over.
             _lastActiveTeam = team;

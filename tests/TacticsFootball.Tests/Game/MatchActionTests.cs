@@ -195,6 +195,29 @@ namespace TacticsFootball.Tests.Game
         }
 
         [Fact]
+        public void PadSelectsAPlayerAwayFromTheBallThenOpensHisActionMenu()
+        {
+            MatchController match = MatchScene.StartLocalMatch();
+            PlayerState forward = MatchScene.Player(match, Team.TeamA, PlayerRole.Forward);
+            // West walks the cursor from the forward with the ball to the next free player.
+            InputSimulation.PressGamepad("buttonWest");
+            MatchScene.Frames(2);
+            InputSimulation.PressGamepad("buttonWest");
+            MatchScene.Frames(2);
+            InputSimulation.PressGamepad("buttonSouth");
+            MatchScene.Frames(2);
+            int? selected = match.State.SelectedPlayerId;
+            Assert.NotNull(selected);
+            Assert.NotEqual(forward.Id, selected);
+
+            InputSimulation.PressGamepad("buttonSouth");
+            MatchScene.Frames(2);
+            Assert.Equal(selected, match.State.SelectedPlayerId);
+            Assert.NotNull(UiFocus.Current);
+            MatchScene.OpenMenu();
+        }
+
+        [Fact]
         public void CameraKeyAndHudButtonsChangeViewTurnAndZoom()
         {
             MatchScene.StartLocalMatch();
