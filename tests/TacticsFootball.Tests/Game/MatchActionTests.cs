@@ -202,8 +202,6 @@ namespace TacticsFootball.Tests.Game
             // West walks the cursor from the forward with the ball to the next free player.
             InputSimulation.PressGamepad("buttonWest");
             MatchScene.Frames(2);
-            InputSimulation.PressGamepad("buttonWest");
-            MatchScene.Frames(2);
             InputSimulation.PressGamepad("buttonSouth");
             MatchScene.Frames(2);
             int? selected = match.State.SelectedPlayerId;
